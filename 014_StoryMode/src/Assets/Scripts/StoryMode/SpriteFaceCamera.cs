@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Taldatec.CoAdapt.StoryMode
+{
+    public class SpriteFaceCamera : MonoBehaviour
+    {
+        private void Update()
+        {
+            transform.LookAt(Camera.main.transform.position);
+        }
+    }
+}

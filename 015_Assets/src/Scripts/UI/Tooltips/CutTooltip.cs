@@ -1,0 +1,16 @@
+using Taldatec.CoAdapt.MapEditor.Tools;
+
+namespace Taldatec.CoAdapt.UI
+{
+    public class CutTooltip : ToolToolTip
+    {
+        private CutingTool _cutTooltip;
+        
+        protected override void Start()
+        {
+            base.Start();
+
+            _tooltipText.text = "";
+        }
+    }
+}

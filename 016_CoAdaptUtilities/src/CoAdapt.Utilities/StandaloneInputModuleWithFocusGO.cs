@@ -1,0 +1,23 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Taldatec.CoAdapt.Utilities
+{
+    public class StandaloneInputModuleWithFocusGO : StandaloneInputModule
+    {
+        public GameObject CurrentFocusedGameObject => GetCurrentFocusedGameObject();
+
+        private GameObject GetTouchFocusedGO()
+        {
+            if (input.touchCount == 0)
+            {
+                return GetCurrentFocusedGameObject();
+            }
+
+            Touch theTouch = input.GetTouch(0);
+            bool b, s;
+
+            return GetTouchPointerEventData(theTouch, out b, out s).pointerCurrentRaycast.gameObject;
+        }
+    }
+}

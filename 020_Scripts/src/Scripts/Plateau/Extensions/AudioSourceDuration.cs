@@ -1,0 +1,14 @@
+using UnityEngine;
+public static class AudioSourceExtensions
+{
+    public static float GetClipRemainingTime(this AudioSource source)
+    {
+        var treminnedTime = source.clip.length - source.time / source.pitch;
+
+        if (source.pitch < 0)
+        {
+            return source.clip.length + treminnedTime;
+        }
+        return treminnedTime;
+    }
+}

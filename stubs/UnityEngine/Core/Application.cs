@@ -1,0 +1,62 @@
+// Stand-in for UnityEngine.Application (Unity is not available here). persistentDataPath is the folder named
+// by the environment variable COADAPT_PERSISTENT_DATA_PATH, else the user's Unity data folder; dataPath is
+// the game's Assets folder (the folder holding Assets/ and config/).
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform { LinuxPlayer = 13, WindowsPlayer = 2, OSXPlayer = 1, Android = 11, IPhonePlayer = 8, LinuxEditor = 16 }
+
+    public static class Application
+    {
+        public const string PERSISTENT_DATA_PATH_VARIABLE = "COADAPT_PERSISTENT_DATA_PATH";
+
+        public static string companyName => "Taldatec";
+        public static string productName => "CoAdapt";
+        public static string version => "1.0";
+        public static bool isPlaying => true;
+        public static bool isEditor => false;
+        public static bool isMobilePlatform => false;
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool runInBackground { get; set; }
+
+        public static string persistentDataPath
+        {
+            get
+            {
+                string path = Environment.GetEnvironmentVariable(PERSISTENT_DATA_PATH_VARIABLE);
+                if (string.IsNullOrEmpty(path))
+                {
+                    string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+                    path = Path.Combine(home, ".config", "unity3d", companyName, productName);
+                }
+                Directory.CreateDirectory(path);
+                return path;
+            }
+        }
+
+        public static string dataPath => Path.Combine(GameRoot, "Assets");
+
+        /// <summary>The folder holding the game's Assets/ and config/ folders.</summary>
+        public static string GameRoot
+        {
+            get
+            {
+                for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                {
+                    if (Directory.Exists(Path.Combine(dir.FullName, "Assets")) && Directory.Exists(Path.Combine(dir.FullName, "config")))
+                    {
+                        return dir.FullName;
+                    }
+                }
+                return Directory.GetCurrentDirectory();
+            }
+        }
+
+        public static void Quit() => Engine.QuitRequested = true;
+
+        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
+    }
+}

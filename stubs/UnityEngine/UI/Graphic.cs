@@ -1,0 +1,21 @@
+// Stand-in for UnityEngine.UI.Graphic and MaskableGraphic (Unity is not available here): a UI element with a colour on a RectTransform; nothing is drawn.
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class Graphic : MonoBehaviour
+    {
+        [SerializeField] private Color m_Color = Color.white;
+
+        public virtual Color color
+        {
+            get => m_Color;
+            set => m_Color = value;
+        }
+
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+    }
+}

@@ -17,6 +17,8 @@ namespace CoAdapt.Launcher
             {
                 Device.Run(line, Console.Out);
             }
+            // The player quits: every object is destroyed (OnDestroy runs, as in Unity; settings are saved there).
+            Engine.Reset();
             return 0;
         }
     }

@@ -1,6 +1,8 @@
+using Taldatec.CoAdapt.Settings;
 using Taldatec.CoAdapt.UI;
 using Taldatec.CoAdapt.UI.MainMenu;
 using Taldatec.CoAdapt.Workshop;
+using Taldatec.Localization_v2;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -10,17 +12,21 @@ namespace CoAdapt.Launcher
     /// The game's scenes, by the names the code loads. Unity builds them from scene files made in its editor;
     /// here each is built in code from the game's own classes, with references set as the scene sets them.
     /// </summary>
-    public static class Scenes
+    public static partial class Scenes
     {
         public static void Register()
         {
             SceneManager.RegisterScene("MainMenu", BuildMainMenu);
+            RegisterGameScenes();
         }
 
         private static void BuildMainMenu()
         {
+            new GameObject("LocalizationManager", typeof(LocalizationManagerScript));
+            new GameObject("GameSettingsManager", typeof(GameSettingsManager));
             new GameObject("MainMenuInitializer", typeof(MainMenuInitializer));
-            new GameObject("SceneLoader", typeof(SceneLoader), typeof(Host));
+            var sceneLoader = new GameObject("SceneLoader", typeof(SceneLoader), typeof(Host));
+            SetGameField(sceneLoader.GetComponent<Host>(), "_addressLookupHost", Services.Get("workshopAddressLookup"));
         }
     }
 }

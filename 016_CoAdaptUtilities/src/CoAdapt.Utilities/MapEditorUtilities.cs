@@ -5,7 +5,7 @@ namespace Taldatec.CoAdapt.Utilities
 {
     public static class MapEditorUtilities
     {
-        public static float CalculateMeshArea(Vector3[] vertices, List<(int, int, int)> triangles)
+        public static float CalculateMeshArea(this Vector3[] vertices, List<(int, int, int)> triangles)
         {
             float result = 0f;
             for (int i = 0; i < triangles.Count; i++)

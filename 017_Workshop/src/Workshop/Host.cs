@@ -32,6 +32,8 @@ namespace Taldatec.CoAdapt.Workshop
 
         [SerializeField]
         private bool _debugLogs;
+        [SerializeField]
+        private string _addressLookupHost = "8.8.8.8";
         private readonly string[] LOG_IGNORE = new string[] { NetworkCommands.Requests.GET_PLAYERS_IN_LOBBY, NetworkCommands.Requests.PING, NetworkCommands.Requests.SEND_STATE_DATA };
 
         private bool _lobbyOpen;
@@ -796,7 +798,7 @@ namespace Taldatec.CoAdapt.Workshop
             {
                 using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, 0))
                 {
-                    socket.Connect("8.8.8.8", 65530);
+                    socket.Connect(_addressLookupHost, 65530);
                     IPEndPoint endPoint = socket.LocalEndPoint as IPEndPoint;
                     return endPoint.Address;
                 }

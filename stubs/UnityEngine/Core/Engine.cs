@@ -535,6 +535,7 @@ namespace UnityEngine
                     DestroyNow(target);
                 }
             }
+            Input.EndFrame();
         }
 
         public static void Step(int frames)
@@ -573,6 +574,7 @@ namespace UnityEngine
             QuitRequested = false;
             SceneManager.Reset();
             Time.Reset();
+            Input.Reset();
         }
     }
 }

@@ -87,6 +87,12 @@ namespace UnityEngine
             return component != null;
         }
 
+        public bool TryGetComponent(Type type, out Component component)
+        {
+            component = GetComponent(type);
+            return component != null;
+        }
+
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed).OfType<T>().ToArray();
 
         public void GetComponents<T>(List<T> results)

@@ -45,6 +45,7 @@ namespace Taldatec.Localization.Json
         public TranslatedText TopDownCamera;
         public TranslatedText SwitchCameraPerspective;
         public TranslatedText Cut;
+        public TranslatedText Merge;
         public BuildingGroup[] BuildingGroups;
     }
     [Serializable]

@@ -115,19 +115,19 @@ namespace Taldatec.CoAdapt.Data.MapElements
                 (HasWallUpgrade && !IsWallInConstruction ? _wallElementData.EnergyConsumption * WallArea : 0);
         }
 
-        public void FinishWallConstrucion(object parameters)
+        public void FinishWallConstrucion(object parameters = null)
         {
             _wallConstruction = false;
             InvokeModifiedEvent();
             ManageMaterials();
         }
-        public void FinishRoofConstruction(object parameters)
+        public void FinishRoofConstruction(object parameters = null)
         {
             _roofConstruction = false;
             InvokeModifiedEvent();
             ManageMaterials();
         }
-        public void FinishPvConstruction(object parameters)
+        public void FinishPvConstruction(object parameters = null)
         {
             _pvConstruction = false;
             InvokeModifiedEvent();

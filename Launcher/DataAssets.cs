@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Taldatec.CoAdapt.Data;
+using Taldatec.CoAdapt.Simulator;
+using Taldatec.CoAdapt.Simulator.WaterInterception;
+using UnityEngine;
+
+namespace CoAdapt.Launcher
+{
+    /// <summary>
+    /// The game's data assets (ScriptableObjects), read from Assets/Data/*.json into new instances with
+    /// JsonUtility.FromJsonOverwrite, as Unity fills an asset from its serialized fields.
+    /// </summary>
+    public sealed class DataAssets
+    {
+        public readonly Dictionary<ID, ElementData> Elements = new Dictionary<ID, ElementData>();
+        public readonly WeightConversionData WeightConversion = Load<WeightConversionData>("WeightConversionData");
+        public readonly ExtremesCalculationData Extremes = Load<ExtremesCalculationData>("ExtremesCalculationData");
+        public readonly GeneralDataCalculationData GeneralCalculation = Load<GeneralDataCalculationData>("GeneralDataCalculationData");
+        public readonly WaterInterceptionDataHolder WaterInterception = Load<WaterInterceptionDataHolder>("WaterInterceptionData");
+        public readonly CalculationDataHolder Calculation = Load<CalculationDataHolder>("CalculationData");
+
+        public DataAssets()
+        {
+            // ElementData.json: "defaults" for every element, then each element's own values.
+            JObject file = JObject.Parse(File.ReadAllText(PathOf("ElementData")));
+            string defaults = file["defaults"].ToString();
+            foreach (JObject values in file["elements"])
+            {
+                var element = ScriptableObject.CreateInstance<ElementData>();
+                JsonUtility.FromJsonOverwrite(defaults, element);
+                JsonUtility.FromJsonOverwrite(values.ToString(), element);
+                element.name = (string)values["name"];
+                Elements[element.elementID] = element;
+            }
+        }
+
+        private static string PathOf(string asset) => Path.Combine(Application.dataPath, "Data", asset + ".json");
+
+        private static T Load<T>(string asset) where T : ScriptableObject
+        {
+            var instance = ScriptableObject.CreateInstance<T>();
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(PathOf(asset)), instance);
+            instance.name = asset;
+            return instance;
+        }
+    }
+}

@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using Taldatec.CoAdapt.Data;
 using Taldatec.CoAdapt.Simulator;
 using Taldatec.CoAdapt.Simulator.WaterInterception;
+using Taldatec.CoAdapt.StoryMode;
 using UnityEngine;
 
 namespace CoAdapt.Launcher
@@ -20,6 +21,9 @@ namespace CoAdapt.Launcher
         public readonly GeneralDataCalculationData GeneralCalculation = Load<GeneralDataCalculationData>("GeneralDataCalculationData");
         public readonly WaterInterceptionDataHolder WaterInterception = Load<WaterInterceptionDataHolder>("WaterInterceptionData");
         public readonly CalculationDataHolder Calculation = Load<CalculationDataHolder>("CalculationData");
+        public readonly RainScenarioDataHolder RainScenario = Load<RainScenarioDataHolder>("RainScenario");
+        public readonly WindScenarioDataHolder WindScenario = Load<WindScenarioDataHolder>("WindScenario");
+        public readonly ScenarioDataHolder TaxRaiseScenario = Load<ScenarioDataHolder>("TaxRaiseScenario");
 
         public DataAssets()
         {

@@ -60,7 +60,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools
         {
             if (_hoveredElement == null || !_hoveredElement.CanBeRemoved)
                 return 0;
-            if (_hoveredElement.GetType() == typeof(PointerType))
+            if (_hoveredElement.GetType() == typeof(PointElement))
                 return _hoveredElement.Data.DemolishCost * _hoveredElement.Size;
             return _hoveredElement.Data.DemolishCost;
         }

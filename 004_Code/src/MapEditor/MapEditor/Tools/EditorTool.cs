@@ -105,7 +105,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools
             _getTimeAction = action;
         }
 
-        protected void EnqueueTimerOperation(float duration, ActionEvent timerAction, object parameters)
+        protected void EnqueueTimerOperation(float duration, ActionEvent timerAction, object parameters = null)
         {
             _timedBehaviourAction.Invoke(duration, timerAction, parameters);
         }

@@ -6,7 +6,7 @@ namespace Taldatec.CoAdapt.StoryMode
     {
         private void Update()
         {
-            transform.LookAt(Camera.main.transform.position);
+            transform.LookAt(UnityEngine.Camera.main.transform.position);
         }
     }
 }

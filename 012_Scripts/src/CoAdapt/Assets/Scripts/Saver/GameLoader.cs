@@ -5,6 +5,7 @@ using Taldatec.CoAdapt.Extensions;
 using Taldatec.CoAdapt.MapEditor.Tools.Building;
 using Taldatec.CoAdapt.Simulator;
 using Taldatec.CoAdapt.StoryMode;
+using Scenario = Taldatec.CoAdapt.StoryMode.Scenario;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

@@ -1,5 +1,5 @@
 using UnityEngine;
-namespace Taldatec.CoAdapy.Graphics
+namespace Taldatec.CoAdapt.Graphics
 {
     public class FloodEffectGenerator : MonoBehaviour
     {

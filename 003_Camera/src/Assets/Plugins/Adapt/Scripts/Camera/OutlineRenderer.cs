@@ -12,7 +12,7 @@ namespace Taldatec.CoAdapt.Camera
             
             green,
             
-            cyan
+            cyan, greenBase = green, redBase = red, Green = green, White = cyan
         }
     
         [SerializeField] private Material[] _flatSubtractColor;
@@ -44,7 +44,7 @@ namespace Taldatec.CoAdapt.Camera
 
         private void BlitTexture(RenderTexture source, RenderTexture destination)
         {
-            Graphics.Blit(source, destination, _flatSubtractColor[_currentcolor]);
+            UnityEngine.Graphics.Blit(source, destination, _flatSubtractColor[_currentcolor]);
         }
     }
 }

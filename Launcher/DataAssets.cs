@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using Taldatec.CoAdapt.Data;
+using Taldatec.CoAdapt.MapEditor.Data;
 using Taldatec.CoAdapt.Simulator;
 using Taldatec.CoAdapt.Simulator.WaterInterception;
 using Taldatec.CoAdapt.StoryMode;
@@ -16,6 +17,8 @@ namespace CoAdapt.Launcher
     public sealed class DataAssets
     {
         public readonly Dictionary<ID, ElementData> Elements = new Dictionary<ID, ElementData>();
+        /// <summary>What each placeable element's button hands the tools, with the MapElement its prefab carries and its tag.</summary>
+        public readonly List<(SpawningData spawning, string component, string tag)> Spawning = new List<(SpawningData, string, string)>();
         public readonly WeightConversionData WeightConversion = Load<WeightConversionData>("WeightConversionData");
         public readonly ExtremesCalculationData Extremes = Load<ExtremesCalculationData>("ExtremesCalculationData");
         public readonly GeneralDataCalculationData GeneralCalculation = Load<GeneralDataCalculationData>("GeneralDataCalculationData");
@@ -37,6 +40,14 @@ namespace CoAdapt.Launcher
                 JsonUtility.FromJsonOverwrite(values.ToString(), element);
                 element.name = (string)values["name"];
                 Elements[element.elementID] = element;
+            }
+            foreach (JObject values in JArray.Parse(File.ReadAllText(PathOf("SpawningData"))))
+            {
+                var spawning = ScriptableObject.CreateInstance<SpawningData>();
+                JsonUtility.FromJsonOverwrite(values.ToString(), spawning);
+                spawning.data = Elements[System.Enum.Parse<ID>((string)values["element"])];
+                spawning.name = (string)values["element"];
+                Spawning.Add((spawning, (string)values["prefab"], (string)values["tag"] ?? "Untagged"));
             }
         }
 

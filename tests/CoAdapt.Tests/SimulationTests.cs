@@ -20,8 +20,7 @@ namespace CoAdapt.Tests
         /// <summary>The game scene on a 20 m map, started as the map generator starts it: the ground's surface, then the simulation.</summary>
         private static MapData LoadGameScene()
         {
-            Engine.Reset();
-            Scenes.Register();
+            Game.Start();
             SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
             MapData map = Object.FindObjectOfType<MapData>();
             map.WorldSize = new Vector2(20, 20);

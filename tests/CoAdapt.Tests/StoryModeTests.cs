@@ -28,8 +28,7 @@ namespace CoAdapt.Tests
         /// </summary>
         private static StoryModeController StartScenario(Scenario.ID id, int size, List<string> messages, Action<MapData> prepare = null)
         {
-            Engine.Reset();
-            Scenes.Register();
+            Game.Start();
             SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
             MapData map = Object.FindObjectOfType<MapData>();
             map.WorldSize = new Vector2(size, size);

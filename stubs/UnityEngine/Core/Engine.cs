@@ -523,6 +523,7 @@ namespace UnityEngine
             FrameUpdate?.Invoke();
             RunCoroutines(true);
             DestroyPending();
+            Input.EndFrame();
         }
 
         private static void DestroyPending()
@@ -535,7 +536,6 @@ namespace UnityEngine
                     DestroyNow(target);
                 }
             }
-            Input.EndFrame();
         }
 
         public static void Step(int frames)

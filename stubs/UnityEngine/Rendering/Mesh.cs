@@ -137,6 +137,7 @@ namespace UnityEngine
         {
             var verts = new List<Vector3>();
             var uvs = new List<Vector2>();
+            var normals = new List<Vector3>();
             var subMeshes = new List<int[]>();
             foreach (CombineInstance instance in combine)
             {
@@ -148,11 +149,13 @@ namespace UnityEngine
                 Matrix4x4 m = instance.transform;
                 verts.AddRange(useMatrices ? instance.mesh._vertices.Select(v => m.MultiplyPoint3x4(v)) : instance.mesh._vertices);
                 uvs.AddRange(instance.mesh._uv.Length == instance.mesh._vertices.Length ? instance.mesh._uv : new Vector2[instance.mesh._vertices.Length]);
+                normals.AddRange(instance.mesh._normals.Length != instance.mesh._vertices.Length ? new Vector3[instance.mesh._vertices.Length]
+                    : useMatrices ? instance.mesh._normals.Select(n => m.MultiplyVector(n).normalized) : instance.mesh._normals);
                 subMeshes.Add(instance.mesh._subMeshes[Mathf.Min(instance.subMeshIndex, instance.mesh._subMeshes.Count - 1)].Select(i => i + offset).ToArray());
             }
             _vertices = verts.ToArray();
             _uv = uvs.ToArray();
-            _normals = new Vector3[0];
+            _normals = normals.ToArray();
             _subMeshes = mergeSubMeshes ? new List<int[]> { subMeshes.SelectMany(s => s).ToArray() } : subMeshes;
             if (_subMeshes.Count == 0)
             {

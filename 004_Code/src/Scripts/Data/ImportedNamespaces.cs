@@ -6,3 +6,19 @@ namespace Taldatec.CoAdapt.Data.Costs
 namespace Taldatec.CoAdapt.MapEditor.Gestures
 {
 }
+
+namespace Taldatec.CoAdapt.MapEditor.Data.MapElements
+{
+}
+
+namespace Taldatec.CoAdapt.MapEditor.Interfaces
+{
+}
+
+namespace Taldatec.CoAdapt.MapEditor.Tools.DeleteOnCollide
+{
+}
+
+namespace Taldatec.CoAdapt.MapEditor.Tools.DraggingTool
+{
+}

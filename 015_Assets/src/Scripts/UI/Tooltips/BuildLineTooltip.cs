@@ -62,7 +62,7 @@ namespace Taldatec.CoAdapt.UI
                      + GetLocalizationForToolTooltip($"actionBlockedReasons.{_tool.OperationBlockedReasonKey}") +
                      "</color>";
 
-            _tooltipText.text = _tool.OperationBlockedReasonKey == EditorTool.ActionBlockedReasonKey.Undefined
+            _tooltipText.text = _tool.OperationBlockedReasonKey == EditorTool.ActionBlockedReasonKey.none
                 ? tooltipText
                 : tooltipText + error;
         }

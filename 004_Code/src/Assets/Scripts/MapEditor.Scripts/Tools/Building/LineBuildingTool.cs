@@ -8,7 +8,7 @@ using Taldatec.CoAdapt.Extensions;
 using Taldatec.CoAdapt.MapEditor.Data;
 using Taldatec.CoAdapt.MapEditor.Data.MapElements;
 using UnityEngine;
-using static Taldatec.CoAdapt.MapEditor.Tools.Building.EditorTool;
+using static Taldatec.CoAdapt.MapEditor.Tools.EditorTool;
 
 namespace Taldatec.CoAdapt.MapEditor.Tools.Building
 {
@@ -228,7 +228,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
                             (inConstruction = hit.TryGetComponent<AreaElement>(out var element) && element.InConstruction) || !Array.Exists(_currentElement.AllowedTags, tag => hit.gameObject.CompareTag(tag))) is var wrong && wrong)
                             {
                                 canPlaceLine = false;
-                                BlockReason(inConstruction ? ActionBlockedReasonKey.WrongLayerInConstruction : ActionBlockedReasonKey.WrongLayer);
+                                BlockReason(inConstruction ? ActionBlockedReasonKey.ParentUnderConstruction : ActionBlockedReasonKey.WrongLayer);
                             }
                         }
                     }
@@ -267,7 +267,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
                             (inConstruction = hit.TryGetComponent<AreaElement>(out var element) && element.InConstruction) || !Array.Exists(_currentElement.AllowedTags, tag => hit.gameObject.CompareTag(tag))))
                             {
                                 canPlaceLine = false;
-                                BlockReason(inConstruction ? ActionBlockedReasonKey.WrongLayerInConstruction : ActionBlockedReasonKey.WrongLayer);
+                                BlockReason(inConstruction ? ActionBlockedReasonKey.ParentUnderConstruction : ActionBlockedReasonKey.WrongLayer);
                             }
                         }
                         else if (Array.Exists(Physics.OverlapBox(

@@ -166,6 +166,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools
 			optimizedMesh = MeshOptimizer.OptimizeForAreaElement(optimizedMesh);
 
 			connectedElements[0].GetComponent<MeshFilter>().sharedMesh = optimizedMesh;
+			connectedElements[0].SetSize(0f);
 			connectedElements[0].GetComponent<MeshCollider>().sharedMesh = optimizedMesh.MakeDoubleSided();
 
 			MeshRenderer connectedRenderer = connectedElements[0].GetComponent<MeshRenderer>();

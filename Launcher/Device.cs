@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -26,6 +27,19 @@ namespace CoAdapt.Launcher
                 case "screen":
                     PrintScreen(output);
                     break;
+                case "mouse":
+                    string[] xy = words[1].Split(' ');
+                    Input.SetMousePosition(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
+                    break;
+                case "press":
+                    Input.Press(Key(words[1]));
+                    break;
+                case "release":
+                    Input.Release(Key(words[1]));
+                    break;
+                case "scroll":
+                    Input.Scroll(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    break;
                 case "quit":
                     Application.Quit();
                     break;
@@ -33,6 +47,12 @@ namespace CoAdapt.Launcher
                     output.WriteLine($"unknown input: {line}");
                     break;
             }
+        }
+
+        /// <summary>A mouse button by its number (0 left, 1 right, 2 middle), else a key by its name.</summary>
+        private static KeyCode Key(string name)
+        {
+            return int.TryParse(name, out int button) ? KeyCode.Mouse0 + button : Enum.Parse<KeyCode>(name, true);
         }
 
         /// <summary>Prints the active objects, each with its components and what they show.</summary>

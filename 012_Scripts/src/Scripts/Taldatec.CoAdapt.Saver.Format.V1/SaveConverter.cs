@@ -1,14 +1,11 @@
 using Taldatec.CoAdapt.Camera;
 using Taldatec.CoAdapt.Data;
 using Taldatec.CoAdapt.Data.MapElements;
-using Taldatec.CoAdapt.MapElements;
 using Taldatec.CoAdapt.StoryMode;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UISystem;
-using PolygonConstruction = Taldatec.CoAdapt.Data.MapElements.PolygonConstruction;
 
 namespace Taldatec.CoAdapt.Saver {
 	public static class SaveConverter {
@@ -490,7 +487,7 @@ namespace Taldatec.CoAdapt.Saver {
             for (int i = 0; i < chars.Length; i++)
 			{
 				var c = tmap.p[i];
-				if (c == 1) c = 0;
+				if (c == 1) c = '\0';
                 chars[i] = new Color(0, 0, 0, c / (float)255);
 			}
 			return new SaveData.Texture() { 

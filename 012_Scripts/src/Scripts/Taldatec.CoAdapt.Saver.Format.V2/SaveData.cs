@@ -1,4 +1,5 @@
 using UnityEngine;
+using Taldatec.CoAdapt.Data;
 namespace Taldatec.CoAdapt.Saver {
 	[System.Serializable]
 	public class SaveData {

@@ -91,7 +91,7 @@ namespace Taldatec.CoAdapt.StoryMode
 
         #region Public
 
-        public void StartTimerForAction(float duration, TimedEvent.TimerActionEvent action, object parameters)
+        public void StartTimerForAction(float duration, TimedEvent.TimerActionEvent action, object parameters = null)
         {
             if (!IsStoryMode)
             {

@@ -572,7 +572,7 @@ namespace Taldatec.CoAdapt.Saver
                 mapElement = Instantiate(found, _elementsParent).GetComponent<GridElement>();
 
                 _gridBuildingTool.GenerateGrid(mapElement, grid.Position, grid.Rotation, grid.Dimension, grid.CollisionGrid);
-                mapElement.SetValues(grid.Position, grid.Rotation, grid.Dimension, grid.CollisionGrid);
+                mapElement.SetValues(grid.Position.CovnertToFlat2(), grid.Rotation, grid.Dimension, grid.CollisionGrid);
 
                 HandleElementConstructinonTime(mapElement, grid.ConstructionFinishTime, currentTime);
             }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -8,8 +9,13 @@ namespace CoAdapt.Launcher
     {
         public const string FIRST_SCENE = "MainMenu";
 
+        /// <summary>The game reads OpenStreetMap's numbers with ',' decimals: it runs as on a Polish machine.</summary>
+        public static readonly CultureInfo Culture = CultureInfo.GetCultureInfo("pl-PL");
+
         public static void Start()
         {
+            CultureInfo.DefaultThreadCurrentCulture = Culture;
+            CultureInfo.CurrentCulture = Culture;
             Engine.Reset();
             Scenes.Register();
             SceneManager.LoadSceneNow(FIRST_SCENE);

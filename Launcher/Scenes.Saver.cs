@@ -13,16 +13,25 @@ using UnityEngine;
 namespace CoAdapt.Launcher
 {
     /// <summary>
-    /// Loading in "SampleScene 1": the loader rebuilds a saved map or game, with the element prefabs, the data assets
-    /// and the scenario assets it reads.
+    /// Saving and loading in the game scenes: the saver writes the map (in the editor) or the game (from the pause menu)
+    /// to a file; in "SampleScene 1" the loader rebuilds them from one, with the element prefabs, the data assets and the
+    /// scenario assets it reads. The map initializer that starts either is made by the menu and lives on into the scene
+    /// the menu loads.
     /// </summary>
     public static partial class Scenes
     {
+        /// <summary>The saver the editor and the pause menu call.</summary>
+        private static void BuildSaver()
+        {
+            new GameObject("GameSaver").AddComponent<GameSaver>();
+        }
+
         /// <summary>Joins the loader to a scene that holds the simulation, the tools and story mode.</summary>
         private static void BuildLoader(DataAssets data)
         {
-            // The element prefabs are the only map elements while the scene is being built.
-            GameObject[] elementPrefabs = Object.FindObjectsOfType<MapElement>(true).Select(element => element.gameObject).ToArray();
+            // The element prefabs are the only map elements while the scene is being built; then those of the map generator.
+            GameObject[] elementPrefabs = Object.FindObjectsOfType<MapElement>(true).Select(element => element.gameObject)
+                .Concat(GeneratedElementPrefabs(data)).ToArray();
             var loader = new GameObject("GameLoader").AddComponent<GameLoader>();
             SetGameField(loader, "_mapData", Object.FindObjectOfType<MapData>(true));
             SetGameField(loader, "_simulationData", Object.FindObjectOfType<SimulationData>(true));

@@ -1,3 +1,4 @@
+using Taldatec.CoAdapt.Saver;
 using Taldatec.CoAdapt.Settings;
 using Taldatec.CoAdapt.UI;
 using Taldatec.CoAdapt.UI.MainMenu;
@@ -25,6 +26,7 @@ namespace CoAdapt.Launcher
             new GameObject("LocalizationManager", typeof(LocalizationManagerScript));
             new GameObject("GameSettingsManager", typeof(GameSettingsManager));
             new GameObject("MainMenuInitializer", typeof(MainMenuInitializer));
+            new GameObject("MapInitializer", typeof(MapInitializer));
             var sceneLoader = new GameObject("SceneLoader", typeof(SceneLoader), typeof(Host));
             SetGameField(sceneLoader.GetComponent<Host>(), "_addressLookupHost", Services.Get("workshopAddressLookup"));
         }

@@ -1,16 +1,148 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using CoAdapt.Launcher;
+using Taldatec.CoAdapt;
+using Taldatec.CoAdapt.Data;
+using Taldatec.CoAdapt.Data.MapElements;
 using Taldatec.CoAdapt.MapGenerator.Data;
+using Taldatec.CoAdapt.Saver;
 using Taldatec.CoAdapt.MapGenerator.OpenStreetMap.Jobs;
 using Unity.Collections;
 using Unity.Jobs;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
+using Generator = Taldatec.CoAdapt.MapGenerator.MapGenerator;
+using Object = UnityEngine.Object;
 
 namespace CoAdapt.Tests
 {
-    public class MapGeneratorTests
+    public class MapGeneratorTests : IDisposable
     {
+        // The box generated: inside the map services' data, with some of each kind of element (about 300 x 345 m).
+        private const float LEFT = 19.9305f, BOTTOM = 50.0505f, RIGHT = 19.9348f, TOP = 50.0536f;
+
+        private readonly string _previousDataPath = Environment.GetEnvironmentVariable(Application.PERSISTENT_DATA_PATH_VARIABLE);
+
+        public MapGeneratorTests()
+        {
+            Environment.SetEnvironmentVariable(Application.PERSISTENT_DATA_PATH_VARIABLE, Path.Combine(TestSetup.DataPath, "maps-" + Guid.NewGuid().ToString("N")));
+        }
+
+        public void Dispose() => Environment.SetEnvironmentVariable(Application.PERSISTENT_DATA_PATH_VARIABLE, _previousDataPath);
+
+        /// <summary>
+        /// The editor scene generates the map of the box, as the menu's confirmed choice starts it (through the map
+        /// initializer the menu made), with the map services
+        /// on the port; returns the generator's result (null: none came) and the errors logged until then and in the frames after.
+        /// </summary>
+        private static Generator.Result? Generate(int port, int framesAfter, List<string> errors)
+        {
+            void OnMessage(string text, LogType type)
+            {
+                if (type == LogType.Error || type == LogType.Exception)
+                {
+                    errors.Add(text);
+                }
+            }
+
+            Services.MapServicesPort = port;
+            Debug.MessageLogged += OnMessage;
+            try
+            {
+                Game.Start();
+                SceneManager.LoadSceneNow(Scenes.EDITOR_SCENE);
+                Generator.Result? result = null;
+                Object.FindObjectOfType<Generator>().OnGeneratorComplete += r => result = r;
+                MapInitializer.Instance.FindGeneratorAndGenerate(new MapInitializer.AreaCords(BOTTOM, LEFT, TOP, RIGHT));
+                for (var clock = Stopwatch.StartNew(); result == null && clock.Elapsed.TotalSeconds < 60;)
+                {
+                    Engine.Step();
+                    System.Threading.Thread.Sleep(1);
+                }
+                Engine.Step(framesAfter);
+                return result;
+            }
+            finally
+            {
+                Debug.MessageLogged -= OnMessage;
+                Services.MapServicesPort = null;
+            }
+        }
+
+        [Fact]
+        public void TheEditorGeneratesTheGroundAndEveryKindOfElementOfTheChosenPlace()
+        {
+            using var server = new MapServices.Server();
+            server.Start(0);
+            var errors = new List<string>();
+
+            // The area initializer counts the map a second and a half after the generator is done.
+            Assert.Equal(Generator.Result.Success, Generate(server.Port, 60, errors));
+
+            Assert.Empty(errors);
+            MeshCollider[] chunks = GameObject.Find("Surface Solid").GetComponentsInChildren<MeshCollider>();
+            Assert.Equal(4, chunks.Length);
+            Assert.All(chunks, chunk => Assert.True(chunk.CompareTag("Ground") && chunk.gameObject.layer == 8));
+            // The services' heights, the lowest point of the map at 0.
+            float[] heights = chunks.SelectMany(chunk => chunk.sharedMesh.vertices).Select(vertex => vertex.y).ToArray();
+            Assert.Equal(0f, heights.Min());
+            Assert.InRange(heights.Max(), 3f, 15f);
+
+            string[] kinds = { "Bridge", "Building", "Grass", "Highway", "Meadow", "Parking", "Sand", "Water" };
+            Assert.Equal(kinds, Object.FindObjectsOfType<MapElement>().Select(element => element.name.Split(' ')[0]).Intersect(kinds).OrderBy(kind => kind));
+            // A building where OpenStreetMap has it: coordinates read with the Polish decimal comma.
+            MapGeneratorData map = MapGeneratorData.Instance;
+            Bounds building = GameObject.Find("Building 110").GetComponent<MeshCollider>().bounds;
+            Assert.Equal(Mathf.InverseLerp(LEFT, RIGHT, 19.93425f) * map.TerrainWidth, building.center.x, 1f);
+            Assert.Equal(Mathf.InverseLerp(BOTTOM, TOP, 50.0525f) * map.TerrainLength, building.center.z, 1f);
+
+            Dictionary<ID, float> quantities = Object.FindObjectOfType<MapData>().SimpleList().ToDictionary(entry => entry.Item1, entry => entry.Item2);
+            // Single trees are the first tree; the wood's trees are any of the three, its shrubs among them.
+            ID[] built = { ID.Building, ID.Roof, ID.lawn, ID.flowerMeadow, ID.Water, ID.roadCommon, ID.basicConcrate, ID.tree1, ID.tree3, ID.shrub };
+            Assert.All(built, id => Assert.True(quantities.GetValueOrDefault(id) > 0f, id.ToString()));
+
+            // Saved in the editor (with the preview the editor keeps), the map starts a new game as it was generated.
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "tmp"));
+            File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "tmp", "map_preview.png"), new Texture2D(8, 8).EncodeToPNG());
+            bool saved = false;
+            GameSaver saver = Object.FindObjectOfType<GameSaver>();
+            saver.OnSaveFinished += () => saved = true;
+            saver.SaveMapState("Łąkowa");
+            for (var clock = Stopwatch.StartNew(); !saved && clock.Elapsed.TotalSeconds < 30;)
+            {
+                Engine.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+            SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
+            MapInitializer.Instance.FindLoaderAndLoadOverrideScenario(Assert.Single(Object.FindObjectOfType<GameLoader>().GetMapSaveFiles()).File.FullName);
+            Engine.Step(3);
+            Dictionary<ID, float> loaded = Object.FindObjectOfType<MapData>().SimpleList().Where(entry => entry.Item2 != 0f).ToDictionary(entry => entry.Item1, entry => entry.Item2);
+            Assert.Equal(quantities.Where(entry => entry.Value != 0f).Select(entry => entry.Key).OrderBy(id => id), loaded.Keys.OrderBy(id => id));
+            // The areas are measured again on the saved meshes.
+            Assert.All(loaded, entry => Assert.Equal(quantities[entry.Key], entry.Value, 0.01f + entry.Value * 1e-5f));
+            Assert.Equal(4, GameObject.Find("Surface Solid").transform.childCount);
+        }
+
+        [Fact]
+        public void WithoutItsMapServicesTheGeneratorEndsInError()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            Assert.Equal(Generator.Result.Error, Generate(port, 1, new List<string>()));
+
+            Assert.False(Object.FindObjectOfType<Generator>().IsGenerating);
+            Assert.Null(GameObject.Find("Surface Solid"));
+        }
+
         /// <summary>Runs the three segment jobs in the order the elements builder runs them.</summary>
         private static List<Vector2> SegmentVertices(Vector2 start, Vector2 end, int tileSize)
         {

@@ -75,6 +75,9 @@ namespace UnityEngine
 
         public static IEnumerable<GameObject> AllObjects() => _objects.Where(o => !o._destroyed).ToArray();
 
+        /// <summary>The objects as they are kept (destroyed ones too), for queries that make and destroy none while they read.</summary>
+        internal static List<GameObject> ObjectList => _objects;
+
         public static IEnumerable<GameObject> RootObjects() => AllObjects().Where(o => o.transform.parent == null);
 
         internal static void Register(GameObject go)
@@ -334,6 +337,23 @@ namespace UnityEngine
             if (go != null)
             {
                 go.transform.root.gameObject._scene = Scene.DontDestroyOnLoadScene;
+            }
+        }
+
+        /// <summary>
+        /// Takes a GameObject out of the scene to serve as a prefab asset, as Unity keeps prefabs outside scenes: it has
+        /// no lifecycle, the scene's queries and physics do not see it, and Instantiate copies it into the scene.
+        /// </summary>
+        public static void MakePrefab(GameObject prefab)
+        {
+            foreach (Transform t in prefab.GetComponentsInChildren<Transform>(true))
+            {
+                _objects.Remove(t.gameObject);
+                foreach (Behaviour b in t.gameObject._components.OfType<Behaviour>())
+                {
+                    _behaviours.Remove(b);
+                    _awakeQueue.Remove(b);
+                }
             }
         }
 

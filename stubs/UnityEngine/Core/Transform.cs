@@ -14,12 +14,16 @@ namespace UnityEngine
         private Vector3 _localPosition = Vector3.zero;
         private Quaternion _localRotation = Quaternion.identity;
         private Vector3 _localScale = Vector3.one;
+        // Changes to any transform so far: the world matrix kept here is made again after one.
+        private static int _changes;
+        private int _matrixChanges = -1;
+        private Matrix4x4 _localToWorld;
 
         public bool hasChanged { get; set; }
 
-        public Vector3 localPosition { get => _localPosition; set { _localPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get => _localRotation; set { _localRotation = value; hasChanged = true; } }
-        public Vector3 localScale { get => _localScale; set { _localScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get => _localPosition; set { _localPosition = value; hasChanged = true; _changes++; } }
+        public Quaternion localRotation { get => _localRotation; set { _localRotation = value; hasChanged = true; _changes++; } }
+        public Vector3 localScale { get => _localScale; set { _localScale = value; hasChanged = true; _changes++; } }
 
         public Vector3 position
         {
@@ -53,8 +57,13 @@ namespace UnityEngine
         {
             get
             {
-                Matrix4x4 local = Matrix4x4.TRS(_localPosition, _localRotation, _localScale);
-                return _parent == null ? local : _parent.localToWorldMatrix * local;
+                if (_matrixChanges != _changes)
+                {
+                    Matrix4x4 local = Matrix4x4.TRS(_localPosition, _localRotation, _localScale);
+                    _localToWorld = _parent == null ? local : _parent.localToWorldMatrix * local;
+                    _matrixChanges = _changes;
+                }
+                return _localToWorld;
             }
         }
 
@@ -88,6 +97,7 @@ namespace UnityEngine
             _parent?._children.Remove(this);
             _parent = newParent;
             _parent?._children.Add(this);
+            _changes++;
             if (worldPositionStays)
             {
                 position = worldPosition;
@@ -108,6 +118,7 @@ namespace UnityEngine
             _localPosition = other._localPosition;
             _localRotation = other._localRotation;
             _localScale = other._localScale;
+            _changes++;
         }
 
         internal void ReplaceWith(Transform replacement)
@@ -124,6 +135,7 @@ namespace UnityEngine
             {
                 child._parent = replacement;
             }
+            _changes++;
             gameObject.ReplaceTransform(replacement);
         }
 

@@ -171,6 +171,11 @@ namespace UnityEngine
         private Vector3[] _world;
         private Vector3[] _normals;
         private Bounds _bounds;
+        // The triangles by the squares of a grid over x and z that their boxes touch: a query tests those near it only.
+        private const float GRID_SQUARE = 2f;
+        private Dictionary<(int, int), List<int>> _grid;
+        private int[] _seen;
+        private int _query;
 
         public bool convex { get; set; }
 
@@ -230,6 +235,7 @@ namespace UnityEngine
                 }
                 _world = world.ToArray();
                 _normals = normals.ToArray();
+                _grid = null;
                 _bounds = new Bounds(_world.Length > 0 ? _world[0] : transform.position, Vector3.zero);
                 foreach (Vector3 v in _world)
                 {
@@ -267,8 +273,10 @@ namespace UnityEngine
             bool cull = convex || !Physics.queriesHitBackfaces;
             bool bounded = s.SweptBounds(out Bounds swept);
             Vector3 lo = swept.min, hi = swept.max;
-            for (int i = 0; i < _normals.Length; i++)
+            List<int> near = bounded ? TrianglesNear(lo, hi) : null;
+            for (int k = 0, count = near?.Count ?? _normals.Length; k < count; k++)
             {
+                int i = near?[k] ?? k;
                 Vector3 a = _world[i * 3], b = _world[i * 3 + 1], c = _world[i * 3 + 2], n = _normals[i];
                 if (n == Vector3.zero || (cull && Vector3.Dot(n, s.Direction) > 0f))
                 {
@@ -293,5 +301,67 @@ namespace UnityEngine
             }
             return distance <= s.MaxDistance;
         }
+
+        /// <summary>The triangles, in order, whose boxes may meet lo..hi in x and z; null when testing all costs less.</summary>
+        private List<int> TrianglesNear(Vector3 lo, Vector3 hi)
+        {
+            if (_normals.Length < 64)
+            {
+                return null;
+            }
+            if (_grid == null)
+            {
+                _grid = new Dictionary<(int, int), List<int>>();
+                _seen = new int[_normals.Length];
+                for (int i = 0; i < _normals.Length; i++)
+                {
+                    Vector3 a = _world[i * 3], b = _world[i * 3 + 1], c = _world[i * 3 + 2];
+                    for (int x = Square(Math.Min(a.x, Math.Min(b.x, c.x))); x <= Square(Math.Max(a.x, Math.Max(b.x, c.x))); x++)
+                    {
+                        for (int z = Square(Math.Min(a.z, Math.Min(b.z, c.z))); z <= Square(Math.Max(a.z, Math.Max(b.z, c.z))); z++)
+                        {
+                            if (!_grid.TryGetValue((x, z), out List<int> square))
+                            {
+                                _grid[(x, z)] = square = new List<int>();
+                            }
+                            square.Add(i);
+                        }
+                    }
+                }
+            }
+            int x0 = Square(Math.Max(lo.x, _bounds.min.x)), x1 = Square(Math.Min(hi.x, _bounds.max.x));
+            int z0 = Square(Math.Max(lo.z, _bounds.min.z)), z1 = Square(Math.Min(hi.z, _bounds.max.z));
+            if (x1 < x0 || z1 < z0)
+            {
+                return new List<int>();
+            }
+            if ((long)(x1 - x0 + 1) * (z1 - z0 + 1) > _grid.Count)
+            {
+                return null;
+            }
+            _query++;
+            var near = new List<int>();
+            for (int x = x0; x <= x1; x++)
+            {
+                for (int z = z0; z <= z1; z++)
+                {
+                    if (_grid.TryGetValue((x, z), out List<int> square))
+                    {
+                        foreach (int i in square)
+                        {
+                            if (_seen[i] != _query)
+                            {
+                                _seen[i] = _query;
+                                near.Add(i);
+                            }
+                        }
+                    }
+                }
+            }
+            near.Sort();
+            return near;
+        }
+
+        private static int Square(float coordinate) => (int)Math.Floor(coordinate / GRID_SQUARE);
     }
 }

@@ -121,9 +121,11 @@ namespace UnityEngine
         internal static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction interaction)
         {
             bool triggers = interaction == QueryTriggerInteraction.Collide || (interaction == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
-            foreach (GameObject go in Engine.AllObjects())
+            List<GameObject> objects = Engine.ObjectList;
+            for (int i = 0; i < objects.Count; i++)
             {
-                if (go.activeInHierarchy && (layerMask & (1 << go.layer)) != 0)
+                GameObject go = objects[i];
+                if ((layerMask & (1 << go.layer)) != 0 && go.activeInHierarchy)
                 {
                     foreach (Collider c in go.GetComponents<Collider>())
                     {

@@ -22,3 +22,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.DeleteOnCollide
 namespace Taldatec.CoAdapt.MapEditor.Tools.DraggingTool
 {
 }
+
+namespace Taldatec.CoAdapt.Data.CityElements
+{
+}

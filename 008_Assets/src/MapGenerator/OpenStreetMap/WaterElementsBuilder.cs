@@ -54,12 +54,12 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
         {
             yield return new WaitUntil( () => { return !IsGenerating; });
 
-            if (this.elementDataList == null || this.elementDataList.Count == 0)
+            if (this._openStreetMapElementDataList == null || this._openStreetMapElementDataList.Count == 0)
             {
                 yield break;
             }
 
-            foreach (OpenStreetMapElementData elementData in this.elementDataList)
+            foreach (OpenStreetMapElementData elementData in this._openStreetMapElementDataList)
             {
                 _buildElementCoroutineList.Add(base.StartCoroutine(BuildElementCoroutine(elementData, objectNamePrefix, parent, layer, tag)));
             }

@@ -51,10 +51,10 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
         {
             yield return new WaitUntil(() => !IsGenerating);
 
-            if (_loadDataTaskResult == null || _loadDataTaskResult.Count == 0)
+            if (_openStreetMapElementDataList == null || _openStreetMapElementDataList.Count == 0)
                 yield break;
 
-            foreach (var elementData in _loadDataTaskResult)
+            foreach (var elementData in _openStreetMapElementDataList)
             {
                 _buildElementCoroutineList.Add(StartCoroutine(BuildElementCoroutine(elementData, parent)));
             }

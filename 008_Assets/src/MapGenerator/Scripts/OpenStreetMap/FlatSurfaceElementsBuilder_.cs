@@ -29,10 +29,10 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 		protected override IEnumerator BuildElementsCoroutine(string objectNamePrefix, Transform parent, int layer, string tag)
 		{
 			yield return new WaitUntil(() => IsGenerating == false);
-			if(_elementsData == null || _elementsData.Count == 0)
+			if(_openStreetMapElementDataList == null || _openStreetMapElementDataList.Count == 0)
 				yield break;
 
-			foreach(var elementData in _elementsData)
+			foreach(var elementData in _openStreetMapElementDataList)
 				_buildElementCoroutineList.Add(StartCoroutine(BuildElementCoroutine(elementData, objectNamePrefix, parent, layer, tag)));
 
 			_buildElementsCoroutine = null;

@@ -22,19 +22,10 @@ using Object = UnityEngine.Object;
 
 namespace CoAdapt.Tests
 {
-    public class MapGeneratorTests : IDisposable
+    public class MapGeneratorTests : OwnDataFolderTests
     {
         // The box generated: inside the map services' data, with some of each kind of element (about 300 x 345 m).
         private const float LEFT = 19.9305f, BOTTOM = 50.0505f, RIGHT = 19.9348f, TOP = 50.0536f;
-
-        private readonly string _previousDataPath = Environment.GetEnvironmentVariable(Application.PERSISTENT_DATA_PATH_VARIABLE);
-
-        public MapGeneratorTests()
-        {
-            Environment.SetEnvironmentVariable(Application.PERSISTENT_DATA_PATH_VARIABLE, Path.Combine(TestSetup.DataPath, "maps-" + Guid.NewGuid().ToString("N")));
-        }
-
-        public void Dispose() => Environment.SetEnvironmentVariable(Application.PERSISTENT_DATA_PATH_VARIABLE, _previousDataPath);
 
         /// <summary>
         /// The editor scene generates the map of the box, as the menu's confirmed choice starts it (through the map

@@ -24,17 +24,9 @@ namespace CoAdapt.Tests
     /// listed and read back by the GameLoader, and started in a fresh scene by the map initializer the menu made.
     /// Each test keeps its files in a folder of its own.
     /// </summary>
-    public class SaveLoadTests : IDisposable
+    public class SaveLoadTests : OwnDataFolderTests
     {
         private static readonly DataAssets Assets = new DataAssets();
-        private readonly string _previousDataPath = Environment.GetEnvironmentVariable(Application.PERSISTENT_DATA_PATH_VARIABLE);
-
-        public SaveLoadTests()
-        {
-            Environment.SetEnvironmentVariable(Application.PERSISTENT_DATA_PATH_VARIABLE, Path.Combine(TestSetup.DataPath, "saves-" + Guid.NewGuid().ToString("N")));
-        }
-
-        public void Dispose() => Environment.SetEnvironmentVariable(Application.PERSISTENT_DATA_PATH_VARIABLE, _previousDataPath);
 
         #region Map
 

@@ -18,4 +18,17 @@ namespace CoAdapt.Tests
             Environment.SetEnvironmentVariable(UnityEngine.Application.PERSISTENT_DATA_PATH_VARIABLE, DataPath);
         }
     }
+
+    /// <summary>A test class whose every test keeps the game's saved data in a new folder of its own.</summary>
+    public abstract class OwnDataFolderTests : IDisposable
+    {
+        private readonly string _previousDataPath = Environment.GetEnvironmentVariable(UnityEngine.Application.PERSISTENT_DATA_PATH_VARIABLE);
+
+        protected OwnDataFolderTests()
+        {
+            Environment.SetEnvironmentVariable(UnityEngine.Application.PERSISTENT_DATA_PATH_VARIABLE, Path.Combine(TestSetup.DataPath, Guid.NewGuid().ToString("N")));
+        }
+
+        public void Dispose() => Environment.SetEnvironmentVariable(UnityEngine.Application.PERSISTENT_DATA_PATH_VARIABLE, _previousDataPath);
+    }
 }

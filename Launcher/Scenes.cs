@@ -27,7 +27,7 @@ namespace CoAdapt.Launcher
             new GameObject("GameSettingsManager", typeof(GameSettingsManager));
             new GameObject("MainMenuInitializer", typeof(MainMenuInitializer));
             new GameObject("MapInitializer", typeof(MapInitializer));
-            var sceneLoader = new GameObject("SceneLoader", typeof(SceneLoader), typeof(Host));
+            var sceneLoader = new GameObject("SceneLoader", typeof(SceneLoader), typeof(Host), typeof(Client));
             SetGameField(sceneLoader.GetComponent<Host>(), "_addressLookupHost", Services.Get("workshopAddressLookup"));
         }
     }

@@ -28,7 +28,7 @@ namespace CoAdapt.Tests
             Assert.True(host == null);
             var screen = new StringWriter();
             Device.Run("screen", screen);
-            Assert.Contains("SceneLoader: SceneLoader, Host", screen.ToString());
+            Assert.Contains("SceneLoader: SceneLoader, Host, Client", screen.ToString());
         }
 
         [Theory]

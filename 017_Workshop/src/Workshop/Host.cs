@@ -102,7 +102,9 @@ namespace Taldatec.CoAdapt.Workshop
                 Playing,        // Playing.
                 Paused,         // Game is paused.
                 Finished,       // Ended the game.
-                Disconnected
+                Disconnected,
+                JoinFailed,     // Client only: the host refused to let it join.
+                Joined          // Client only: in the lobby, readiness not set yet.
             }
         }
 
@@ -164,7 +166,6 @@ namespace Taldatec.CoAdapt.Workshop
         private void OnDestroy()
         {
             _lobbyOpen = false;
-            CleanUp();
         }
 
         public void StartHost(int port, string lobbyName, string password, int maxPlayers, Callback callback)
@@ -676,6 +677,8 @@ namespace Taldatec.CoAdapt.Workshop
 
         private void DoAcceptTcpClientCallback(IAsyncResult ar)
         {
+            if (!_lobbyOpen)
+                return;     // the listener has stopped: the accepts still pending end here
             ClientStream newClient = new ClientStream(_listener.EndAcceptTcpClient(ar));
 
             if (_debugLogs)

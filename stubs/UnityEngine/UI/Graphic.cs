@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.UI.Graphic and MaskableGraphic (Unity is not available here): a UI element with a colour on a RectTransform; nothing is drawn.
+// Stand-in for UnityEngine.UI.Graphic and MaskableGraphic (Unity is not available here): a UI element with a colour on a
+// RectTransform and the material it would be drawn with; nothing is drawn.
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
@@ -13,6 +14,9 @@ namespace UnityEngine.UI
         }
 
         public RectTransform rectTransform => transform as RectTransform;
+
+        /// <summary>The material the element would be drawn with: the default UI material.</summary>
+        public virtual Material materialForRendering => new Material(Shader.Find("UI/Default"));
     }
 
     public abstract class MaskableGraphic : Graphic

@@ -16,6 +16,14 @@ namespace UnityEngine.UI
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
+        [SerializeField] private RectTransform m_HandleRect;
+
+        /// <summary>The handle that shows the value (nothing moves it: there is no layout).</summary>
+        public RectTransform handleRect
+        {
+            get => m_HandleRect;
+            set => m_HandleRect = value;
+        }
 
         public float minValue
         {

@@ -57,7 +57,7 @@ namespace Taldatec.CoAdapt.UI
                     _slider.minValue = GameSettingsManager.RANGE_CAMERA_ROTATE_SENSITIVITY.x;
                     _slider.maxValue = GameSettingsManager.RANGE_CAMERA_ROTATE_SENSITIVITY.y;
                     break;
-                case GameSettingsManager.Function2CallEnum.CameraZoomSensativity:
+                case GameSettingsManager.Function2CallEnum.CameraZoomSensitivity:
                     _slider.minValue = GameSettingsManager.RANGE_CAMERA_ZOOM_SENSITIVITY.x;
                     _slider.maxValue = GameSettingsManager.RANGE_CAMERA_ZOOM_SENSITIVITY.y;
                     break;
@@ -80,7 +80,7 @@ namespace Taldatec.CoAdapt.UI
                 case GameSettingsManager.Function2CallEnum.CameraRotateSensitivity:
                     _slider.value = GameSettingsManager.Instance.CameraRotateSensitivity;
                     break;
-                case GameSettingsManager.Function2CallEnum.CameraZoomSensativity:
+                case GameSettingsManager.Function2CallEnum.CameraZoomSensitivity:
                     _slider.value = GameSettingsManager.Instance.CameraZoomSensitivity;
                     break;
                 case GameSettingsManager.Function2CallEnum.VolumeMaster:
@@ -111,7 +111,7 @@ namespace Taldatec.CoAdapt.UI
                 case GameSettingsManager.Function2CallEnum.CameraRotateSensitivity:
                     _slider.onValueChanged.AddListener((value) => GameSettingsManager.Instance.ChangeValue_CameraRotateSensitivity(value));
                     break;
-                case GameSettingsManager.Function2CallEnum.CameraZoomSensativity:
+                case GameSettingsManager.Function2CallEnum.CameraZoomSensitivity:
                     _slider.onValueChanged.AddListener((value) => GameSettingsManager.Instance.ChangeValue_CameraZoomSensitivity(value));
                     break;
                 case GameSettingsManager.Function2CallEnum.VolumeMaster:

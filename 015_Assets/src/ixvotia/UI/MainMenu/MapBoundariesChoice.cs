@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Taldatec.Coadapt;
-using Taldatec.Coadapt.Settings;
+using Taldatec.CoAdapt;
+using Taldatec.CoAdapt.Settings;
 using Taldatec.CoAdapt;
 using Taldatec.CoAdapt.Downloader;
 using Taldatec.CoAdapt.MapGenerator.Data;
 using Taldatec.CoAdapt.Saver;
-using Taldatec.Coadpt.Settings;
+using Taldatec.CoAdapt.Settings;
 using Taldatec.Localization_v2;
 using Newtonsoft.Json;
 using TMPro;
@@ -15,7 +15,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
-using UnityEngine.Windows;
 
 namespace Taldatec.CoAdapt.UI.MainMenu
 {

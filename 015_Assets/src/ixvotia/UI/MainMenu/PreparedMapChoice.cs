@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
-using Taldatec.Coadapt.Settings;
+using Taldatec.CoAdapt.Settings;
 using Taldatec.CoAdapt.Saver;
-using Taldatec.Coadpt.Settings;
+using Taldatec.CoAdapt.Settings;
 using Taldatec.Localization_v2;
 using TMPro;
 using UnityEngine;

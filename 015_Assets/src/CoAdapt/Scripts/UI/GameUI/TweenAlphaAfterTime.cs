@@ -13,7 +13,7 @@ namespace Taldatec.CoAdapt.UI
 
         private void Start()
         {
-            if (MainMenuInitializer.Instance.InitConfiguration != ConfigurationType.StoryMode)
+            if (ConfigurationCollector.Instance.ActiveGameMode != ConfigurationCollector.GameMode.StoryMode)
                 return;
 
             _canvasGroup.alpha = 0;

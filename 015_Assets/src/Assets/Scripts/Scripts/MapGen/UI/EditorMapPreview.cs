@@ -2,7 +2,6 @@ using DG.Tweening;
 using Taldatec.CoAdapt.Downloader;
 using Taldatec.CoAdapt.MapGenerator.Data;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

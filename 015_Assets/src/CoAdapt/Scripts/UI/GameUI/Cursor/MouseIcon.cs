@@ -20,7 +20,7 @@ namespace Taldatec.CoAdapt.UI
         {
             _rectTransform.anchoredPosition = Input.mousePosition;
 
-            Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
+            Ray ray = UnityEngine.Camera.main.ScreenPointToRay(Input.mousePosition);
             if (_plane.Raycast(ray, out float distance))
             {
                 var position = ray.GetPoint(distance);

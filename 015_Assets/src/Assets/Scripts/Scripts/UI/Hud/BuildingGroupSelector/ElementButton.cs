@@ -1,4 +1,4 @@
-using BuildingGroupSelector.Category.ElementList;
+using static Taldatec.CoAdapt.UI.BuildingGroupSelector.Category.ElementList;
 using Taldatec.CoAdapt.Data.MapElements;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using System;
-using Taldatec.CoAdapt.Workshop.Host;
+using static Taldatec.CoAdapt.Workshop.Host;
 using Taldatec.Localization_v2;
 using TMPro;
 using UnityEngine;

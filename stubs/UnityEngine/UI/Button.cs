@@ -1,0 +1,42 @@
+// Stand-in for UnityEngine.UI.Button (Unity is not available here): a click or a submit on an active, interactable
+// button raises onClick.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+        public ButtonClickedEvent onClick
+        {
+            get => m_OnClick;
+            set => m_OnClick = value;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left)
+            {
+                Press();
+            }
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData) => Press();
+
+        private void Press()
+        {
+            if (IsActive() && IsInteractable())
+            {
+                m_OnClick.Invoke();
+            }
+        }
+    }
+}

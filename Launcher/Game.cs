@@ -17,6 +17,12 @@ namespace CoAdapt.Launcher
             CultureInfo.DefaultThreadCurrentCulture = Culture;
             CultureInfo.CurrentCulture = Culture;
             Engine.Reset();
+            // The project's settings: its names and the layers the game's objects are put on.
+            Application.RegisterProduct("Taldatec", "CoAdapt");
+            LayerMask.RegisterLayer(6, "Building");
+            LayerMask.RegisterLayer(8, "Ground");
+            LayerMask.RegisterLayer(10, "WaterArea");
+            LayerMask.RegisterLayer(31, "Simulator");
             Scenes.Register();
             SceneManager.LoadSceneNow(FIRST_SCENE);
             Engine.Step();

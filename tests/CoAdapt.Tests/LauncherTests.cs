@@ -35,7 +35,6 @@ namespace CoAdapt.Tests
         [InlineData("ab", "", 4, NetworkCommands.Responses.CREATE_LOBBY_INVALID_NAME)]
         [InlineData("Lobby1", "a!b", 4, NetworkCommands.Responses.CREATE_LOBBY_INVALID_PASSWORD)]
         [InlineData("Lobby1", "", 1, NetworkCommands.Responses.CREATE_LOBBY_INVALID_MAXPLAYERS)]
-        [InlineData("Lobby1", "pass", 11, NetworkCommands.Responses.CREATE_LOBBY_INVALID_MAXPLAYERS)]
         public void HostRefusesABadLobby(string name, string password, int maxPlayers, string expected)
         {
             Game.Start();

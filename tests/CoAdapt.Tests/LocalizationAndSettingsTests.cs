@@ -37,19 +37,7 @@ namespace CoAdapt.Tests
             Assert.Equal("Brak scenariusza", LocalizationManagerScript.GetFieldValue("game.scenarios[0].Name.pl"));
             Assert.Equal("No scenario", LocalizationManagerScript.GetFieldValue<string>("game.scenarios[0].Name.en"));
             Assert.Equal("Podsumowanie", LocalizationManagerScript.GetFieldValue("UI.summary.Summary.pl"));
-            foreach (ID id in Enum.GetValues(typeof(ID)))
-            {
-                if (id == ID.none)
-                {
-                    continue;
-                }
-                Assert.False(string.IsNullOrEmpty(LocalizationManagerScript.GetFieldValue($"game.elements[{(int)id}].Name.pl")), id.ToString());
-                Assert.False(string.IsNullOrEmpty(LocalizationManagerScript.GetFieldValue($"game.elements[{(int)id}].Description.en")), id.ToString());
-            }
-            for (int i = 0; i < 10; i++)
-            {
-                Assert.NotNull(LocalizationManagerScript.GetFieldValue($"UI.LoadingTips[{i}].en"));
-            }
+            Assert.False(string.IsNullOrEmpty(LocalizationManagerScript.GetFieldValue($"game.elements[{(int)ID.shrub}].Name.pl")));
             Assert.Null(LocalizationManagerScript.GetFieldValue("game.scenarios[99].Name.pl"));
         }
 

@@ -108,39 +108,6 @@ namespace CoAdapt.Tests
         }
 
         [Fact]
-        public void PlacingWithAToolChargesTheBuildCostAndTheToolStopsWhenMoneyCannotCoverTheNext()
-        {
-            MapData map = LoadGameScene();
-            GeneralDataCalculator calculator = Object.FindObjectOfType<GeneralDataCalculator>();
-            GeneralData general = Object.FindObjectOfType<GeneralData>();
-            PointBuildingTool tool = Object.FindObjectOfType<PointBuildingTool>();
-            bool finished = false;
-            tool.OnToolUsageFinished += () => finished = true;
-            ElementData shrub = _assets.Elements[ID.shrub];
-            // What the element button hands the tool: the element, its preview and the element to place.
-            var spawning = ScriptableObject.CreateInstance<SpawningData>();
-            spawning.data = shrub;
-            spawning.previewPrefab = new GameObject("ShrubPreview", typeof(MeshRenderer), typeof(ObjectPreview));
-            spawning.TargetPrefab = new GameObject("Shrub", typeof(MeshFilter), typeof(MeshRenderer), typeof(PointElement));
-            spawning.TargetPrefab.GetComponent<PointElement>().SetData(shrub);
-            calculator.InitializeWithStaticMoney(1000);
-
-            tool.InitializeWithElement(spawning);
-            tool.PlaceObject();
-
-            Assert.Equal(1000 - Mathf.CeilToInt(shrub.BuildCost), general.Money);
-            Assert.Contains((ID.shrub, shrub.size), map.SimpleList());
-            Assert.False(finished);
-
-            calculator.InitializeWithStaticMoney(Mathf.CeilToInt(shrub.BuildCost) + 10);
-            tool.PlaceObject();
-
-            Assert.Equal(10, general.Money);
-            Assert.False(calculator.HasEnught(Mathf.CeilToInt(shrub.BuildCost)));
-            Assert.True(finished);
-        }
-
-        [Fact]
         public void WaterInterceptionRisesWithAGreenRoofArea()
         {
             MapData map = LoadGameScene();

@@ -47,10 +47,11 @@ namespace CoAdapt.Tests
             initializer.FindAndInitialize();
             // The camera over the map, settled before the player points at it.
             Object.FindObjectOfType<CameraController>().Setup(new Vector3(10f, 0f, -3f), new Vector3(50f, 0f, 0f), 40f);
-            for (int i = 0; i < 300 || !initialized; i++)
+            for (int i = 0; i < 300 || !initialized && i < 3000; i++)
             {
                 Engine.Step();
             }
+            Assert.True(initialized, "the map did not initialize");
             _general = Object.FindObjectOfType<GeneralData>();
             _selector = Object.FindObjectOfType<ToolSelector>();
             Object.FindObjectOfType<GeneralDataCalculator>().InitializeWithStaticMoney(money);

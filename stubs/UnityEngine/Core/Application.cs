@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Application (Unity is not available here). persistentDataPath is the folder named
-// by the environment variable COADAPT_PERSISTENT_DATA_PATH, else the user's Unity data folder; dataPath is
-// the game's Assets folder (the folder holding Assets/ and config/).
+// Stand-in for UnityEngine.Application (Unity is not available here). The company and product names come from the
+// project's settings: the Launcher registers them. persistentDataPath is the folder named by the environment variable
+// COADAPT_PERSISTENT_DATA_PATH, else the user's Unity data folder; dataPath is the game's Assets folder (the folder
+// holding Assets/ and config/).
 using System;
 using System.IO;
 
@@ -12,8 +13,8 @@ namespace UnityEngine
     {
         public const string PERSISTENT_DATA_PATH_VARIABLE = "COADAPT_PERSISTENT_DATA_PATH";
 
-        public static string companyName => "Taldatec";
-        public static string productName => "CoAdapt";
+        public static string companyName { get; private set; } = "";
+        public static string productName { get; private set; } = "";
         public static string version => "1.0";
         public static bool isPlaying => true;
         public static bool isEditor => false;
@@ -53,6 +54,13 @@ namespace UnityEngine
                 }
                 return Directory.GetCurrentDirectory();
             }
+        }
+
+        /// <summary>The project's company and product names, as its settings give them.</summary>
+        public static void RegisterProduct(string company, string product)
+        {
+            companyName = company;
+            productName = product;
         }
 
         public static void Quit() => Engine.QuitRequested = true;

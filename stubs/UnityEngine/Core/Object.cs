@@ -195,12 +195,12 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>As Unity, a copy keeps the serialized fields: public or [SerializeField] ones (the engine's own components keep all).</summary>
+        /// <summary>As Unity, a copy keeps the serialized fields: public or [SerializeField] ones (the engine's own components keep all but [NonSerialized] ones).</summary>
         private static bool IsSerialized(FieldInfo field)
         {
             if (field.DeclaringType.Assembly == typeof(Object).Assembly)
             {
-                return true;
+                return !field.IsNotSerialized;
             }
             return !field.IsNotSerialized && (field.IsPublic || field.IsDefined(typeof(SerializeField), true));
         }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.LayerMask (Unity is not available here): a bit per layer, and the project's layer names
-// (Unity's built-in ones and those the game's code assigns: 6 buildings, 8 ground areas, 10 water, 31 simulator).
+// Stand-in for UnityEngine.LayerMask (Unity is not available here): a bit per layer, and the layer names: Unity's
+// built-in ones and the project's own, which the Launcher registers (Unity reads them from the project's settings).
 using System;
 
 namespace UnityEngine
@@ -18,11 +18,10 @@ namespace UnityEngine
             Names[2] = "Ignore Raycast";
             Names[4] = "Water";
             Names[5] = "UI";
-            Names[6] = "Building";
-            Names[8] = "Ground";
-            Names[10] = "WaterArea";
-            Names[31] = "Simulator";
         }
+
+        /// <summary>Names one of the project's layers (8..31 in Unity; 6 and 7 are free too).</summary>
+        public static void RegisterLayer(int layer, string layerName) => Names[layer] = layerName;
 
         public int value
         {

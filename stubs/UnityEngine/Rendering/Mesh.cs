@@ -124,9 +124,9 @@ namespace UnityEngine
             _normals = result;
         }
 
+        /// <summary>Nothing reads tangents here (there is no renderer): they are left as they are.</summary>
         public void RecalculateTangents()
         {
-            _tangents = Enumerable.Repeat(new Vector4(1f, 0f, 0f, 1f), _vertices.Length).ToArray();
         }
 
         public void Optimize()

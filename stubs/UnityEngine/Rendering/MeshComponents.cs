@@ -5,21 +5,23 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         private Mesh _mesh;
+        // The copy that reading mesh made; a copy of this filter shares its mesh until it reads mesh itself.
+        [System.NonSerialized] private Mesh _ownMesh;
 
         public Mesh sharedMesh { get => _mesh; set => _mesh = value; }
 
-        /// <summary>As in Unity, reading mesh gives this filter its own copy of a shared mesh.</summary>
+        /// <summary>As in Unity, the first read of mesh gives this filter its own copy of a shared mesh.</summary>
         public Mesh mesh
         {
             get
             {
-                if (_mesh == null)
+                if (_mesh == null || _mesh != _ownMesh)
                 {
-                    _mesh = new Mesh();
+                    _mesh = _ownMesh = _mesh == null ? new Mesh() : Instantiate(_mesh);
                 }
                 return _mesh;
             }
-            set => _mesh = value;
+            set => _mesh = _ownMesh = value;
         }
     }
 
@@ -36,7 +38,22 @@ namespace UnityEngine
             set => _materials = new[] { value };
         }
 
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
+        // The copy that reading material made; a copy of this renderer shares its material until it reads material itself.
+        [System.NonSerialized] private Material _ownMaterial;
+
+        /// <summary>As in Unity, the first read of material gives this renderer its own copy of a shared material.</summary>
+        public Material material
+        {
+            get
+            {
+                if (sharedMaterial != null && sharedMaterial != _ownMaterial)
+                {
+                    sharedMaterial = _ownMaterial = new Material(sharedMaterial);
+                }
+                return sharedMaterial;
+            }
+            set => sharedMaterial = _ownMaterial = value;
+        }
         public Material[] sharedMaterials { get => (Material[])_materials.Clone(); set => _materials = (Material[])value.Clone(); }
         public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
 

@@ -59,7 +59,7 @@ namespace Taldatec.CoAdapt.UI
                 case GameSettingsManager.Function2CallEnum.Language:
                     _dropdown.options.Clear();
                     List<string> listLanguages = new List<string>();
-                    foreach (Taldatec.Localization.Json.Language language in Enum.GetValues(typeof(Taldatec.Localization.Json.Language)))
+                    foreach (Localization.Json.Language language in Enum.GetValues(typeof(Localization.Json.Language)))
                         listLanguages.Add(language.ToString());
                     _dropdown.AddOptions(listLanguages);
                     _dropdown.value = (int)GameSettingsManager.Instance.Language;
@@ -89,7 +89,7 @@ namespace Taldatec.CoAdapt.UI
                     _dropdown.onValueChanged.AddListener((value) => GameSettingsManager.Instance.ChangeValue_Resolution((GameSettingsManager.ResolutionEnum) value));
                     break;
                 case GameSettingsManager.Function2CallEnum.Language:
-                    _dropdown.onValueChanged.AddListener((value) => GameSettingsManager.Instance.ChangeValue_Language((Taldatec.Localization.Json.Language)value));
+                    _dropdown.onValueChanged.AddListener((value) => GameSettingsManager.Instance.ChangeValue_Language((Localization.Json.Language)value));
                     break;
             }
         }

@@ -1,6 +1,5 @@
 using Taldatec.CoAdapt.Data;
 using Taldatec.CoAdapt.Graphics;
-using Taldatec.CoAdapt.Localization;
 using Taldatec.CoAdapt.MapEditor;
 using Taldatec.CoAdapt.Simulator;
 using DG.Tweening;

@@ -1,5 +1,5 @@
 using System;
-using Taldatec.CoAdapt.Localization;
+using Taldatec.Localization_v2;
 
 namespace Taldatec.CoAdapt.StoryMode
 {
@@ -101,7 +101,7 @@ namespace Taldatec.CoAdapt.StoryMode
 
         protected string GetScenarioPopupText(string key)
         {
-            return PopupTexts.Get(key);
+            return LocalizationManagerScript.GetFieldValue<string>($"UI.popups.{key}.{LocalizationManagerScript.Instance.CurrentLocalization}");
         }
 
         #endregion

@@ -5,7 +5,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using Taldatec.CoAdapt.Data;
 using Taldatec.CoAdapt.Data.MapElements;
-using Taldatec.CoAdapt.Localization;
 using Taldatec.CoAdapt.MapEditor;
 using Taldatec.CoAdapt.MapEditor.Tools;
 using Taldatec.CoAdapt.Simulator;

@@ -12,7 +12,15 @@ namespace Taldatec.CoAdapt.Camera
             
             green,
             
-            cyan, greenBase = green, redBase = red, Green = green, White = cyan
+            cyan,
+
+            greenBase = green,
+
+            redBase = red,
+
+            Green = green,
+
+            White = cyan
         }
     
         [SerializeField] private Material[] _flatSubtractColor;

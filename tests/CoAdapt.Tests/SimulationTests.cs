@@ -108,6 +108,26 @@ namespace CoAdapt.Tests
         }
 
         [Fact]
+        public void SeveralWarmingAndCoolingElementsInOneCellAddWithDiminishingWeight()
+        {
+            MapData map = LoadGameScene();
+            SimulationData simulation = Object.FindObjectOfType<SimulationData>();
+            CalculationDataHolder calculation = _assets.Calculation;
+            foreach (ID id in new[] { ID.Roof, ID.basicConcrate, ID.pavementPermable, ID.lawn, ID.groundCover, ID.smallDecidousTree })
+            {
+                map.AddToExistanceGrid(new[] { new Vector2Int(3, 4) }, _assets.Elements[id]);
+            }
+            Engine.Step();
+
+            // Roof +3, concrete +2, pavement +1 (weight 4); lawn and ground cover -0.5, small tree -1.5 (weight 2). The strongest
+            // of each side counts in full; each weaker one is divided by the stronger ones beyond 1 and multiplied by the others.
+            float warming = 3f + 2f / 3f + 1f / 3f / 2f;
+            float cooling = 1.5f + 0.5f / 1.5f + 0.5f * 0.5f / 1.5f;
+            float alpha = (calculation.AverageTemperature + warming - cooling - calculation.MinimumTemperature) / calculation.TemperatureRange;
+            Assert.Equal(alpha, simulation.TemperatureMap.GetPixel(3, 4).a, 0.005);
+        }
+
+        [Fact]
         public void WaterInterceptionRisesWithAGreenRoofArea()
         {
             MapData map = LoadGameScene();

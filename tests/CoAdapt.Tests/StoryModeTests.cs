@@ -80,6 +80,24 @@ namespace CoAdapt.Tests
             Assert.Equal(floods, simulation.CostsModifier > 0f);
         }
 
+        [Fact]
+        public void HeavyRainChargesTheFloodCostAtEachFloodedCheckAndSaysFloodedOnce()
+        {
+            var messages = new List<string>();
+            StoryModeController story = StartScenario(Scenario.ID.rain, 40, messages, map => map.UpdateElementQuantity(_assets.Elements[ID.Roof], 400f));
+            Object.FindObjectOfType<MapData>().UpdateElementQuantity(_assets.Elements[ID.greenRoofExtensive], 300f);
+            SimulationData simulation = Object.FindObjectOfType<SimulationData>();
+            // Check i (0..4) of a rain floods where interception <= maximum x 0.2 i x 0.8: between 32 % and 48 %, checks 3 and 4.
+            Assert.InRange(simulation.WaterInterception / simulation.WaterInterceptionExtremas.Maximum, 0.32f, 0.48f);
+
+            RunUntil(story, 10f);
+
+            // Each flooded check adds 100 per m2 of green roof and 3.5 per m2 of the map outside the roofs.
+            Assert.Equal(2 * (300f * 100f + (40f * 40f - 400f) * 3.5f), simulation.CostsModifier, 1);
+            Assert.Single(messages, Popup("Flooded"));
+            Assert.Contains(Popup("EndOfRain"), messages);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

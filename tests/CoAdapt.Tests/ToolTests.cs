@@ -249,6 +249,29 @@ namespace CoAdapt.Tests
         }
 
         [Fact]
+        public void FillToolRefusesAnAreaItCannotPayForOrWhoseTreeCannotStandOnTheNewGround()
+        {
+            LoadMap(1000);
+            ElementData lawn = _lawn.Data;
+            GameObject surface = _lawn.gameObject;
+            _selector.SelectedElementToPlace(Scenes.Spawning[ID.bigDecidousTree]);
+            Click(new Vector3(4f, 0f, 11f));
+
+            // 200 left; a meadow ("Grass", where trees stand) over the 100 m2 lawn costs 100 x 15.
+            _selector.SelectedElementToPlace(Scenes.Spawning[ID.flowerMeadow]);
+            Click(new Vector3(7f, 0f, 13f));
+            Assert.Equal(lawn, surface.GetComponent<AreaElement>().Data);
+            Assert.Equal(200, _general.Money);
+
+            // Enough for a pavement (100 x 80), but a tree stands only on "Grass" or "Ground", not on "Pavement".
+            Object.FindObjectOfType<GeneralDataCalculator>().InitializeWithStaticMoney(10000);
+            _selector.SelectedElementToPlace(Scenes.Spawning[ID.pavementPermable]);
+            Click(new Vector3(7f, 0f, 13f));
+            Assert.Equal(lawn, surface.GetComponent<AreaElement>().Data);
+            Assert.Equal(10000, _general.Money);
+        }
+
+        [Fact]
         public void UpgradeToolGivesTheBuildingAGreenRoofAndTheUpgradeIsRemoved()
         {
             LoadMap(10000);
@@ -268,6 +291,29 @@ namespace CoAdapt.Tests
             Assert.False(_building.HasRoofUpgrade);
             Assert.Equal(0f, Quantity(ID.greenRoofExtensive), 3);
             Assert.Equal(10000 - bought - Mathf.CeilToInt(_building.RoofArea * roof.DemolishCost), _general.Money);
+        }
+
+        [Fact]
+        public void MoneyExactlyEqualToACostIsNotEnoughOneMoreIs()
+        {
+            LoadMap(0);
+            ElementData roof = _assets.Elements[ID.greenRoofExtensive];
+            var upgrade = Object.FindObjectOfType<BuildingUpgradeTool>(true);
+            var calculator = Object.FindObjectOfType<GeneralDataCalculator>();
+            // A green roof costs its roof area (16 m2) x 150, rounded up; money must stay above zero after paying.
+            int cost = Mathf.CeilToInt(_building.RoofArea * roof.BuildCost);
+            calculator.InitializeWithStaticMoney(cost);
+            _selector.EnableUpgradeTool(roof);
+
+            Click(new Vector3(17f, 6f, 3f));
+            Assert.Equal(Reason.NotEnoughGold, upgrade.OperationBlockedReasonKey);
+            Assert.False(_building.HasRoofUpgrade);
+            Assert.Equal(cost, _general.Money);
+
+            calculator.InitializeWithStaticMoney(cost + 1);
+            Click(new Vector3(17f, 6f, 3f));
+            Assert.True(_building.HasRoofUpgrade);
+            Assert.Equal(1, _general.Money);
         }
 
         [Fact]

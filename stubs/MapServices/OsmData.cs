@@ -9,7 +9,7 @@ using System.Xml;
 namespace MapServices
 {
     /// <summary>The nodes, ways and relations of an OSM XML file.</summary>
-    public class OsmData
+    public partial class OsmData
     {
         private readonly List<XmlElement> _nodes;
         private readonly List<XmlElement> _ways;

@@ -1,4 +1,5 @@
-// Stand-in for the outside map services (the OpenStreetMap API and a terrain elevation service): HTTP on 127.0.0.1.
+// Stand-in for the outside map services (the OpenStreetMap API, its place search and tiles, and a terrain elevation
+// service): HTTP on 127.0.0.1.
 using System;
 using System.Collections.Specialized;
 using System.Globalization;
@@ -12,7 +13,8 @@ using System.Threading.Tasks;
 namespace MapServices
 {
     /// <summary>Answers GET /api/0.6/map?bbox=left,bottom,right,top (OSM XML) and
-    /// GET /terrain?bbox=left,bottom,right,top&amp;width=W&amp;length=L (JSON heights) from the data files.</summary>
+    /// GET /terrain?bbox=left,bottom,right,top&amp;width=W&amp;length=L (JSON heights) from the data files,
+    /// GET /search?q=... (places by name, as Nominatim's JSON) and GET /tiles/{zoom}/{x}/{y}.png (a blank tile).</summary>
     public class Server : IDisposable
     {
         private const int MaxGridSide = 4097;
@@ -150,6 +152,14 @@ namespace MapServices
                     return Text(400, "bbox must be left,bottom,right,top (lon/lat, left < right, bottom < top, at most 0.25 square degrees).");
                 }
                 return (200, "text/xml; charset=utf-8", _osm.Map(box[0], box[1], box[2], box[3]));
+            }
+            if (path == "/search")
+            {
+                return (200, "application/json; charset=utf-8", _osm.Search(query["q"]));
+            }
+            if (path.StartsWith("/tiles/"))
+            {
+                return Tile.IsTilePath(path) ? (200, "image/png", Tile.Blank) : Text(404, "A tile is /tiles/{zoom}/{x}/{y}.png");
             }
             if (path == "/terrain")
             {

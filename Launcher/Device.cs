@@ -27,7 +27,7 @@ namespace CoAdapt.Launcher
             switch (words[0])
             {
                 case "wait":
-                    Engine.Step(words.Length > 1 && int.TryParse(words[1], out int frames) ? frames : 1);
+                    Wait(words.Length > 1 && int.TryParse(words[1], out int frames) ? frames : 1);
                     break;
                 case "screen":
                     PrintScreen(output);
@@ -67,6 +67,21 @@ namespace CoAdapt.Launcher
                 default:
                     output.WriteLine($"unknown input: {line}");
                     break;
+            }
+        }
+
+        /// <summary>Frames at the game's frame rate: what runs beside the frame loop (a download) goes on meanwhile.</summary>
+        private static void Wait(int frames)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 1; i <= frames && !Engine.QuitRequested; i++)
+            {
+                Engine.Step();
+                int ahead = (int)(i * Engine.FrameTime * 1000f - clock.ElapsedMilliseconds);
+                if (ahead > 0)
+                {
+                    System.Threading.Thread.Sleep(ahead);
+                }
             }
         }
 

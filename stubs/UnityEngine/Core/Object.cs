@@ -211,6 +211,9 @@ namespace UnityEngine
             {
                 case null:
                     return null;
+                case Events.UnityEventBase unityEvent:
+                    // As in Unity, listeners added at run time stay with the original.
+                    return Activator.CreateInstance(unityEvent.GetType());
                 case Object obj:
                     return map.TryGetValue(obj, out Object mapped) ? mapped : obj;
                 case Array array:

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -16,6 +17,8 @@ namespace CoAdapt.Launcher
         {
             CultureInfo.DefaultThreadCurrentCulture = Culture;
             CultureInfo.CurrentCulture = Culture;
+            // As Unity's player, the game runs in the folder above its data (config/PreparedMaps/ is read from there).
+            Directory.SetCurrentDirectory(Application.GameRoot);
             Engine.Reset();
             Scenes.Register();
             SceneManager.LoadSceneNow(FIRST_SCENE);

@@ -1,10 +1,14 @@
+using System.Reflection;
+using Taldatec.CoAdapt.Downloader;
 using Taldatec.CoAdapt.Saver;
 using Taldatec.CoAdapt.Settings;
 using Taldatec.CoAdapt.UI;
 using Taldatec.CoAdapt.UI.MainMenu;
+using Taldatec.CoAdapt.Utilities;
 using Taldatec.CoAdapt.Workshop;
 using Taldatec.Localization_v2;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 namespace CoAdapt.Launcher
@@ -24,11 +28,19 @@ namespace CoAdapt.Launcher
         private static void BuildMainMenu()
         {
             new GameObject("LocalizationManager", typeof(LocalizationManagerScript));
-            new GameObject("GameSettingsManager", typeof(GameSettingsManager));
+            new GameObject("GameSettingsManager", typeof(GameSettingsManager), typeof(SettingsManager));
             new GameObject("MainMenuInitializer", typeof(MainMenuInitializer));
             new GameObject("MapInitializer", typeof(MapInitializer));
+            new GameObject("ConfigurationCollector", typeof(ConfigurationCollector));
             var sceneLoader = new GameObject("SceneLoader", typeof(SceneLoader), typeof(Host), typeof(Client));
             SetGameField(sceneLoader.GetComponent<Host>(), "_addressLookupHost", Services.Get("workshopAddressLookup"));
+            new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModuleWithFocusGO));
+            // The place search and the map tiles of the area's choice (and of the editor's preview).
+            foreach (string service in new[] { "search", "tiles" })
+            {
+                typeof(OpenStreetMapDataDownloader).GetField($"_{service}Url", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Services.Get(service));
+            }
+            BuildMainMenuScreen(sceneLoader.GetComponent<Client>(), sceneLoader.GetComponent<Host>());
         }
     }
 }

@@ -84,6 +84,11 @@ namespace Taldatec.CoAdapt
 
         public float CellSize => _cellSize;
 
+        /// <summary>
+        /// The elements built on each cell, as noted for the game's log.
+        /// </summary>
+        public Dictionary<Vector2Int, List<ID>> LogGrid => _logGrid;
+
         public ExistanceGrid[,] GetExistanceGrid
         {
             get

@@ -227,6 +227,20 @@ namespace UnityEngine
                         listCopy.Add(CopyValue(item, map));
                     }
                     return listCopy;
+                case Events.UnityEventBase unityEvent:
+                    // Listeners added at run time stay with the original.
+                    return Activator.CreateInstance(unityEvent.GetType());
+                case ValueType _ when value.GetType().IsDefined(typeof(SerializableAttribute), false) && value.GetType().Assembly != typeof(Object).Assembly
+                    && !value.GetType().IsPrimitive && !value.GetType().IsEnum:
+                    // A serialized struct of the game's: its references inside the copy point at the copy too (value is a boxed copy).
+                    foreach (FieldInfo field in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                    {
+                        if (!field.IsInitOnly && IsSerialized(field))
+                        {
+                            field.SetValue(value, CopyValue(field.GetValue(value), map));
+                        }
+                    }
+                    return value;
                 default:
                     return value;
             }

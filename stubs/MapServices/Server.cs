@@ -25,6 +25,9 @@ namespace MapServices
         /// <summary>The port served, once started.</summary>
         public int Port { get; private set; }
 
+        /// <summary>The logs the game sends (POST /logs), kept in stubs/MapServices/ReceivedLogs unless set otherwise.</summary>
+        public LogStore Logs { get; } = new LogStore(Path.Combine(GameRoot, "stubs", "MapServices", "ReceivedLogs"));
+
         public Server() : this(Path.Combine(GameRoot, "stubs", "MapServices", "Data"))
         {
         }
@@ -139,6 +142,10 @@ namespace MapServices
         {
             NameValueCollection query = request.QueryString;
             string path = request.Url.AbsolutePath;
+            if (path == "/logs")
+            {
+                return Logs.Store(request);
+            }
             if (request.HttpMethod != "GET")
             {
                 return Text(405, "Only GET is served.");

@@ -1,12 +1,15 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Taldatec.CoAdapt.Data;
 using Taldatec.CoAdapt.MapEditor.Data;
 using Taldatec.CoAdapt.Simulator;
 using Taldatec.CoAdapt.Simulator.WaterInterception;
 using Taldatec.CoAdapt.StoryMode;
+using Taldatec.CoAdapt.UI;
 using UnityEngine;
+using Category = Taldatec.CoAdapt.UI.BuildingGroupSelector.Category;
 
 namespace CoAdapt.Launcher
 {
@@ -27,6 +30,8 @@ namespace CoAdapt.Launcher
         public readonly RainScenarioDataHolder RainScenario = Load<RainScenarioDataHolder>("RainScenario");
         public readonly WindScenarioDataHolder WindScenario = Load<WindScenarioDataHolder>("WindScenario");
         public readonly ScenarioDataHolder TaxRaiseScenario = Load<ScenarioDataHolder>("TaxRaiseScenario");
+        /// <summary>The building groups of the HUD: categories of lists of elements, an element placed with its SpawningData or built onto a building (an upgrade) with its ElementData.</summary>
+        public readonly BuildingCategories BuildingCategories = ScriptableObject.CreateInstance<BuildingCategories>();
 
         public DataAssets()
         {
@@ -49,6 +54,24 @@ namespace CoAdapt.Launcher
                 spawning.name = (string)values["element"];
                 Spawning.Add((spawning, (string)values["prefab"], (string)values["tag"] ?? "Untagged"));
             }
+            var categories = new List<Category>();
+            foreach (JObject category in JArray.Parse(File.ReadAllText(PathOf("BuildingCategories"))))
+            {
+                var lists = new List<Category.ElementList>();
+                foreach (JArray list in category["lists"])
+                {
+                    var elements = new List<Category.ElementList.Elements>();
+                    foreach (string name in list.Values<string>())
+                    {
+                        SpawningData spawning = Spawning.Find(s => s.spawning.name == name).spawning;
+                        elements.Add(new Category.ElementList.Elements { spawningData = spawning, elementData = Elements[System.Enum.Parse<ID>(name)] });
+                    }
+                    lists.Add(new Category.ElementList { elements = elements.ToArray() });
+                }
+                categories.Add(new Category { Lists = lists.ToArray(), SubcategorySprites = new Sprite[lists.Count] });
+            }
+            typeof(BuildingCategories).GetField("_categories", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(BuildingCategories, categories.ToArray());
+            BuildingCategories.name = "BuildingCategories";
         }
 
         private static string PathOf(string asset) => Path.Combine(Application.dataPath, "Data", asset + ".json");

@@ -11,6 +11,7 @@ using Taldatec.CoAdapt.Data;
 using Taldatec.CoAdapt.Data.MapElements;
 using Taldatec.CoAdapt.MapGenerator.Data;
 using Taldatec.CoAdapt.Saver;
+using Taldatec.CoAdapt.UI.MainMenu;
 using Taldatec.CoAdapt.MapGenerator.OpenStreetMap.Jobs;
 using Unity.Collections;
 using Unity.Jobs;
@@ -47,10 +48,16 @@ namespace CoAdapt.Tests
             try
             {
                 Game.Start();
+                // The menu's choice: the editor's map preview shows the area.
+                if (ConfigurationCollector.Instance == null)
+                {
+                    new GameObject("ConfigurationCollector").AddComponent<ConfigurationCollector>();
+                }
+                ConfigurationCollector.Instance.ActiveAreaCords = new MapInitializer.AreaCords(BOTTOM, LEFT, TOP, RIGHT);
                 SceneManager.LoadSceneNow(Scenes.EDITOR_SCENE);
                 Generator.Result? result = null;
                 Object.FindObjectOfType<Generator>().OnGeneratorComplete += r => result = r;
-                MapInitializer.Instance.FindGeneratorAndGenerate(new MapInitializer.AreaCords(BOTTOM, LEFT, TOP, RIGHT));
+                MapInitializer.Instance.FindGeneratorAndGenerate(ConfigurationCollector.Instance.ActiveAreaCords);
                 for (var clock = Stopwatch.StartNew(); result == null && clock.Elapsed.TotalSeconds < 60;)
                 {
                     Engine.Step();
@@ -110,6 +117,8 @@ namespace CoAdapt.Tests
                 Engine.Step();
                 System.Threading.Thread.Sleep(1);
             }
+            // The editor goes back to the main menu.
+            Engine.Step();
             SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
             MapInitializer.Instance.FindLoaderAndLoadOverrideScenario(Assert.Single(Object.FindObjectOfType<GameLoader>().GetMapSaveFiles()).File.FullName);
             Engine.Step(3);

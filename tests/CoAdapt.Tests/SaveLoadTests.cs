@@ -192,8 +192,10 @@ namespace CoAdapt.Tests
             GameLoader.SaveHeader header = Assert.Single(Object.FindObjectOfType<GameLoader>().GetGameSaveFiles());
             Assert.Equal((int)Scenario.ID.taxRaise, header.ScenarioId);
             MapInitializer.Instance.FindLoaderAndLoad(header.File.FullName);
+            // The pause menu starts out closed, with the clock running: the player opens it again.
+            Engine.Step();
             Object.FindObjectOfType<StoryModeController>().PauseTime();
-            Engine.Step(3);
+            Engine.Step(2);
 
             Assert.Equal(saved, State());
             // The clock runs on from where it stopped: the tax rises again after its second month.
@@ -238,6 +240,8 @@ namespace CoAdapt.Tests
             Build();
             string[] map = Map();
             Save(saver => saver.SaveMapState("Osiedle"));
+            // The editor goes back to the main menu.
+            Engine.Step();
 
             SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
             GameLoader.SaveHeader header = Assert.Single(Object.FindObjectOfType<GameLoader>().GetMapSaveFiles());

@@ -24,49 +24,57 @@ namespace CoAdapt.Launcher
             {
                 return;
             }
-            switch (words[0])
+            // As Unity's event system, an error in what an input sets off is logged and the game goes on.
+            try
             {
-                case "wait":
-                    Wait(words.Length > 1 && int.TryParse(words[1], out int frames) ? frames : 1);
-                    break;
-                case "screen":
-                    PrintScreen(output);
-                    break;
-                case "mouse":
-                    string[] xy = words[1].Split(' ');
-                    EventSystem.current?.SetPointerOver(null);
-                    Input.SetMousePosition(new Vector2(Number(xy[0]), Number(xy[1])));
-                    break;
-                case "click":
-                    Click(words[1], output);
-                    break;
-                case "type":
-                    string[] typed = words[1].Split(' ', 2);
-                    Type(typed[0], typed.Length > 1 ? typed[1] : "", output);
-                    break;
-                case "select":
-                    string[] chosen = words[1].Split(' ', 2);
-                    Select(chosen[0], chosen[1], output);
-                    break;
-                case "drag":
-                    string[] dragged = words[1].Split(' ');
-                    Drag(dragged[0], new Vector2(Number(dragged[1]), Number(dragged[2])), output);
-                    break;
-                case "press":
-                    Input.Press(Key(words[1]));
-                    break;
-                case "release":
-                    Input.Release(Key(words[1]));
-                    break;
-                case "scroll":
-                    Input.Scroll(float.Parse(words[1], CultureInfo.InvariantCulture));
-                    break;
-                case "quit":
-                    Application.Quit();
-                    break;
-                default:
-                    output.WriteLine($"unknown input: {line}");
-                    break;
+                switch (words[0])
+                {
+                    case "wait":
+                        Wait(words.Length > 1 && int.TryParse(words[1], out int frames) ? frames : 1);
+                        break;
+                    case "screen":
+                        PrintScreen(output);
+                        break;
+                    case "mouse":
+                        string[] xy = words[1].Split(' ');
+                        EventSystem.current?.SetPointerOver(null);
+                        Input.SetMousePosition(new Vector2(Number(xy[0]), Number(xy[1])));
+                        break;
+                    case "click":
+                        Click(words[1], output);
+                        break;
+                    case "type":
+                        string[] typed = words[1].Split(' ', 2);
+                        Type(typed[0], typed.Length > 1 ? typed[1] : "", output);
+                        break;
+                    case "select":
+                        string[] chosen = words[1].Split(' ', 2);
+                        Select(chosen[0], chosen[1], output);
+                        break;
+                    case "drag":
+                        string[] dragged = words[1].Split(' ');
+                        Drag(dragged[0], new Vector2(Number(dragged[1]), Number(dragged[2])), output);
+                        break;
+                    case "press":
+                        Input.Press(Key(words[1]));
+                        break;
+                    case "release":
+                        Input.Release(Key(words[1]));
+                        break;
+                    case "scroll":
+                        Input.Scroll(float.Parse(words[1], CultureInfo.InvariantCulture));
+                        break;
+                    case "quit":
+                        Application.Quit();
+                        break;
+                    default:
+                        output.WriteLine($"unknown input: {line}");
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
             }
         }
 

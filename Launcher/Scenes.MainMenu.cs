@@ -121,6 +121,7 @@ namespace CoAdapt.Launcher
                 var pin = Ui<MapPin>(map, name);
                 ((RectTransform)pin.transform).anchoredPosition = new Vector2(x, y);
                 SetGameField(pin, "_boundsRectTransform", map);
+                SetGameField(Ui<PinFollow>(boundaries.transform, name + "Marker"), "_pin", pin.transform);
                 SetGameField(boundaries, name, pin);
                 return pin;
             }
@@ -140,6 +141,8 @@ namespace CoAdapt.Launcher
                 SetGameField(dimension, "_type", type);
                 SetGameField(boundaries, name, Widgets(dimension));
             }
+            // A line from the area's height value down to the map's lower edge.
+            SetGameField(Ui<HeightIndicatorListener>(map, "HeightLine"), "_heightIndicator", map.Find("_boundaryHeight"));
             return Widgets(boundaries);
         }
 
@@ -149,15 +152,10 @@ namespace CoAdapt.Launcher
         /// </summary>
         private static List<ScenarioDataHolder> ScenarioAssets()
         {
-            var data = new DataAssets();
             Transform prefabs = new GameObject("ScenarioAssets").transform;
-            data.RainScenario.rainObjectPrefab = Prefab("Rain", prefabs, false, typeof(VisualEffect));
-            data.RainScenario.floodEffectPrefab = Prefab("FloodEffect", prefabs, false, typeof(MeshFilter), typeof(MeshRenderer));
-            Prefab("FloodSecondary", data.RainScenario.floodEffectPrefab.transform, true, typeof(MeshFilter), typeof(MeshRenderer));
-            data.WindScenario.windObjectPrefab = Prefab("Wind", prefabs, true, typeof(VisualEffect), typeof(WindVFXSpawner));
-            SetGameField(data.WindScenario.windObjectPrefab.GetComponent<WindVFXSpawner>(), "_visualEffect", data.WindScenario.windObjectPrefab.GetComponent<VisualEffect>());
+            List<ScenarioDataHolder> scenarios = ScenarioPrefabs(new DataAssets(), prefabs).ToList();
             Engine.MakePrefab(prefabs.gameObject);
-            return new List<ScenarioDataHolder> { data.RainScenario, data.WindScenario, data.TaxRaiseScenario };
+            return scenarios;
         }
 
         /// <summary>The saved games' table (number, name, date, scenario), the save a row shows, its load and delete.</summary>

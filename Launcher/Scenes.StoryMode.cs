@@ -34,15 +34,21 @@ namespace CoAdapt.Launcher
             SetGameField(story, "_dependantTools", Object.FindObjectsOfType<EditorTool>(true));
             SetGameField(story, "_areaInitializer", Object.FindObjectOfType<AreaInitializer>(true));
 
-            // Prefabs wait under an inactive holder; the scenarios copy them (rain and flood start hidden).
+            // Prefabs wait under an inactive holder; the scenarios copy them.
             Transform prefabs = new GameObject("ScenarioPrefabs").transform;
             prefabs.gameObject.SetActive(false);
+            Scenarios = ScenarioPrefabs(data, prefabs);
+        }
+
+        /// <summary>The scenario assets, their prefabs made under the holder (rain and flood start hidden).</summary>
+        private static ScenarioDataHolder[] ScenarioPrefabs(DataAssets data, Transform prefabs)
+        {
             data.RainScenario.rainObjectPrefab = Prefab("Rain", prefabs, false, typeof(VisualEffect));
             data.RainScenario.floodEffectPrefab = Prefab("FloodEffect", prefabs, false, typeof(MeshFilter), typeof(MeshRenderer));
             Prefab("FloodSecondary", data.RainScenario.floodEffectPrefab.transform, true, typeof(MeshFilter), typeof(MeshRenderer));
             data.WindScenario.windObjectPrefab = Prefab("Wind", prefabs, true, typeof(VisualEffect), typeof(WindVFXSpawner));
             SetGameField(data.WindScenario.windObjectPrefab.GetComponent<WindVFXSpawner>(), "_visualEffect", data.WindScenario.windObjectPrefab.GetComponent<VisualEffect>());
-            Scenarios = new[] { data.RainScenario, data.WindScenario, data.TaxRaiseScenario };
+            return new[] { data.RainScenario, data.WindScenario, data.TaxRaiseScenario };
         }
 
         private static GameObject Prefab(string name, Transform parent, bool active, params System.Type[] components)

@@ -30,7 +30,11 @@ namespace MapServices
             _heights = root.GetProperty("heights").EnumerateArray().Select(h => h.GetDouble()).ToArray();
         }
 
-        /// <summary>The height at a point, bilinear between the four grid values around it; outside the grid, at its nearest edge.</summary>
+        /// <summary>Whether the grid's area holds the box: the service has no heights outside it.</summary>
+        public bool Covers(double left, double bottom, double right, double top) =>
+            left >= _left && bottom >= _bottom && right <= _right && top <= _top;
+
+        /// <summary>The height at a point of the grid, bilinear between the four grid values around it.</summary>
         public double At(double lon, double lat)
         {
             double gx = Math.Clamp((lon - _left) / (_right - _left), 0, 1) * (_columns - 1);

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 namespace MapServices
 {
     /// <summary>Answers GET /api/0.6/map?bbox=left,bottom,right,top (OSM XML) and
-    /// GET /terrain?bbox=left,bottom,right,top&amp;width=W&amp;length=L (JSON heights) from the data files,
+    /// GET /terrain?bbox=left,bottom,right,top&amp;width=W&amp;length=L (JSON heights; {"error":"no data"} outside its data) from the data files,
     /// GET /search?q=... (places by name, as Nominatim's JSON) and GET /tiles/{zoom}/{x}/{y}.png (a blank tile).</summary>
     public class Server : IDisposable
     {
@@ -173,6 +173,10 @@ namespace MapServices
                 if (!TryBox(query["bbox"], out double[] box) || !TrySide(query["width"], out int width) || !TrySide(query["length"], out int length))
                 {
                     return Text(400, $"bbox must be left,bottom,right,top (lon/lat), width and length whole numbers 1..{MaxGridSide}.");
+                }
+                if (!_terrain.Covers(box[0], box[1], box[2], box[3]))
+                {
+                    return (200, "application/json", Encoding.UTF8.GetBytes("{\"error\":\"no data\"}"));
                 }
                 float[] heights = _terrain.Grid(box[0], box[1], box[2], box[3], width, length);
                 string json = "{\"heights\":[" + string.Join(",", heights.Select(h => h.ToString(CultureInfo.InvariantCulture))) + "]}";

@@ -33,7 +33,7 @@ namespace CoAdapt.Tests
         /// initializer the menu made), with the map services
         /// on the port; returns the generator's result (null: none came) and the errors logged until then and in the frames after.
         /// </summary>
-        private static Generator.Result? Generate(int port, int framesAfter, List<string> errors)
+        private static Generator.Result? Generate(int port, int framesAfter, List<string> errors, float left = LEFT, float bottom = BOTTOM)
         {
             void OnMessage(string text, LogType type)
             {
@@ -53,7 +53,7 @@ namespace CoAdapt.Tests
                 {
                     new GameObject("ConfigurationCollector").AddComponent<ConfigurationCollector>();
                 }
-                ConfigurationCollector.Instance.ActiveAreaCords = new MapInitializer.AreaCords(BOTTOM, LEFT, TOP, RIGHT);
+                ConfigurationCollector.Instance.ActiveAreaCords = new MapInitializer.AreaCords(bottom, left, bottom + TOP - BOTTOM, left + RIGHT - LEFT);
                 SceneManager.LoadSceneNow(Scenes.EDITOR_SCENE);
                 Generator.Result? result = null;
                 Object.FindObjectOfType<Generator>().OnGeneratorComplete += r => result = r;
@@ -140,6 +140,19 @@ namespace CoAdapt.Tests
             Assert.Equal(Generator.Result.Error, Generate(port, 1, new List<string>()));
 
             Assert.False(Object.FindObjectOfType<Generator>().IsGenerating);
+            Assert.Null(GameObject.Find("Surface Solid"));
+        }
+
+        [Fact]
+        public void AnAreaOutsideTheServicesTerrainDataEndsInErrorWithoutGround()
+        {
+            using var server = new MapServices.Server();
+            server.Start(0);
+            var errors = new List<string>();
+
+            Assert.Equal(Generator.Result.Error, Generate(server.Port, 1, errors, 21.01f, 52.23f));
+
+            Assert.Contains(errors, e => e.StartsWith("Terrain data has 0 heights"));
             Assert.Null(GameObject.Find("Surface Solid"));
         }
 

@@ -62,8 +62,10 @@ namespace Taldatec.CoAdapt.MapGenerator.SurfaceSolid
             float[] heights = JsonUtility.FromJson<TerrainData>(new StreamReader(data).ReadToEnd())?.heights;
             if (heights == null || heights.Length != width * length)
             {
-                Debug.LogError($"Terrain data has {heights?.Length ?? 0} heights, {width * length} expected: the ground is flat.");
-                heights = new float[width * length];
+                // Without the ground there is no map: the generation ends in error.
+                Debug.LogError($"Terrain data has {heights?.Length ?? 0} heights, {width * length} expected.");
+                FindObjectOfType<MapGenerator>().StopGenerating();
+                yield break;
             }
 
             var heightMap = new NativeArray<float>(heights, Allocator.Persistent);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random (Unity is not available here): one shared seeded generator behind the calls the game makes.
+// Stand-in for UnityEngine.Random (Unity is not available here): one shared generator, differently seeded at each start as Unity's is, behind the calls the game makes.
 namespace UnityEngine
 {
     public static class Random

@@ -13,7 +13,11 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
         {
             roof,
             wall,
-            pv, Roof = roof, Wall = wall, PV = pv, Ground = pv
+            pv,
+            Roof = roof,
+            Wall = wall,
+            PV = pv,
+            Ground = pv
         }
         public delegate void BuildingEvent(ElementData spawningData, BuildingElement areaElement, UpgradeType type);
         public BuildingEvent BuildStarted;

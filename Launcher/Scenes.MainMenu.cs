@@ -46,6 +46,7 @@ namespace CoAdapt.Launcher
             var workshop = Panel<WorkshopPanel>(options.transform, "_multiplayerPanel");
             SetGameField(workshop, "_loadingScreen", loadingScreen);
             SetGameField(workshop, "_host", host);
+            BuildWorkshopPanel(workshop, prefabs, loadingScreen, gameLoader, client, host);
             SetGameField(options, "_multiplayerPanel", Widgets(workshop));
             SetGameField(options, "_settingsPanel", BuildSettingsPanel(options.transform));
             SetGameField(options, "_helpPanel", HelpPanel(options.transform, "_helpPanel", "UI.pause.HelpText"));

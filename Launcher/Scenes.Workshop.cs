@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using Taldatec.CoAdapt.Data;
 using Taldatec.CoAdapt.Saver;
+using Taldatec.CoAdapt.StoryMode;
 using Taldatec.CoAdapt.UI;
 using Taldatec.CoAdapt.UI.MainMenu;
 using Taldatec.CoAdapt.Workshop;
@@ -7,13 +9,15 @@ using Taldatec.Localization_v2;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Logger = Taldatec.CoAdapt.Logger.Logger;
 
 namespace CoAdapt.Launcher
 {
     /// <summary>
-    /// The workshop's screens in "MainMenu": WorkshopPanel's sub-panels (host or participant; the host's map: prepared, own
-    /// or a new area; the lobby's settings and the host's lobby; the join form and the participant's lobby) with the
-    /// confirmations of closing and leaving a lobby, and the scenario a workshop plays.
+    /// The workshop's screens. "MainMenu": WorkshopPanel's sub-panels (host or participant; the host's map: prepared, own or
+    /// a new area; the lobby's settings and the host's lobby; the join form and the participant's lobby) with the
+    /// confirmations of closing and leaving a lobby, and the scenario a workshop plays. "SampleScene 1": WorkshopUI
+    /// (waiting, paused, the end, the connection) and the host's control panel.
     /// </summary>
     public static partial class Scenes
     {
@@ -129,6 +133,36 @@ namespace CoAdapt.Launcher
             }
             popup.gameObject.SetActive(false);
             return yes;
+        }
+
+        /// <summary>What a workshop's game shows: WorkshopUI for every player, the control panel for the host.</summary>
+        private static void BuildWorkshopHud()
+        {
+            Transform canvas = GameObject.Find("HUD").transform;
+            Transform prefabs = new GameObject("WorkshopPrefabs").transform;
+            prefabs.gameObject.SetActive(false);
+
+            var workshop = Ui<WorkshopUI>(canvas, "WorkshopUI");
+            SetGameField(workshop, "_summaryPanel", Find<SummaryPanel>());
+            SetGameField(workshop, "_logger", Find<Logger>());
+            SetGameField(workshop, "_popupsDisplayer", Find<LogPopupsDisplayer>());
+            SetGameField(workshop, "_generalData", Find<GeneralData>());
+            SetGameField(workshop, "_gameTimer", Find<GameTimer>());
+            SetGameField(workshop, "_storyModeController", Find<StoryModeController>());
+            foreach ((string panel, string key) in new[] { ("_waitingPanel", "WaitingMessage"), ("_pausePanel", "PausedMessage"), ("_endGamePanel", "FinishedMessage") })
+            {
+                Label(Widgets(workshop).transform.Find(panel), "UI.workshop." + key);
+                workshop.transform.Find(panel).gameObject.SetActive(false);
+            }
+
+            var control = At(Ui<HostControlPanel>(canvas, "HostControlPanel"), -600f, 0f);
+            SetGameField(control, "_rowPrefab", Widgets(Ui<HostControlPanelPlayerListRow>(prefabs, "PlayerRow")));
+            string keys = WORKSHOP + "hostControlPanel.";
+            Label(Widgets(control).transform, keys + "Title");
+            Labels(control, ("_startGameButton", keys + "StartGame"), ("_pauseButton", keys + "Pause"), ("_unpauseButton", keys + "Unpause"),
+                ("_messageInputField", keys + "SendMessageInstruction"), ("_sendButton", keys + "Send"), ("_endGameButton", keys + "EndGame"),
+                ("_collectedLogsText", keys + "CollectedLogs"));
+            OnUiLayer(workshop.transform, control.transform, prefabs);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using CoAdapt.Launcher;
+using Taldatec.CoAdapt.Data;
 using Taldatec.CoAdapt.Workshop;
 using Taldatec.Localization_v2;
 using UnityEngine;
@@ -36,21 +37,33 @@ namespace CoAdapt.Tests
             }
         }
 
-        private static string Message(string form) => Device.Find($"{PANEL}/{form}/_message").GetComponent<TranslationTextElementScript>().ConfigElementKey;
-
-        [Fact]
-        public void TheLobbyFormShowsTheHostsRefusalAndTheJoinFormAWrongPasswordThenTheLobby()
+        private static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Game.Start();
+            return port;
+        }
+
+        /// <summary>The host's way from the workshop button to its lobby, on a prepared map.</summary>
+        private static void CreateLobby(int port, string name)
+        {
             Run("click Canvas/MainOptions/_multiplayerButton", $"click {PANEL}/_clientHostChoice/_hostButton",
                 $"click {PANEL}/_savedMapChoice/PreparedMapChoice/_mapsContainer/PreparedMapRow(Clone)/_rowButton",
                 $"click {PANEL}/_savedMapChoice/PreparedMapChoice/_chooseMapButton",
-                $"type {PANEL}/_lobbySettings/_portInputField {port}", $"type {PANEL}/_lobbySettings/_lobbyNameInputField W1",
+                $"type {PANEL}/_lobbySettings/_portInputField {port}", $"type {PANEL}/_lobbySettings/_lobbyNameInputField {name}",
                 $"type {PANEL}/_lobbySettings/_maxPlayersInputField 4", $"click {PANEL}/_lobbySettings/_createLobbyButton");
+        }
+
+        private static string Message(string form) => Device.Find($"{PANEL}/{form}/_message").GetComponent<TranslationTextElementScript>().ConfigElementKey;
+
+        [Fact]
+        public void TheLobbyFormShowsTheHostsRefusalAndTheJoinFormAWrongPasswordThenTheLobby()
+        {
+            int port = FreePort();
+            Game.Start();
+            CreateLobby(port, "W1");
             Assert.Equal(POPUPS + "hostWorkshopPanel.lobbyCreationPopups.LobbyCreateInvalidName", Message("_lobbySettings"));
 
             Object.FindObjectOfType<Host>().StartHost(port, "Lobby1", "pass", 2, response => { });
@@ -65,6 +78,28 @@ namespace CoAdapt.Tests
             Run($"type {join}/_passwordInputField pass", $"click {join}/_joinButton");
             Until(() => Device.Find($"{PANEL}/_clientLobby/_table/_rowsLayoutGroup/Row(Clone)") != null);
             Assert.Equal("Anna1", Device.Find($"{PANEL}/_clientLobby/_table/_rowsLayoutGroup/Row(Clone)/Text(Clone)[1]").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Engine.Reset();
+        }
+
+        [Fact]
+        public void TheHostPlaysItsOwnLobbyFromTheControlPanelToTheEndAndCollectsItsLogs()
+        {
+            Game.Start();
+            CreateLobby(FreePort(), "Lobby1");
+            Host host = Object.FindObjectOfType<Host>();
+            Until(host.AreAllPlayersReady);
+            Run("wait 1", $"click {PANEL}/_hostLobby/_startGameButton");
+            Until(host.AreAllPlayersLoaded);
+            GeneralData money = Object.FindObjectOfType<GeneralData>();
+            int before = money.Money;
+            Run("wait 1", "click HUD/HostControlPanel/_startGameButton", "click HUD/HostControlPanel/_moneyButton");
+            Until(() => money.Money >= before + 50000);
+            Run("click HUD/HostControlPanel/_endGameButton");
+            Until(() => host.CollectedLogs == 1);
+
+            Assert.Equal(Host.Player.LobbyState.Finished, host.PlayersInLobby[0].State);
+            Assert.NotNull(Device.Find("HUD/WorkshopUI/_endGamePanel"));
+            Assert.True(File.Exists(Path.Combine(host.LogSaveDir, "Lobby1_workshop_logs.zip")));
             Engine.Reset();
         }
     }

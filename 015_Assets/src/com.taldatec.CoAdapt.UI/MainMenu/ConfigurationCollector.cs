@@ -1,7 +1,9 @@
 #region
 
 using Taldatec.CoAdapt.Saver;
+using Taldatec.CoAdapt.Simulator;
 using Taldatec.CoAdapt.StoryMode;
+using Taldatec.CoAdapt.Workshop;
 using UnityEngine;
 
 #endregion
@@ -75,12 +77,22 @@ namespace Taldatec.CoAdapt.UI.MainMenu
             FindObjectOfType<StoryModeController>().RemoveScenario();
         }
 
+        /// <summary>
+        /// the workshop's scenario starts when the host's map has initialized; the host then hears that this player is ready
+        /// </summary>
         public void InitializeWorkshopMode()
         {
+            InitializeStoryMode();
+            FindObjectOfType<AreaInitializer>().OnInitializationFinished += FindObjectOfType<Client>().SendLoadingFinishedRequest;
         }
 
+        /// <summary>
+        /// every game: the workshop's screens are kept in a workshop (the host's panel where the lobby is hosted), else hidden
+        /// </summary>
         public void SetWorkshopUI()
         {
+            FindObjectOfType<WorkshopUI>().Init(ActiveGameMode == GameMode.Workshop);
+            FindObjectOfType<HostControlPanel>().Init(ActiveGameMode == GameMode.Workshop);
         }
     }
 }

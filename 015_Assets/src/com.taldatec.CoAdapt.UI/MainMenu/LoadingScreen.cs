@@ -135,6 +135,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
                 }
                 else if (ConfigurationCollector.Instance.ActiveGameMode == ConfigurationCollector.GameMode.Workshop)
                 {
+                    ConfigurationCollector.Instance.ActiveScenario = _workshopScenario;
                     _onGameInitialize += () => ConfigurationCollector.Instance.InitializeWorkshopMode();
 
                     if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.Host)

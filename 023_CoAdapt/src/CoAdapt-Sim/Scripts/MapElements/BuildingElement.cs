@@ -226,7 +226,7 @@ namespace Taldatec.CoAdapt.Data.MapElements
             if (_pvSharedMaterials == null || _pvSharedMaterials == null)
             {
                 if (_pvPanels)
-                    _pvSharedMaterials = _pvPanels.GetComponentInChildren<MeshRenderer>().sharedMaterials;
+                    _pvSharedMaterials = _pvPanels.GetComponentInChildren<MeshRenderer>(true).sharedMaterials;
             }
 
             if (IsInConstruction())

@@ -54,6 +54,10 @@ namespace CoAdapt.Launcher
             var tutorial = Ui<StartTutorial>(canvas, "StartTutorial");
             SetGameField(tutorial, "_loadingScreen", loadingScreen);
             Label(Widgets(tutorial).transform, "UI.mainMenu.TutorialText");
+            foreach ((string widget, string key) in new[] { ("_yesButton", "common.Yes"), ("_noButton", "common.No"), ("_dontShowAgainToggle", "UI.mainMenu.DontShowAgain") })
+            {
+                Label(tutorial.transform.Find(widget), key);
+            }
         }
 
         private static NewGamePanel BuildNewGamePanel(Transform parent, Transform prefabs, LoadingScreen loadingScreen, GameLoader gameLoader)

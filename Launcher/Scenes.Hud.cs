@@ -37,7 +37,7 @@ namespace CoAdapt.Launcher
 
         private static T Find<T>() where T : Object => Object.FindObjectOfType<T>(true);
 
-        private static void BuildHud(DataAssets data)
+        private static void BuildHud(DataAssets data, bool tutorial = false)
         {
             Transform canvas = Canvas("HUD");
             Transform prefabs = new GameObject("HudPrefabs").transform;
@@ -70,9 +70,16 @@ namespace CoAdapt.Launcher
             SetGameField(debts, "_generalData", Find<GeneralData>());
             SetGameField(debts, "_logPopupsDisplayer", popups);
 
-            Logger logger = BuildLogger();
-            SummaryPanel summary = BuildSummary(canvas, prefabs, logger);
-            BuildPause(canvas, summary, logger);
+            if (tutorial)
+            {
+                BuildTutorialHud(canvas);
+            }
+            else
+            {
+                Logger logger = BuildLogger();
+                SummaryPanel summary = BuildSummary(canvas, prefabs, logger);
+                BuildPause(canvas, summary, logger);
+            }
             loading.transform.SetAsLastSibling();
             OnUiLayer(canvas, prefabs);
         }

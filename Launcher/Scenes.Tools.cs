@@ -9,6 +9,7 @@ using Taldatec.CoAdapt.MapEditor;
 using Taldatec.CoAdapt.MapEditor.Data;
 using Taldatec.CoAdapt.MapEditor.Tools;
 using Taldatec.CoAdapt.MapEditor.Tools.Building;
+using Taldatec.CoAdapt.UI.Tutorial;
 using Taldatec.CoAdapt.Utilities;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -27,7 +28,7 @@ namespace CoAdapt.Launcher
         public static Dictionary<ID, SpawningData> Spawning { get; private set; }
 
         /// <summary>Every tool, disabled until the selector enables one; placed elements go under "Elements".</summary>
-        private static EditorTool[] BuildTools(DataAssets data, MapData mapData, GeneralData generalData, GameObject buildingGrid)
+        private static EditorTool[] BuildTools(DataAssets data, MapData mapData, GeneralData generalData, GameObject buildingGrid, bool tutorial)
         {
             new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModuleWithFocusGO));
             var gestures = new GameObject("GestureRecognizerManager").AddComponent<GestureRecognizerManager>();
@@ -53,7 +54,7 @@ namespace CoAdapt.Launcher
             var selector = new GameObject("ToolSelector").AddComponent<ToolSelector>();
             EditorTool[] tools =
             {
-                Tool<SelectionTool>(("_objectHighlighter", highlighter)),
+                tutorial ? Tool<TutorialSelectionTool>(("_objectHighlighter", highlighter)) : Tool<SelectionTool>(("_objectHighlighter", highlighter)),
                 Tool<DemolishTool>(("_groundPrefab", groundPrefab), ("_objectHighlighter", highlighter)),
                 Tool<CutingTool>(("_buildingParent", elements), ("_cutIndicator", BuildCutIndicator()), ("_objectHighlighter", highlighter)),
                 Tool<FillAreaTool>(("_objectHighlighter", highlighter)),

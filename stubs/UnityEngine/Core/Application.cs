@@ -7,21 +7,12 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { LinuxPlayer = 13, WindowsPlayer = 2, OSXPlayer = 1, Android = 11, IPhonePlayer = 8, LinuxEditor = 16 }
-
     public static class Application
     {
         public const string PERSISTENT_DATA_PATH_VARIABLE = "COADAPT_PERSISTENT_DATA_PATH";
 
         public static string companyName { get; private set; } = "";
         public static string productName { get; private set; } = "";
-        public static string version => "1.0";
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static string persistentDataPath
         {

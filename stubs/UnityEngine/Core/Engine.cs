@@ -399,14 +399,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in _coroutines.Where(c => c.Owner == owner && c.Stack.Contains(routine)))
-            {
-                c.Done = true;
-            }
-        }
-
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine c in _coroutines.Where(c => ReferenceEquals(c.Owner, owner)))
@@ -486,11 +478,6 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour owner, string method)
         {
             _invokes.RemoveAll(i => ReferenceEquals(i.Owner, owner) && (method == null || i.Method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return _invokes.Any(i => ReferenceEquals(i.Owner, owner) && i.Method == method);
         }
 
         private static void RunInvokes()

@@ -9,8 +9,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         private static int _nextInstanceId;
@@ -18,9 +16,6 @@ namespace UnityEngine
         internal bool _destroyed;
 
         public virtual string name { get; set; } = "";
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() => _instanceId;
 
         public static bool operator ==(Object a, Object b)
         {
@@ -67,11 +62,6 @@ namespace UnityEngine
             return (T)Instantiate((Object)original, parent, worldPositionStays);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return Instantiate(original, position, rotation, null);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             var copy = (T)Instantiate((Object)original, parent, false);
@@ -103,19 +93,9 @@ namespace UnityEngine
             return Engine.FindObjects(typeof(T), includeInactive).OfType<T>().FirstOrDefault();
         }
 
-        public static Object FindObjectOfType(Type type, bool includeInactive = false)
-        {
-            return Engine.FindObjects(type, includeInactive).FirstOrDefault();
-        }
-
         public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
         {
             return Engine.FindObjects(typeof(T), includeInactive).OfType<T>().ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)
-        {
-            return Engine.FindObjects(type, includeInactive).ToArray();
         }
 
         public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();

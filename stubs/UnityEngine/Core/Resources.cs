@@ -12,7 +12,5 @@ namespace UnityEngine
         public static void Register(string path, Object asset) => _assets[path] = asset;
 
         public static Object Load(string path) => _assets.TryGetValue(path, out Object asset) && asset ? asset : null;
-
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
     }
 }

@@ -2,7 +2,6 @@
 // here the Launcher registers each scene by name with code that builds it.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -11,47 +10,30 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        internal static readonly Scene DontDestroyOnLoadScene = new Scene("DontDestroyOnLoad", -1, -1);
+        internal static readonly Scene DontDestroyOnLoadScene = new Scene("DontDestroyOnLoad", -1);
 
-        public Scene(string name, int buildIndex, int handle)
+        public Scene(string name, int handle)
         {
             this.name = name;
-            this.buildIndex = buildIndex;
             this.handle = handle;
         }
 
         public string name { get; }
-        public int buildIndex { get; }
         public int handle { get; }
-        public bool isLoaded => handle != 0;
-        public bool IsValid() => handle != 0;
-
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = handle;
-            return Engine.RootObjects().Where(g => g._scene.handle == h).ToArray();
-        }
     }
 
     public static class SceneManager
     {
         private static readonly Dictionary<string, Action> _scenes = new Dictionary<string, Action>();
-        private static readonly List<string> _buildOrder = new List<string>();
         private static readonly List<AsyncOperation> _pending = new List<AsyncOperation>();
         private static Scene _active;
         private static int _nextHandle;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        public static int sceneCountInBuildSettings => _buildOrder.Count;
-
         /// <summary>Stand-in only: the Launcher registers each scene the game loads, with the code that builds it.</summary>
         public static void RegisterScene(string sceneName, Action build)
         {
-            if (!_buildOrder.Contains(sceneName))
-            {
-                _buildOrder.Add(sceneName);
-            }
             _scenes[sceneName] = build;
         }
 
@@ -59,7 +41,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void SetActive(string sceneName)
         {
-            _active = new Scene(sceneName, _buildOrder.IndexOf(sceneName), ++_nextHandle);
+            _active = new Scene(sceneName, ++_nextHandle);
         }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
@@ -69,8 +51,6 @@ namespace UnityEngine.SceneManagement
         {
             LoadSceneAsync(sceneName, mode).allowSceneActivation = true;
         }
-
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(_buildOrder[sceneBuildIndex]);
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
@@ -135,7 +115,6 @@ namespace UnityEngine
         public bool isDone { get; private set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
 
         internal void Finish()

@@ -34,12 +34,6 @@ namespace UnityEngine
             set => _normal = value;
         }
 
-        public float distance
-        {
-            get => _distance;
-            set => _distance = value;
-        }
-
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(_normal, point) + _distance;
 
         // True when the point is on the side the normal points to.

@@ -72,11 +72,5 @@ namespace DG.Tweening
                 t.Rewind(includeDelay);
             }
         }
-
-        /// <summary>Stops the tween for good; with complete it first jumps to its end and calls OnComplete.</summary>
-        public static void Kill(this Tween t, bool complete = false)
-        {
-            t?.Kill(complete);
-        }
     }
 }

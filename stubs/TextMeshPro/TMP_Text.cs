@@ -21,12 +21,6 @@ namespace TMPro
             set => m_text = value ?? "";
         }
 
-        public float fontSize
-        {
-            get => m_fontSize;
-            set => m_fontSize = value;
-        }
-
         public Vector4 margin
         {
             get => m_margin;

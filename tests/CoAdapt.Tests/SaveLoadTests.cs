@@ -92,11 +92,11 @@ namespace CoAdapt.Tests
         {
             Input.SetMousePosition(UnityEngine.Camera.main.WorldToScreenPoint(from));
             Engine.Step();
-            Input.PressMouseButton(0);
+            Input.Press(KeyCode.Mouse0);
             Engine.Step();
             Input.SetMousePosition(UnityEngine.Camera.main.WorldToScreenPoint(to));
             Engine.Step();
-            Input.ReleaseMouseButton(0);
+            Input.Release(KeyCode.Mouse0);
             Engine.Step();
         }
 

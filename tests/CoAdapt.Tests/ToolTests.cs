@@ -127,11 +127,11 @@ namespace CoAdapt.Tests
         {
             if (down)
             {
-                Input.PressMouseButton(0);
+                Input.Press(KeyCode.Mouse0);
             }
             else
             {
-                Input.ReleaseMouseButton(0);
+                Input.Release(KeyCode.Mouse0);
             }
             Engine.Step();
         }

@@ -13,16 +13,8 @@ namespace UnityEngine
         public float time { get; set; }
         public float pitch { get; set; } = 1f;
         public float volume { get; set; } = 1f;
-        public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = clip != null;
-        public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-        }
     }
 }

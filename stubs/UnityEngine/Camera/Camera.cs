@@ -10,11 +10,8 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
 
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
@@ -49,8 +46,6 @@ namespace UnityEngine
             set => _aspect = value;
         }
 
-        public void ResetAspect() => _aspect = null;
-
         /// <summary>Half the view's height at distance 1 (perspective) or in units (orthographic).</summary>
         private float HalfHeight => orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
@@ -81,18 +76,6 @@ namespace UnityEngine
             Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             float scale = orthographic ? 1f : local.z;
             return new Vector3((local.x / (scale * HalfHeight * aspect) + 1f) * 0.5f, (local.y / (scale * HalfHeight) + 1f) * 0.5f, local.z);
-        }
-
-        /// <summary>The world point at the pixel, z units in front of the camera.</summary>
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            float x = (position.x / pixelWidth * 2f - 1f) * HalfHeight * aspect, y = (position.y / pixelHeight * 2f - 1f) * HalfHeight;
-            float scale = orthographic ? 1f : position.z;
-            return transform.position + transform.rotation * new Vector3(x * scale, y * scale, position.z);
-        }
-
-        public void Render()
-        {
         }
     }
 }

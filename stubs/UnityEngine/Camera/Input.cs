@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Input, KeyCode, Touch and TouchPhase (Unity is not available here): the state of the
-// device's mouse, keys and touches. The device sets it (SetMousePosition, Press, Release, Scroll, SetTouches);
-// the Down/Up flags and the scroll last until the end of the next frame (EndFrame, called by Engine.Step).
+// device's mouse and keys. The device sets it (SetMousePosition, Press, Release, Scroll); the Down/Up flags and the
+// scroll last until the end of the next frame (EndFrame, called by Engine.Step). There is no touch screen: no touches.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -34,9 +34,7 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -44,20 +42,16 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
-        private static Touch[] _touches = new Touch[0];
+        private static readonly Touch[] _touches = new Touch[0];
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta { get; private set; }
-        public static bool anyKey => Held.Count > 0;
-        public static bool anyKeyDown => Down.Count > 0;
         public static int touchCount => _touches.Length;
 
         public static Touch GetTouch(int index) => _touches[index];
 
-        public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => Up.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
@@ -81,21 +75,14 @@ namespace UnityEngine
             }
         }
 
-        public static void PressMouseButton(int button) => Press(KeyCode.Mouse0 + button);
-
-        public static void ReleaseMouseButton(int button) => Release(KeyCode.Mouse0 + button);
-
         public static void Scroll(float dy) => mouseScrollDelta += new Vector2(0f, dy);
 
-        public static void SetTouches(params Touch[] touches) => _touches = touches ?? new Touch[0];
-
-        /// <summary>Forgets every key, button, touch and the mouse position, as a new start of the program would.</summary>
+        /// <summary>Forgets every key, button and the mouse position, as a new start of the program would.</summary>
         public static void Reset()
         {
             Held.Clear();
             EndFrame();
             mousePosition = Vector3.zero;
-            _touches = new Touch[0];
         }
 
         /// <summary>The end of a frame: this frame's presses, releases and scroll are over.</summary>

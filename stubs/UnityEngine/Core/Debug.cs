@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        /// <summary>Stand-in only: raised for every message, with its type (tests and the Launcher read it).</summary>
+        /// <summary>Stand-in only: raised for every message, with its type (the tests read it).</summary>
         public static event Action<string, LogType> MessageLogged;
 
         private static void Write(LogType type, object message)

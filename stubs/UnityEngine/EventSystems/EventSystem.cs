@@ -28,7 +28,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject => _selected;
         public bool alreadySelecting { get; private set; }
 
         public BaseInputModule currentInputModule => GetComponents<BaseInputModule>().FirstOrDefault(m => m.isActiveAndEnabled);
@@ -89,13 +88,9 @@ namespace UnityEngine.EventSystems
     public class BaseInput : MonoBehaviour
     {
         public virtual Vector2 mousePosition => Input.mousePosition;
-        public virtual Vector2 mouseScrollDelta => Input.mouseScrollDelta;
         public virtual int touchCount => Input.touchCount;
 
         public virtual Touch GetTouch(int index) => Input.GetTouch(index);
-        public virtual bool GetMouseButton(int button) => Input.GetMouseButton(button);
-        public virtual bool GetMouseButtonDown(int button) => Input.GetMouseButtonDown(button);
-        public virtual bool GetMouseButtonUp(int button) => Input.GetMouseButtonUp(button);
     }
 
     public abstract class BaseInputModule : MonoBehaviour
@@ -160,7 +155,6 @@ namespace UnityEngine.EventSystems
         protected PointerEventData GetTouchPointerEventData(Touch input, out bool pressed, out bool released)
         {
             bool created = GetPointerData(input.fingerId, out PointerEventData data, true);
-            data.Reset();
             pressed = created || input.phase == TouchPhase.Began;
             released = input.phase == TouchPhase.Canceled || input.phase == TouchPhase.Ended;
             data.delta = created ? Vector2.zero : input.position - data.position;

@@ -6,7 +6,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     public abstract class UnityEventBase
     {
@@ -18,7 +17,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> _listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
         public void RemoveAllListeners() => _listeners.Clear();
 
         public void Invoke()
@@ -36,7 +34,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
         public void RemoveAllListeners() => _listeners.Clear();
 
         public void Invoke(T0 arg0)
@@ -44,24 +41,6 @@ namespace UnityEngine.Events
             foreach (UnityAction<T0> listener in _listeners.ToArray())
             {
                 listener(arg0);
-            }
-        }
-    }
-
-    [System.Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        private readonly List<UnityAction<T0, T1>> _listeners = new List<UnityAction<T0, T1>>();
-
-        public void AddListener(UnityAction<T0, T1> call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (UnityAction<T0, T1> listener in _listeners.ToArray())
-            {
-                listener(arg0, arg1);
             }
         }
     }

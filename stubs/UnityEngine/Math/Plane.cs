@@ -15,12 +15,6 @@ namespace UnityEngine
             _distance = d;
         }
 
-        public Plane(Vector3 inNormal, Vector3 inPoint)
-        {
-            _normal = inNormal.normalized;
-            _distance = -Vector3.Dot(_normal, inPoint);
-        }
-
         // Through three points; the normal follows the winding a, b, c (left-handed, as Unity).
         public Plane(Vector3 a, Vector3 b, Vector3 c)
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Collider, BoxCollider, SphereCollider and MeshCollider (Unity is not available here):
+// Stand-in for UnityEngine.Collider, BoxCollider and MeshCollider (Unity is not available here):
 // the shapes the plain physics queries test, in world space through their transforms.
 using System;
 using System.Collections.Generic;
@@ -86,72 +86,6 @@ namespace UnityEngine
                     }
                     return true;
             }
-        }
-    }
-
-    public sealed class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-
-        private Vector3 WorldCenter => transform.TransformPoint(center);
-
-        private float WorldRadius
-        {
-            get
-            {
-                Vector3 s = transform.lossyScale;
-                return radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            }
-        }
-
-        public override Bounds bounds => new Bounds(WorldCenter, Vector3.one * (2f * WorldRadius));
-
-        internal override bool Cast(in Sweep s, out float distance, out Vector3 point, out Vector3 normal)
-        {
-            Vector3 c = WorldCenter;
-            float r = WorldRadius;
-            point = normal = Vector3.zero;
-            distance = 0f;
-            switch (s.Kind)
-            {
-                case ShapeKind.Ray:
-                    if ((s.Origin - c).sqrMagnitude < r * r || !Geometry.RaySphere(s.Origin, s.Direction, c, r, out distance))
-                    {
-                        return false;
-                    }
-                    break;
-                case ShapeKind.Sphere:
-                    if (!Geometry.RaySphere(s.Origin, s.Direction, c, r + s.Radius, out distance))
-                    {
-                        return false;
-                    }
-                    break;
-                default:
-                    // The box moving onto the sphere is the sphere moving back onto the box's faces.
-                    if ((s.Box.ClosestPoint(c) - c).sqrMagnitude > r * r)
-                    {
-                        distance = float.PositiveInfinity;
-                        Vector3[] tris = s.Box.Triangles();
-                        for (int i = 0; i < tris.Length; i += 3)
-                        {
-                            Vector3 n = Geometry.Normal(tris[i], tris[i + 1], tris[i + 2]);
-                            if (Geometry.SphereSweepTriangle(c, r, -s.Direction, tris[i], tris[i + 1], tris[i + 2], n, out float t) && t < distance)
-                            {
-                                distance = t;
-                            }
-                        }
-                    }
-                    break;
-            }
-            if (distance > s.MaxDistance)
-            {
-                return false;
-            }
-            Vector3 toward = s.Kind == ShapeKind.Box ? s.Box.Moved(s.Direction * distance).ClosestPoint(c) : s.At(distance);
-            normal = (toward - c).sqrMagnitude > 1e-12f ? (toward - c).normalized : -s.Direction;
-            point = s.Kind == ShapeKind.Ray ? s.At(distance) : c + normal * r;
-            return true;
         }
     }
 

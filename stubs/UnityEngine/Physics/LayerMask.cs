@@ -23,17 +23,9 @@ namespace UnityEngine
         /// <summary>Names one of the project's layers (8..31 in Unity; 6 and 7 are free too).</summary>
         public static void RegisterLayer(int layer, string layerName) => Names[layer] = layerName;
 
-        public int value
-        {
-            get => m_Mask;
-            set => m_Mask = value;
-        }
-
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
 
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Names[layer] ?? "" : "";
 
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(Names, layerName);
 

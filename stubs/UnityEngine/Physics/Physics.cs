@@ -20,7 +20,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider => _collider;
-        public Transform transform => _collider == null ? null : _collider.transform;
     }
 
     public static class Physics
@@ -42,12 +41,6 @@ namespace UnityEngine
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Query(Line(ShapeKind.Ray, ray.origin, ray.direction, maxDistance), layerMask, queryTriggerInteraction).ToArray();
         }
 
         /// <summary>As Unity's, the single cast skips colliders that the sphere already touches at its start.</summary>

@@ -17,8 +17,6 @@ namespace UnityEngine
         private Vector3[] _vertices = new Vector3[0];
         private Vector2[] _uv = new Vector2[0];
         private Vector3[] _normals = new Vector3[0];
-        private Vector4[] _tangents = new Vector4[0];
-        private Color[] _colors = new Color[0];
         private List<int[]> _subMeshes = new List<int[]> { new int[0] };
 
         public Mesh()
@@ -29,8 +27,6 @@ namespace UnityEngine
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
-        public Vector4[] tangents { get => (Vector4[])_tangents.Clone(); set => _tangents = (Vector4[])(value ?? new Vector4[0]).Clone(); }
-        public Color[] colors { get => (Color[])_colors.Clone(); set => _colors = (Color[])(value ?? new Color[0]).Clone(); }
         public int vertexCount => _vertices.Length;
         public Bounds bounds { get; set; }
 
@@ -60,8 +56,6 @@ namespace UnityEngine
             }
         }
 
-        public int[] GetTriangles(int submesh) => (int[])_subMeshes[submesh].Clone();
-
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true)
         {
             subMeshCount = Mathf.Max(subMeshCount, submesh + 1);
@@ -70,23 +64,6 @@ namespace UnityEngine
             {
                 RecalculateBounds();
             }
-        }
-
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true) => SetTriangles(triangles.ToArray(), submesh, calculateBounds);
-
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-
-        public void SetUVs(int channel, List<Vector2> uvs) => uv = uvs.ToArray();
-
-        public void Clear()
-        {
-            _vertices = new Vector3[0];
-            _uv = new Vector2[0];
-            _normals = new Vector3[0];
-            _tangents = new Vector4[0];
-            _colors = new Color[0];
-            _subMeshes = new List<int[]> { new int[0] };
-            bounds = default;
         }
 
         public void RecalculateBounds()

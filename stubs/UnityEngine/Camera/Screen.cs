@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Screen and FullScreenMode (Unity is not available here): the size and mode of the
-// device's screen, 1920x1080 full-screen until the game or the device sets them.
+// device's screen, 1920x1080 full-screen until the game sets them.
 namespace UnityEngine
 {
     public enum FullScreenMode

@@ -411,12 +411,6 @@ namespace CoAdapt.Launcher
             return component;
         }
 
-        /// <summary>A text under the object showing the localization key's text.</summary>
-        private static void Label(Transform parent, string key)
-        {
-            Ui<TranslationTextElementScript>(parent, "Label").ConfigElementKey = key;
-        }
-
         private static void OnUiLayer(params Transform[] roots)
         {
             foreach (Transform t in roots.SelectMany(root => root.GetComponentsInChildren<Transform>(true)))

@@ -26,43 +26,13 @@ namespace CoAdapt.Tests
     /// </summary>
     public class HudTests : OwnDataFolderTests
     {
-        private static readonly DataAssets Assets = new DataAssets();
         private const string MENU = "HUD/ContextMenus/ContextMenu(Clone)/Panel/";
 
+        /// <summary>A sandbox game on the save and load tests' map.</summary>
         private static void LoadMap()
         {
             Game.Start();
-            SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
-            Object.FindObjectOfType<MapData>().WorldSize = new Vector2(20, 20);
-            new GameObject("Surface Solid", typeof(MeshFilter), typeof(MeshCollider)) { layer = 8, tag = "Ground" }.GetComponent<MeshFilter>().sharedMesh = Box(0, 0, 20, 20, 0f, 0f);
-            var lawn = new GameObject("Lawn", typeof(MeshRenderer), typeof(MeshFilter), typeof(MeshCollider)) { layer = 8, tag = "Grass" };
-            lawn.GetComponent<MeshFilter>().sharedMesh = Box(2, 8, 12, 18, 0.05f, 0.05f);
-            lawn.AddComponent<AreaElement>().SetData(Assets.Elements[ID.lawn]);
-            lawn.AddComponent<AreaColisionHelper>();
-            var building = new GameObject("Building", typeof(MeshRenderer), typeof(MeshFilter), typeof(MeshCollider)) { layer = 6 };
-            building.GetComponent<MeshFilter>().sharedMesh = Box(15, 1, 19, 5, 0f, 6f);
-            building.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-            building.AddComponent<BuildingElement>().SetData(Assets.Elements[ID.Building]);
-            building.GetComponent<BuildingElement>().SetRoofData(Assets.Elements[ID.Roof]);
-            Object.FindObjectOfType<AreaInitializer>().FindAndInitialize();
-            Object.FindObjectOfType<CameraController>().Setup(new Vector3(10f, 0f, -3f), new Vector3(50f, 0f, 0f), 40f);
-            Engine.Step(300);
-        }
-
-        /// <summary>A box (x0, z0)..(x1, z1) from y0 to y1, its top and walls; flat when y0 == y1.</summary>
-        private static Mesh Box(float x0, float z0, float x1, float z1, float y0, float y1)
-        {
-            Vector3[] corners = { new Vector3(x0, y1, z0), new Vector3(x0, y1, z1), new Vector3(x1, y1, z1), new Vector3(x1, y1, z0) };
-            var vertices = corners.Concat(corners.Select(c => new Vector3(c.x, y0, c.z))).ToArray();
-            var triangles = new System.Collections.Generic.List<int> { 0, 1, 2, 0, 2, 3 };
-            for (int i = 0; y1 > y0 && i < 4; i++)
-            {
-                triangles.AddRange(new[] { i, (i + 1) % 4, (i + 1) % 4 + 4, i, (i + 1) % 4 + 4, i + 4 });
-            }
-            var mesh = new Mesh { vertices = vertices, triangles = triangles.ToArray() };
-            mesh.RecalculateNormals();
-            mesh.RecalculateBounds();
-            return mesh;
+            SaveLoadTests.LoadMap(Scenes.GAME_SCENE, Taldatec.CoAdapt.StoryMode.Scenario.ID.none);
         }
 
         /// <summary>An input line; the screen refuses nothing.</summary>

@@ -34,7 +34,7 @@ namespace CoAdapt.Tests
         /// A 20 x 20 m map as the map generator leaves it, with its preview: the ground, a lawn (x 2..12, z 8..18) and a
         /// box building (x 15..19, z 1..5, 6 m); the story controller gets the scenario the menu chose, and the map initializes.
         /// </summary>
-        private static StoryModeController LoadMap(string scene, Scenario.ID scenario)
+        internal static StoryModeController LoadMap(string scene, Scenario.ID scenario)
         {
             SceneManager.LoadSceneNow(scene);
             Object.FindObjectOfType<MapData>().WorldSize = new Vector2(20, 20);

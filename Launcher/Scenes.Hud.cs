@@ -159,6 +159,10 @@ namespace CoAdapt.Launcher
                 var icon = Ui<Button>(tools.transform, button, typeof(IconColorOnInteractableButton)).GetComponent<IconColorOnInteractableButton>();
                 SetGameField(tools, button, Widgets(icon).GetComponent<Button>());
             }
+            // The merging tool has no field of the bar's: its button merges every touching area of one kind.
+            var merge = Ui<Button>(tools.transform, "MergeButton", typeof(IconColorOnInteractableButton));
+            Label(Widgets(merge.GetComponent<IconColorOnInteractableButton>()).transform, "UI.tools.Merge");
+            merge.onClick.AddListener(toolSelector.MergeAllAreas);
             var compass = Ui<Compass>(tools.transform, "Compass");
             SetGameField(compass, "_cameraController", Find<CameraController>());
             Widgets(compass);

@@ -371,7 +371,7 @@ namespace CoAdapt.Tests
             LoadMap(5000);
             float lawn = Quantity(ID.lawn);
 
-            _selector.MergeAllAreas();
+            Device.Run("click HUD/Tools/MergeButton", System.IO.TextWriter.Null);
             Engine.Step();
 
             AreaElement merged = Assert.Single(Object.FindObjectsOfType<AreaElement>());

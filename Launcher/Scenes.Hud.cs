@@ -81,6 +81,7 @@ namespace CoAdapt.Launcher
                 BuildPause(canvas, summary, logger);
             }
             loading.transform.SetAsLastSibling();
+            ClickSounds(canvas, prefabs);
             OnUiLayer(canvas, prefabs);
         }
 
@@ -111,6 +112,7 @@ namespace CoAdapt.Launcher
             SetGameField(preview, "_mapImages", Enumerable.Range(0, 9).Select(i => Ui<RawImage>(preview.transform, "Tile" + i)).ToArray());
 
             BuildGeneratingWorldPanel(canvas, Find<Generator>());
+            ClickSounds(canvas, prefabs);
             OnUiLayer(canvas, prefabs);
         }
 

@@ -59,6 +59,7 @@ namespace CoAdapt.Launcher
             {
                 Label(tutorial.transform.Find(widget), key);
             }
+            ClickSounds(canvas, prefabs);
         }
 
         private static NewGamePanel BuildNewGamePanel(Transform parent, Transform prefabs, LoadingScreen loadingScreen, GameLoader gameLoader)

@@ -12,7 +12,6 @@ using Taldatec.CoAdapt.MapEditor.Tools.Building;
 using Taldatec.CoAdapt.UI.Tutorial;
 using Taldatec.CoAdapt.Utilities;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 
 namespace CoAdapt.Launcher
@@ -146,9 +145,11 @@ namespace CoAdapt.Launcher
             Transform holder = new GameObject("ElementPrefabs").transform;
             holder.gameObject.SetActive(false);
             Spawning = new Dictionary<ID, SpawningData>();
+            var constructed = new AudioClip { name = "ConstructionFinished", length = 1.5f };
             foreach ((SpawningData spawning, string component, string tag) in data.Spawning)
             {
                 spawning.TargetPrefab = ElementPrefab(spawning.data, component, tag, holder);
+                SetGameField(spawning.TargetPrefab.AddComponent<ConstructionPlaySound>(), "_constructionFinishedClip", constructed);
                 if (component == nameof(LineElement))
                 {
                     spawning.previewPrefab = LineArrowPrefab(spawning.data, holder);
@@ -214,19 +215,9 @@ namespace CoAdapt.Launcher
             return arrow.gameObject;
         }
 
-        /// <summary>The sound manager with its players, the music, and a sound for each tool's change to the map.</summary>
+        /// <summary>A sound for each tool's change to the map (the AudioManager comes from "MainMenu").</summary>
         private static void BuildAudio(EditorTool[] tools)
         {
-            var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
-            Transform players = new GameObject("Players").transform;
-            players.SetParent(audio.transform);
-            players.gameObject.SetActive(false);
-            SetGameField(audio, "_audioPlayerPrefab", new GameObject("AudioPlayer", typeof(AudioSource)) { transform = { parent = players } });
-            SetGameField(audio, "_musicPlayerPrefab", new GameObject("MusicPlayer", typeof(AudioSource)) { transform = { parent = players } });
-            SetGameField(audio, "_audioMixer", new AudioMixer { name = "Mixer" });
-
-            var music = new GameObject("MusicPlayer").AddComponent<MusicPlayer>();
-            SetGameField(music, "_tracks", new List<AudioClip> { new AudioClip { name = "Theme", length = 180f } });
             var clip = new AudioClip { name = "Build", length = 1f };
             foreach (EditorTool tool in tools)
             {

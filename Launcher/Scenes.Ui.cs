@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Reflection;
 using TMPro;
+using Taldatec.CoAdapt;
 using Taldatec.Localization_v2;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace CoAdapt.Launcher
 {
@@ -48,6 +51,19 @@ namespace CoAdapt.Launcher
                 }
             }
             return component;
+        }
+
+        /// <summary>Every button under the roots plays the click sound when it is clicked.</summary>
+        private static void ClickSounds(params Transform[] roots)
+        {
+            FieldInfo clips = typeof(ObjectPlaySound).GetField("_clips2Play", BindingFlags.Instance | BindingFlags.NonPublic);
+            object click = Activator.CreateInstance(clips.FieldType.GetGenericArguments()[0]);
+            click.GetType().GetField("_clip2Play").SetValue(click, new AudioClip { name = "Click", length = 0.3f });
+            click.GetType().GetField("_activationFunction").SetValue(click, ObjectPlaySound.ActivationFunction.OnClick);
+            foreach (Button button in roots.SelectMany(root => root.GetComponentsInChildren<Button>(true)))
+            {
+                ((IList)clips.GetValue(button.gameObject.AddComponent<ObjectPlaySound>())).Add(click);
+            }
         }
 
         private static object Widget(Component owner, FieldInfo field)

@@ -162,6 +162,7 @@ namespace CoAdapt.Launcher
             Labels(control, ("_startGameButton", keys + "StartGame"), ("_pauseButton", keys + "Pause"), ("_unpauseButton", keys + "Unpause"),
                 ("_messageInputField", keys + "SendMessageInstruction"), ("_sendButton", keys + "Send"), ("_endGameButton", keys + "EndGame"),
                 ("_collectedLogsText", keys + "CollectedLogs"));
+            ClickSounds(workshop.transform, control.transform, prefabs);
             OnUiLayer(workshop.transform, control.transform, prefabs);
         }
     }

@@ -120,6 +120,23 @@ namespace CoAdapt.Tests
         }
 
         [Fact]
+        public void AButtonsClickAndAFinishedConstructionEachPlayTheirClipUnderTheAudioManager()
+        {
+            LoadMap();
+            Transform audio = GameObject.Find("AudioManager").transform;
+            string[] Playing() => audio.GetComponentsInChildren<AudioSource>().Where(s => s.name == "AudioPlayer(Clone)").Select(s => s.clip.name).ToArray();
+
+            Run("click HUD/Tools/_selectionToolButton");
+            Assert.Equal(new[] { "Click" }, Playing());
+            Engine.Step(15);
+            Assert.Empty(Playing());
+
+            PickElement(0);
+            ClickMap(new Vector3(4f, 0f, 11f));
+            Assert.Contains("ConstructionFinished", Playing());
+        }
+
+        [Fact]
         public void TheContextMenuRemovesAnElementAndABuildingsUpgrade()
         {
             LoadMap();

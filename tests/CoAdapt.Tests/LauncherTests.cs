@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using CoAdapt.Launcher;
+using Taldatec.CoAdapt.Audio;
 using Taldatec.CoAdapt.UI;
 using Taldatec.CoAdapt.UI.MainMenu;
 using Taldatec.CoAdapt.Workshop;
@@ -24,6 +25,8 @@ namespace CoAdapt.Tests
             Assert.Single(Object.FindObjectsOfType<MainMenuInitializer>());
             Assert.Single(Object.FindObjectsOfType<SceneLoader>());
             Assert.Single(Object.FindObjectsOfType<Host>());
+            Assert.Single(Object.FindObjectsOfType<AudioManager>());
+            Assert.Single(Object.FindObjectsOfType<AudioSource>(), source => source.name == "MusicPlayer(Clone)");
             Assert.Same(initializer, MainMenuInitializer.Instance);
             Assert.True(host == null);
             var screen = new StringWriter();

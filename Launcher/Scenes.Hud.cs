@@ -7,7 +7,6 @@ using Taldatec.CoAdapt.MapEditor;
 using Taldatec.CoAdapt.MapEditor.Tools;
 using Taldatec.CoAdapt.MapEditor.Tools.Building;
 using Taldatec.CoAdapt.Saver;
-using Taldatec.CoAdapt.Settings;
 using Taldatec.CoAdapt.Simulator;
 using Taldatec.CoAdapt.StoryMode;
 using Taldatec.CoAdapt.UI;
@@ -304,7 +303,7 @@ namespace CoAdapt.Launcher
             parameters.transform.Find("_hideButton").gameObject.SetActive(false);
         }
 
-        /// <summary>The pause menu, opened by the pause button: continue, save, settings (the game's log among them), help and the main menu.</summary>
+        /// <summary>The pause menu, opened by the pause button: continue, save, settings, help and the main menu.</summary>
         private static void BuildPause(Transform canvas, SummaryPanel summary, Logger logger)
         {
             var pause = Ui<PausePanel>(canvas, "PausePanel");
@@ -315,12 +314,7 @@ namespace CoAdapt.Launcher
             SetGameField(pause, "_logger", logger);
             SetGameField(pause, "_saver", Find<GameSaver>());
             SetGameField(pause, "_storyModeController", Find<StoryModeController>());
-            var settings = Ui<SettingsUI>(pause.transform, "_settingsPanel");
-            SetGameField(pause, "_settingsPanel", settings.gameObject);
-            SetGameField(pause, "_settingsBackButton", Ui<Button>(settings.transform, "_settingsBackButton"));
-            var logging = Ui<SettingsButtonToggle>(settings.transform, "Logging");
-            SetGameField(logging, "_functionToCall", GameSettingsManager.Function2CallEnum.Logging);
-            Label(Widgets(logging).transform, "UI.settings.SendLogs");
+            PauseSettings(pause);
             var help = Ui<RectTransform>(pause.transform, "_helpPanel");
             SetGameField(pause, "_helpPanel", help.gameObject);
             SetGameField(pause, "_helpBackButton", Ui<Button>(help, "_helpBackButton"));
@@ -334,6 +328,15 @@ namespace CoAdapt.Launcher
             Label(sure, "UI.pause.AreYouSureToExit");
             sure.gameObject.SetActive(false);
             Widgets(pause);
+        }
+
+        /// <summary>A pause menu's settings panel: the main menu's settings, and the way back.</summary>
+        private static void PauseSettings(Component pause)
+        {
+            var settings = Ui<SettingsUI>(pause.transform, "_settingsPanel");
+            SetGameField(pause, "_settingsPanel", settings.gameObject);
+            SetGameField(pause, "_settingsBackButton", Ui<Button>(settings.transform, "_settingsBackButton"));
+            SettingsWidgets(settings.transform);
         }
 
         /// <summary>The end of a game: start, end and change of each indicator and the temperature maps, and how the log was sent.</summary>

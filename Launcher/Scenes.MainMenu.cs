@@ -191,10 +191,16 @@ namespace CoAdapt.Launcher
             return Widgets(panel);
         }
 
-        /// <summary>A slider, toggle or dropdown for each of the settings, named after it.</summary>
         private static MainMenuPanel BuildSettingsPanel(Transform parent)
         {
             var panel = Panel<MainMenuPanel>(parent, "_settingsPanel", typeof(SettingsUI));
+            SettingsWidgets(panel.transform);
+            return Widgets(panel);
+        }
+
+        /// <summary>A slider, toggle or dropdown for each of the settings, named after it (the main menu's and the pause menus' settings).</summary>
+        private static void SettingsWidgets(Transform panel)
+        {
             foreach (GameSettingsManager.Function2CallEnum setting in Enum.GetValues(typeof(GameSettingsManager.Function2CallEnum)))
             {
                 Type type = setting switch
@@ -204,7 +210,7 @@ namespace CoAdapt.Launcher
                         or GameSettingsManager.Function2CallEnum.Autosave => typeof(SettingsButtonToggle),
                     _ => typeof(SettingsButtonSlider)
                 };
-                Component widget = Ui<RectTransform>(panel.transform, setting.ToString(), type).GetComponent(type);
+                Component widget = Ui<RectTransform>(panel, setting.ToString(), type).GetComponent(type);
                 SetGameField(widget, "_functionToCall", setting);
                 if (widget is Selectable toggle)
                 {
@@ -212,7 +218,6 @@ namespace CoAdapt.Launcher
                 }
                 Widgets(widget);
             }
-            return Widgets(panel);
         }
 
         private static MainMenuPanel HelpPanel(Transform parent, string name, string key)

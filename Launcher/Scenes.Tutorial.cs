@@ -4,7 +4,6 @@ using Taldatec.CoAdapt.MapEditor.Tools;
 using Taldatec.CoAdapt.MapEditor.Tools.Building;
 using Taldatec.CoAdapt.Saver;
 using Taldatec.CoAdapt.UI;
-using Taldatec.CoAdapt.UI.MainMenu;
 using Taldatec.CoAdapt.UI.Tutorial;
 using UnityEngine;
 using UnityEngine.Events;
@@ -80,9 +79,7 @@ namespace CoAdapt.Launcher
             var pauseButton = At(Ui<Button>(canvas, "PauseButton"), 900f, 500f);
             pauseButton.onClick.AddListener(pause.EnablePause);
             pauseButton.transform.SetSiblingIndex(0);
-            var settings = Ui<SettingsUI>(pause.transform, "_settingsPanel");
-            SetGameField(pause, "_settingsPanel", settings.gameObject);
-            SetGameField(pause, "_settingsBackButton", Ui<Button>(settings.transform, "_settingsBackButton"));
+            PauseSettings(pause);
             Widgets(pause);
         }
     }

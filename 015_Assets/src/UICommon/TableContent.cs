@@ -42,7 +42,7 @@ namespace Taldatec.CoAdapt.UI
 				float latitude2, float longitude2, string path, Texture2D previewTex)
 			{
 				Name = name;
-				LastPlayed = DateTime.ParseExact(lastPlayed, "hh.mm.dd.MM.yyyy", CultureInfo.InvariantCulture);
+				LastPlayed = DateTime.ParseExact(lastPlayed, "HH.mm.dd.MM.yyyy", CultureInfo.InvariantCulture);
 				ScenarioID = scenarioID;
 				Latitude1 = latitude1;
 				Longitude1 = longitude1;

@@ -35,7 +35,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
                             Texture2D previewTex)
             {
                 this.Name       = name;
-                this.LastPlayed = DateTime.ParseExact(lastPlayed, "hh.mm.dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                this.LastPlayed = DateTime.ParseExact(lastPlayed, "HH.mm.dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 this.ScenarioID = scenarioID;
                 this.Latitude1  = latitude1;
                 this.Longitude1 = longitude1;

@@ -132,7 +132,7 @@ namespace Taldatec.CoAdapt.Saver
                 LongitudeMin = cords.Longitude1,
                 LatitudeMax = cords.Latitude2,
                 LongitudeMax = cords.Longitude2,
-                LastPlayed = DateTime.Now.ToString("hh.mm.dd.MM.yyyy")
+                LastPlayed = DateTime.Now.ToString("HH.mm.dd.MM.yyyy")
             };
 
             // Create a save file with all the converted data

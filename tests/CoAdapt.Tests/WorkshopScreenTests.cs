@@ -59,7 +59,7 @@ namespace CoAdapt.Tests
         private static string Message(string form) => Device.Find($"{PANEL}/{form}/_message").GetComponent<TranslationTextElementScript>().ConfigElementKey;
 
         [Fact]
-        public void TheLobbyFormShowsTheHostsRefusalAndTheJoinFormAWrongPasswordThenTheLobby()
+        public void TheLobbyFormShowsTheHostsRefusalAndTheJoinFormAWrongPasswordThenTheLobbyUntilKicked()
         {
             int port = FreePort();
             Game.Start();
@@ -78,6 +78,11 @@ namespace CoAdapt.Tests
             Run($"type {join}/_passwordInputField pass", $"click {join}/_joinButton");
             Until(() => Device.Find($"{PANEL}/_clientLobby/_table/_rowsLayoutGroup/Row(Clone)") != null);
             Assert.Equal("Anna1", Device.Find($"{PANEL}/_clientLobby/_table/_rowsLayoutGroup/Row(Clone)/Text(Clone)[1]").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            // Kicked by the host: the join form is back and says so.
+            Object.FindObjectOfType<Host>().KickPlayer("Anna1");
+            Until(() => Device.Find(join) != null);
+            Assert.Equal(POPUPS + "clientWorkshopPanel.Disconnected", Message("_workshopChoice"));
             Engine.Reset();
         }
 

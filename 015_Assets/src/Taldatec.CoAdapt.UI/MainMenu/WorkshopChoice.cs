@@ -28,6 +28,15 @@ namespace Taldatec.CoAdapt.UI.MainMenu
             _joinButton.onClick.AddListener(Join);
         }
 
+        private void OnEnable()
+        {
+            // back from the lobby (kicked, left or closed by the host): no longer connected
+            if (_message.ConfigElementKey == POPUPS_PREFIX + "ConnectSuccess")
+            {
+                _message.ConfigElementKey = "UI.mainMenu.workshopPanel.clientWorkshopPanel.Disconnected";
+            }
+        }
+
         private void Join()
         {
             _message.ConfigElementKey = POPUPS_PREFIX + "Connecting";

@@ -69,19 +69,7 @@ namespace CoAdapt.Launcher
 
             // The map choice: prepared maps, the player's maps (each choice's own button goes on to the game mode) or a new area.
             Transform mapChoice = Ui<RectTransform>(panel.transform, "_mapChoice");
-            var prepared = Ui<PreparedMapChoice>(mapChoice, "PreparedMapChoice");
-            SetGameField(prepared, "_gameLoader", gameLoader);
-            SetGameField(prepared, "_mapRowPrefab", Widgets(Ui<PreparedMapRow>(prefabs, "PreparedMapRow")));
-            SetGameField(panel, "_choosePreparedMapButton", Widgets(prepared).transform.Find("_chooseMapButton").GetComponent<Button>());
-            var user = Ui<UserMapChoice>(mapChoice, "UserMapChoice");
-            SetGameField(user, "_gameLoader", gameLoader);
-            SetGameField(user, "_mapRowPrefab", Widgets(Ui<UserMapRow>(prefabs, "UserMapRow")));
-            var areYouSure = Ui<RectTransform>(user.transform, "_areUSureGO");
-            SetGameField(user, "_areUSureGO", areYouSure.gameObject);
-            SetGameField(user, "_deleteAreUSureButton", Ui<Button>(areYouSure, "_deleteAreUSureButton"));
-            SetGameField(user, "_closeAreUSureButton", Ui<Button>(areYouSure, "_closeAreUSureButton"));
-            SetGameField(user, "_noUserMapsText", Label(user.transform, "UI.mainMenu.newGamePanel.NoUserMaps", "_noUserMapsText"));
-            SetGameField(panel, "_chooseUserMapButton", Widgets(user).transform.Find("_chooseButton").GetComponent<Button>());
+            MapChoices(panel, mapChoice, prefabs, gameLoader);
             SetGameField(panel, "_addNewMapButton", Ui<Button>(mapChoice, "_addNewMapButton"));
             SetGameField(panel, "_mapChoice", mapChoice.gameObject);
 
@@ -99,6 +87,27 @@ namespace CoAdapt.Launcher
             SetGameField(scenarios, "_rowPrefab", Widgets(Ui<ScenarioRow>(prefabs, "ScenarioRow")));
             SetGameField(panel, "_scenarioChoice", Widgets(scenarios));
             return Widgets(panel);
+        }
+
+        /// <summary>
+        /// The prepared maps and the player's maps (a map's deletion asked first), each with its choose button, which the
+        /// panel's field of that name gets (the new game panel's and the workshop's host).
+        /// </summary>
+        private static void MapChoices(Component panel, Transform parent, Transform prefabs, GameLoader gameLoader)
+        {
+            var prepared = Ui<PreparedMapChoice>(parent, "PreparedMapChoice");
+            SetGameField(prepared, "_gameLoader", gameLoader);
+            SetGameField(prepared, "_mapRowPrefab", Widgets(Ui<PreparedMapRow>(prefabs, "PreparedMapRow")));
+            SetGameField(panel, "_choosePreparedMapButton", Widgets(prepared).transform.Find("_chooseMapButton").GetComponent<Button>());
+            var user = Ui<UserMapChoice>(parent, "UserMapChoice");
+            SetGameField(user, "_gameLoader", gameLoader);
+            SetGameField(user, "_mapRowPrefab", Widgets(Ui<UserMapRow>(prefabs, "UserMapRow")));
+            var areYouSure = Ui<RectTransform>(user.transform, "_areUSureGO");
+            SetGameField(user, "_areUSureGO", areYouSure.gameObject);
+            SetGameField(user, "_deleteAreUSureButton", Ui<Button>(areYouSure, "_deleteAreUSureButton"));
+            SetGameField(user, "_closeAreUSureButton", Ui<Button>(areYouSure, "_closeAreUSureButton"));
+            SetGameField(user, "_noUserMapsText", Label(user.transform, "UI.mainMenu.newGamePanel.NoUserMaps", "_noUserMapsText"));
+            SetGameField(panel, "_chooseUserMapButton", Widgets(user).transform.Find("_chooseButton").GetComponent<Button>());
         }
 
         /// <summary>

@@ -32,14 +32,7 @@ namespace CoAdapt.Launcher
             Labelled<Button>(panel, hostOrClient, "_hostButton", WORKSHOP + "Host");
 
             Transform maps = SubPanel<RectTransform>(panel, "_savedMapChoice");
-            var prepared = Ui<PreparedMapChoice>(maps, "PreparedMapChoice");
-            SetGameField(prepared, "_gameLoader", gameLoader);
-            SetGameField(prepared, "_mapRowPrefab", Widgets(Ui<PreparedMapRow>(prefabs, "PreparedMapRow")));
-            SetGameField(panel, "_choosePreparedMapButton", Widgets(prepared).transform.Find("_chooseMapButton").GetComponent<Button>());
-            var user = Ui<UserMapChoice>(maps, "UserMapChoice");
-            SetGameField(user, "_gameLoader", gameLoader);
-            SetGameField(user, "_mapRowPrefab", Widgets(Ui<UserMapRow>(prefabs, "UserMapRow")));
-            SetGameField(panel, "_chooseUserMapButton", Widgets(user).transform.Find("_chooseButton").GetComponent<Button>());
+            MapChoices(panel, maps, prefabs, gameLoader);
             Labelled<Button>(panel, maps, "_newMapButton", WORKSHOP + "hostWorkshopPanel.CreateMap");
             MapBoundariesChoice boundaries = BuildMapBoundariesChoice(panel.transform);
             SetGameField(panel, "_mapBoundariesChoice", boundaries.gameObject);

@@ -137,6 +137,34 @@ namespace CoAdapt.Tests
         }
 
         [Fact]
+        public void TheCameraZoomsWithTheWheelAndMovesByThePauseMenusSensitivityWithinTheMap()
+        {
+            LoadMap();
+            // A map wider than the camera's 25 m margins, the view over its middle.
+            Object.FindObjectOfType<MapData>().WorldSize = new Vector2(100f, 100f);
+            var camera = Object.FindObjectOfType<CameraController>();
+            camera.Setup(new Vector3(50f, 0f, 50f), new Vector3(50f, 0f, 0f), 40f);
+            foreach (string line in new[] { "scroll 1", "wait 1", "click HUD/PauseButton", "wait 15", "click HUD/PausePanel/_settingsButton", "wait 1",
+                "select HUD/PausePanel/_settingsPanel/CameraMoveSensitivity/_slider 0.1", "click HUD/PausePanel/_continueButton" })
+            {
+                Run(line);
+            }
+            Assert.Equal(40f - GameSettingsManager.Instance.CameraZoomSensitivity, camera.CurrentZoom, 3);
+
+            // A middle-button drag of 100 pixels to the left moves the view right, by the new sensitivity.
+            foreach (string line in new[] { "mouse 960 540", "press 2", "wait 1", "mouse 860 540", "wait 1", "release 2", "wait 1" })
+            {
+                Run(line);
+            }
+            Assert.Equal(50f + 100f * 0.1f * (camera.CurrentZoom * 0.025f + 1f), camera.transform.position.x, 3);
+            foreach (string line in new[] { "press 2", "wait 1", "mouse 60 540", "wait 1", "release 2", "wait 1" })
+            {
+                Run(line);
+            }
+            Assert.Equal(75f, camera.transform.position.x);
+        }
+
+        [Fact]
         public void TheContextMenuRemovesAnElementAndABuildingsUpgrade()
         {
             LoadMap();

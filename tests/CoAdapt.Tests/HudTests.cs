@@ -35,21 +35,21 @@ namespace CoAdapt.Tests
             SaveLoadTests.LoadMap(Scenes.GAME_SCENE, Taldatec.CoAdapt.StoryMode.Scenario.ID.none);
         }
 
-        /// <summary>An input line; the screen refuses nothing.</summary>
-        private static void Run(string line)
+        /// <summary>Input lines; the screen refuses none.</summary>
+        private static void Run(params string[] lines)
         {
             var output = new StringWriter();
-            Device.Run(line, output);
+            foreach (string line in lines)
+            {
+                Device.Run(line, output);
+            }
             Assert.Equal("", output.ToString());
         }
 
         private static void ClickMap(Vector3 world)
         {
             Vector3 point = UnityEngine.Camera.main.WorldToScreenPoint(world);
-            foreach (string line in new[] { FormattableString.Invariant($"mouse {point.x} {point.y}"), "wait 2", "press 0", "wait 1", "release 0", "wait 3" })
-            {
-                Run(line);
-            }
+            Run(FormattableString.Invariant($"mouse {point.x} {point.y}"), "wait 2", "press 0", "wait 1", "release 0", "wait 3");
         }
 
         /// <summary>The first element of a building group's first list.</summary>
@@ -144,23 +144,14 @@ namespace CoAdapt.Tests
             Object.FindObjectOfType<MapData>().WorldSize = new Vector2(100f, 100f);
             var camera = Object.FindObjectOfType<CameraController>();
             camera.Setup(new Vector3(50f, 0f, 50f), new Vector3(50f, 0f, 0f), 40f);
-            foreach (string line in new[] { "scroll 1", "wait 1", "click HUD/PauseButton", "wait 15", "click HUD/PausePanel/_settingsButton", "wait 1",
-                "select HUD/PausePanel/_settingsPanel/CameraMoveSensitivity/_slider 0.1", "click HUD/PausePanel/_continueButton" })
-            {
-                Run(line);
-            }
+            Run("scroll 1", "wait 1", "click HUD/PauseButton", "wait 15", "click HUD/PausePanel/_settingsButton", "wait 1",
+                "select HUD/PausePanel/_settingsPanel/CameraMoveSensitivity/_slider 0.1", "click HUD/PausePanel/_continueButton");
             Assert.Equal(40f - GameSettingsManager.Instance.CameraZoomSensitivity, camera.CurrentZoom, 3);
 
             // A middle-button drag of 100 pixels to the left moves the view right, by the new sensitivity.
-            foreach (string line in new[] { "mouse 960 540", "press 2", "wait 1", "mouse 860 540", "wait 1", "release 2", "wait 1" })
-            {
-                Run(line);
-            }
+            Run("mouse 960 540", "press 2", "wait 1", "mouse 860 540", "wait 1", "release 2", "wait 1");
             Assert.Equal(50f + 100f * 0.1f * (camera.CurrentZoom * 0.025f + 1f), camera.transform.position.x, 3);
-            foreach (string line in new[] { "press 2", "wait 1", "mouse 60 540", "wait 1", "release 2", "wait 1" })
-            {
-                Run(line);
-            }
+            Run("press 2", "wait 1", "mouse 60 540", "wait 1", "release 2", "wait 1");
             Assert.Equal(75f, camera.transform.position.x);
         }
 

@@ -70,7 +70,7 @@ namespace Taldatec.CoAdapt.UI
 
 			for (int i = 0; i < _maps.Count; i++)
 			{
-				saveDates.Add(_maps[i].LastPlayed.ToString("dd.MM.yyyy hh:mm"));
+				saveDates.Add(_maps[i].LastPlayed.ToString("dd.MM.yyyy HH:mm"));
 				scenarios.Add($"game.scenarios[{(int) _maps[i].ScenarioID + 1}].Name");
 				mapNames.Add(_maps[i].Name);
 				rowIds.Add((i + 1).ToString());

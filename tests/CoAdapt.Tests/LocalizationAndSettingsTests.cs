@@ -48,17 +48,25 @@ namespace CoAdapt.Tests
             GameSettingsManager first = GameSettingsManager.Instance;
             first.ChangeValue_CameraZoomSensitivity(2.5f);
             first.ChangeValue_Language(Language.en);
+            first.ChangeValue_Resolution(GameSettingsManager.ResolutionEnum._1920x1080);
+            first.ChangeValue_Fullscreen(false, false);
             try
             {
+                // A new start: the device's screen is full-screen again until the game sets it.
+                Screen.fullScreen = true;
                 CoAdapt.Launcher.Game.Start();
 
                 Assert.NotSame(first, GameSettingsManager.Instance);
                 Assert.Equal(2.5f, GameSettingsManager.Instance.CameraZoomSensitivity);
                 Assert.Equal(Language.en, GameSettingsManager.Instance.Language);
+                Assert.Equal(GameSettingsManager.ResolutionEnum._1920x1080, GameSettingsManager.Instance.Resolution);
+                Assert.False(GameSettingsManager.Instance.IsFullscreen);
+                Assert.False(Screen.fullScreen);
             }
             finally
             {
                 GameSettingsManager.Instance.ChangeValue_Language(Language.pl);
+                GameSettingsManager.Instance.ChangeValue_Fullscreen(false, true);
                 Engine.Reset();
             }
         }

@@ -271,6 +271,14 @@ namespace Taldatec.CoAdapt.Settings
 
         void LoadPrefs()
         {
+            if (PlayerPrefs.HasKey(PLAYER_PREFS_KEY_RESOLUTION))
+            {
+                _resolution = (ResolutionEnum)PlayerPrefs.GetInt(PLAYER_PREFS_KEY_RESOLUTION);
+            }
+            if (PlayerPrefs.HasKey(PLAYER_PREFS_KEY_FULLSCREEN))
+            {
+                ChangeValue_Fullscreen(false, Convert.ToBoolean(PlayerPrefs.GetInt(PLAYER_PREFS_KEY_FULLSCREEN)));
+            }
             if (PlayerPrefs.HasKey(PLAYER_PREFS_KEY_LANGUAGE))
             {
                 ChangeValue_Language((Language)PlayerPrefs.GetInt(PLAYER_PREFS_KEY_LANGUAGE));

@@ -3,7 +3,7 @@ public static class AudioSourceExtensions
 {
     public static float GetClipRemainingTime(this AudioSource source)
     {
-        var treminnedTime = source.clip.length - source.time / source.pitch;
+        var treminnedTime = (source.clip.length - source.time) / source.pitch;
 
         if (source.pitch < 0)
         {

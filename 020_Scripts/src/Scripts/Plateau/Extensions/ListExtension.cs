@@ -39,13 +39,14 @@ namespace Taldatec.CoAdapt.Extensions
             while (current != endIndex)
             {
                 list.RemoveAt(current);
+                if (current < endIndex)
+                    endIndex--;
                 if (current > list.Count - 1)
                 {
                     current = 0;
                     if (endIndex == 0)
                         break;
                 }
-                endIndex = endIndex > 0 ? endIndex - 1 : list.Count - 1;
             }
         }
 

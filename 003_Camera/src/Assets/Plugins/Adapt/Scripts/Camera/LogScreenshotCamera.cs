@@ -17,6 +17,10 @@ public class LogScreenshotCamera : MonoBehaviour
             _mapData.WorldSize.y / 2f);
         _camera.orthographicSize = _mapData.WorldSize.y / 2f - 10;
         _camera.aspect = (_mapData.WorldSize.x / _mapData.WorldSize.y);
+        if (_camera.targetTexture != null)
+        {
+            _camera.targetTexture.Release();
+        }
         _camera.targetTexture = new RenderTexture((int)_mapData.WorldSize.x * UPSCALE_MULTIPLIER,
             (int)_mapData.WorldSize.y * UPSCALE_MULTIPLIER, 32);
         StartCoroutine(EncodeAndSave(path));
@@ -36,6 +40,7 @@ public class LogScreenshotCamera : MonoBehaviour
         tex.Apply();
 
         File.WriteAllBytes(path, tex.EncodeToPNG());
+        Destroy(tex);
 
         RenderTexture.active = activeRenderTexture;
     }

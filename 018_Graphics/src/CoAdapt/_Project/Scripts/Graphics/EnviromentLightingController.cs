@@ -61,6 +61,7 @@ namespace Taldatec.CoAdapt.Graphics
                 yield return null;
                 Shader.SetGlobalFloat(key, t / duration);
             }
+            Shader.SetGlobalFloat(key, 1f);
         }
 
         private IEnumerator LerpShaderValueReversedCoroutine(string key, float duration)
@@ -70,6 +71,7 @@ namespace Taldatec.CoAdapt.Graphics
                 yield return null;
                 Shader.SetGlobalFloat(key, t / duration);
             }
+            Shader.SetGlobalFloat(key, 0f);
         }
     }
 }

@@ -216,6 +216,8 @@ namespace CoAdapt.Tests
             RunUntil(story, 3f);
             story.PauseTime();
             Save(saver => saver.SaveGameState());
+            // The save is loaded where no map preview was kept yet, as on another computer.
+            Directory.Delete(Path.Combine(Application.persistentDataPath, "tmp"), true);
 
             SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
             MapInitializer.Instance.FindLoaderAndLoad(Object.FindObjectOfType<GameLoader>().GetGameSaveFiles()[0].File.FullName);
@@ -230,6 +232,38 @@ namespace CoAdapt.Tests
 
             Assert.False(tree.InConstruction);
             Assert.Contains((ID.bigDecidousTree, Assets.Elements[ID.bigDecidousTree].size), Object.FindObjectOfType<MapData>().SimpleList());
+        }
+
+        [Fact]
+        public void ASaveThatCouldNotWriteItsFileKeepsThePreviousSaveAndTheNextSaveWritesIt()
+        {
+            Game.Start();
+            LoadMap(Scenes.GAME_SCENE, Scenario.ID.taxRaise);
+            Save(saver => saver.SaveGameState());
+            string file = Assert.Single(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "SaveFiles")));
+            byte[] previous = File.ReadAllBytes(file);
+
+            // Another program reads the save while the game saves again: the file cannot be written.
+            bool failed = false;
+            Action<string, LogType> onMessage = (text, type) => failed |= type == LogType.Error && text == "Saving file failed";
+            Debug.MessageLogged += onMessage;
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Object.FindObjectOfType<GameSaver>().SaveGameState();
+                for (int i = 0; i < 5000 && !failed; i++)
+                {
+                    Engine.Step();
+                    System.Threading.Thread.Sleep(1);
+                }
+            }
+            Debug.MessageLogged -= onMessage;
+            Assert.True(failed);
+            Assert.Equal(previous, File.ReadAllBytes(file));
+
+            Object.FindObjectOfType<GeneralDataCalculator>().InitializeWithStaticMoney(12345);
+            Save(saver => saver.SaveGameState());
+            Assert.Equal(file, Assert.Single(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "SaveFiles"))));
+            Assert.Equal(12345, Object.FindObjectOfType<GameLoader>().LoadFilePath(file).compressedSaveData.m);
         }
 
         [Fact]

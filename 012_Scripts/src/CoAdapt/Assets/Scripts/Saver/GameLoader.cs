@@ -80,6 +80,7 @@ namespace Taldatec.CoAdapt.Saver
 
         public void LoadSaveFile(SaveFile saveFile)
         {
+            Directory.CreateDirectory(Application.persistentDataPath + "/tmp/");
             File.WriteAllBytes(Application.persistentDataPath + "/tmp/map_preview.png", saveFile.img.EncodeToPNG());
 
             ConvertToSaveData(saveFile, out SaveData save);
@@ -115,10 +116,17 @@ namespace Taldatec.CoAdapt.Saver
                 {
                     headers[i] = new SaveHeader();
                     headers[i].File = new FileInfo(fileNames[i]);
-                    LoadHeader(fileNames[i], ref headers[i]);
+                    try
+                    {
+                        LoadHeader(fileNames[i], ref headers[i]);
+                    }
+                    catch (Exception)
+                    {
+                        headers[i] = null;  // not a save the game can read: left out of the list
+                    }
                 }
 
-                return headers;
+                return headers.Where(header => header != null).ToArray();
             }
             catch(DirectoryNotFoundException)
             {

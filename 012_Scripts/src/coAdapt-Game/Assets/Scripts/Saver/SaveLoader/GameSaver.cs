@@ -425,6 +425,12 @@ namespace Taldatec.CoAdapt.Saver
                 HandleBackupFile(filePath + fileName, saving.IsCompletedSuccessfully);
             }
 
+            if (!saving.IsCompletedSuccessfully)
+            {
+                Debug.LogError(saving.Exception);
+                yield break;
+            }
+
             Debug.Log("Save finished, saving duration: " + (Time.realtimeSinceStartup - time) + "\ntotal duration: " + (Time.realtimeSinceStartup - totalSaveTime));
 
             OnSaveFinished?.Invoke();
@@ -481,7 +487,7 @@ namespace Taldatec.CoAdapt.Saver
             }
 
             //Restore the backup file
-            File.Copy(filePath + ".temp", filePath);
+            File.Move(filePath + ".temp", filePath);
             Debug.LogError("Saving file failed");
         }
 

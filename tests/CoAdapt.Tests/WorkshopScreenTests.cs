@@ -37,7 +37,7 @@ namespace CoAdapt.Tests
             }
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

@@ -46,10 +46,7 @@ namespace CoAdapt.Tests
             Game.Start();
             Host host = Object.FindObjectOfType<Host>();
             host.SetMapPath(SaveMap());
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = WorkshopScreenTests.FreePort();
             string created = null;
             host.StartHost(port, "Lobby1", "pass", 2, response => created = response);
             Assert.Equal(NetworkCommands.Responses.CREATE_LOBBY_SUCCESS, created);
@@ -119,6 +116,29 @@ namespace CoAdapt.Tests
             Assert.Equal(2, ended);
             using ZipArchive logs = ZipFile.OpenRead(Path.Combine(host.LogSaveDir, "Anna1_workshop_logs.zip"));
             Assert.Equal("log.txt", Assert.Single(logs.Entries).FullName);
+            Engine.Reset();
+        }
+
+        [Fact]
+        public void ARequestOfAPlayerNoLongerInTheLobbyIsAnsweredAndTheNextOneToo()
+        {
+            Game.Start();
+            Host host = Object.FindObjectOfType<Host>();
+            host.StartHost(WorkshopScreenTests.FreePort(), "Lobby1", "pass", 2, response => { });
+
+            // A player that timed out still reports its loading finished, then pings.
+            using var connection = new TcpClient { ReceiveTimeout = 5000 };
+            connection.Connect(host.IPEndPoint);
+            var stream = new Host.ClientStream(connection);
+            string Request(params string[] request)
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(NetworkCommands.MakeCommand(request));
+                stream.writer.Write(bytes.Length);
+                stream.writer.Write(bytes);
+                return Encoding.UTF8.GetString(stream.reader.ReadBytes(stream.reader.ReadInt32()));
+            }
+            Assert.Equal(NetworkCommands.Responses.INVALID_COMMAND, Request(NetworkCommands.Requests.LOADING_FINISHED, "Anna1"));
+            Assert.Equal(NetworkCommands.Responses.PING_DISCONNECTED, Request(NetworkCommands.Requests.PING, "Anna1"));
             Engine.Reset();
         }
     }

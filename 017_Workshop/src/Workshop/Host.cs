@@ -43,7 +43,7 @@ namespace Taldatec.CoAdapt.Workshop
         private Thread _listenThread;
 
         // Hosted Workshop game data
-        private List<Player> _playersInLobby;
+        private List<Player> _playersInLobby;    // replaced, not changed in place: the main thread reads it while the listen thread lets players in and out
         private string _lobbyName;
         private string _lobbyPassword;
         private int _maxPlayers;
@@ -59,7 +59,7 @@ namespace Taldatec.CoAdapt.Workshop
         // Data saved for each individual player
         private Dictionary<Player, PlayerQueues> _playerQueues;
         private Dictionary<Player, PlayerStateData> _playerStateDatas;                      // store last state data of the player
-        private List<Player> _disconnectedPlayers;
+        private List<Player> _disconnectedPlayers;                                         // replaced, not changed in place, as _playersInLobby
 
         public class ClientStream
         {
@@ -371,7 +371,17 @@ namespace Taldatec.CoAdapt.Workshop
                 if (client.stream.DataAvailable)
                 {
                     var request = ReadRequest(client);
-                    var response = HandleRequest(client, request);
+                    string response;
+                    try
+                    {
+                        response = HandleRequest(client, request);
+                    }
+                    catch (Exception e)
+                    {
+                        // a request the lobby cannot serve (a bad field, a player no longer in it) is still answered
+                        Debug.LogError(e);
+                        response = NetworkCommands.MakeCommand(NetworkCommands.Responses.INVALID_COMMAND);
+                    }
                     SendResponse(client, response);
 
                     FileTransfer(client, response);
@@ -602,15 +612,20 @@ namespace Taldatec.CoAdapt.Workshop
 
         private void ListenThread()
         {
+            IAsyncResult accepting = null;
             while (_lobbyOpen)
             {
-                _listener.BeginAcceptTcpClient(new AsyncCallback(this.DoAcceptTcpClientCallback), _listener);
+                if (accepting == null || accepting.IsCompleted)
+                    accepting = _listener.BeginAcceptTcpClient(new AsyncCallback(this.DoAcceptTcpClientCallback), _listener);
 
                 try
                 {
-                    foreach (var client in _clients)
+                    lock (_clients)
                     {
-                        ListenRequest(client);
+                        foreach (var client in _clients)
+                        {
+                            ListenRequest(client);
+                        }
                     }
                     RemoveDeadClients();
                     Thread.Sleep(5);
@@ -716,7 +731,7 @@ namespace Taldatec.CoAdapt.Workshop
             {
                 if (_playersInLobby[i].Client == client)
                 {
-                    _playersInLobby.RemoveAt(i);
+                    _playersInLobby = _playersInLobby.Where(player => player.Client != client).ToList();
                     break;
                 }
             }
@@ -735,8 +750,8 @@ namespace Taldatec.CoAdapt.Workshop
             foreach (Player player in playersToRemove)
             {
                 player.State = Player.LobbyState.Disconnected;
-                _playersInLobby.Remove(player);
-                _disconnectedPlayers.Add(player);
+                _playersInLobby = _playersInLobby.Where(inLobby => inLobby != player).ToList();
+                _disconnectedPlayers = new List<Player>(_disconnectedPlayers) { player };
             }
         }
 
@@ -789,7 +804,7 @@ namespace Taldatec.CoAdapt.Workshop
 
             // everything is fine, join game
             Player newPlayer = new (client, name);
-            _playersInLobby.Add(newPlayer);
+            _playersInLobby = new List<Player>(_playersInLobby) { newPlayer };
             _playerQueues[newPlayer] = new PlayerQueues();
             _playerStateDatas[newPlayer] = new PlayerStateData();
             return NetworkCommands.Responses.JOIN_LOBBY_SUCCESS;

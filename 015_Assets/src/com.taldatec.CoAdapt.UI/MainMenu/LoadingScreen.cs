@@ -127,7 +127,8 @@ namespace Taldatec.CoAdapt.UI.MainMenu
                             .Instance.ActiveMapSourcePath);
                     _onGameInitialize += () => ConfigurationCollector.Instance.SetSandboxMode();
                 }
-                else if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.Save)
+                else if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.Save &&
+                         ConfigurationCollector.Instance.ActiveGameMode != ConfigurationCollector.GameMode.Workshop)
                 {
                     _onGameInitialize += () => ConfigurationCollector.Instance.InitializeStoryMode();
                     _onGameInitialize += () => MapInitializer.Instance.FindLoaderAndLoad(ConfigurationCollector.Instance

@@ -57,7 +57,7 @@ namespace Taldatec.CoAdapt.UI
 
         private void Start()
         {
-            _storyModeController.OnScenarioFinished += _client.SendScenarioFinishedRequest;
+            _storyModeController.OnScenarioFinished += () => _client?.SendScenarioFinishedRequest();
             _finished = false;
         }
 
@@ -85,7 +85,7 @@ namespace Taldatec.CoAdapt.UI
                     _lastFrameWaiting = _client.IsWaiting();
                     if(_lastFrameWaiting)
                         _gameTimer.Pause();
-                    else
+                    else if (!_lastFramePause)
                         _gameTimer.Resume();
                 }
 

@@ -12,6 +12,7 @@ using Taldatec.CoAdapt.Data.MapElements;
 using Taldatec.CoAdapt.MapEditor.Data;
 using Taldatec.CoAdapt.Settings;
 using Taldatec.CoAdapt.Simulator;
+using Taldatec.CoAdapt.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -153,6 +154,21 @@ namespace CoAdapt.Tests
             Assert.Equal(50f + 100f * 0.1f * (camera.CurrentZoom * 0.025f + 1f), camera.transform.position.x, 3);
             Run("press 2", "wait 1", "mouse 60 540", "wait 1", "release 2", "wait 1");
             Assert.Equal(75f, camera.transform.position.x);
+        }
+
+        [Fact]
+        public void APopupFadesOutAtTheEndOfItsLifetime()
+        {
+            LoadMap();
+            // A message of the workshop's host, shown for three seconds.
+            Object.FindObjectOfType<LogPopupsDisplayer>().MakeLogPopup(new LogPopupsDisplayer.PopupData("Host Message", "Sadzimy drzewa", 3f));
+            Engine.Step(30);
+            Assert.Equal("Sadzimy drzewa", Text("HUD/LogPopups/_popupsParent/LogPopup(Clone)/_descriptionText"));
+            CanvasGroup popup = Device.Find("HUD/LogPopups/_popupsParent/LogPopup(Clone)").GetComponent<CanvasGroup>();
+            Assert.Equal(1f, popup.alpha);
+
+            Engine.Step(90);
+            Assert.Equal(0f, popup.alpha);
         }
 
         [Fact]

@@ -150,6 +150,35 @@ namespace CoAdapt.Tests
         }
 
         [Fact]
+        public void APanelClosedWithItsBackButtonOpensAgainFromItsButton()
+        {
+            Game.Start();
+            Run("click Canvas/MainOptions/_loadGameButton", "wait 15", $"click {LOAD_GAME}/_backButton", "wait 15");
+            Assert.False(At<CanvasGroup>(LOAD_GAME).blocksRaycasts);
+
+            Run("click Canvas/MainOptions/_loadGameButton", "wait 15");
+            Assert.True(At<CanvasGroup>(LOAD_GAME).blocksRaycasts);
+            Assert.Equal(1f, At<CanvasGroup>(LOAD_GAME).alpha);
+        }
+
+        [Fact]
+        public void TheMainMenusLanguageListIsLeftOutOfALanguageChangedInTheGame()
+        {
+            Game.Start();
+            Run("click Canvas/MainOptions/_settingsButton", "wait 15");
+            var menuLanguage = At<TMPro.TMP_Dropdown>("Canvas/MainOptions/_settingsPanel/Language/_dropdown");
+            Assert.Equal((int)Taldatec.Localization.Json.Language.pl, menuLanguage.value);
+
+            // The game's scene replaces the main menu; the language is changed there.
+            SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
+            GameSettingsManager.Instance.ChangeValue_Language(Taldatec.Localization.Json.Language.en);
+
+            Assert.Equal((int)Taldatec.Localization.Json.Language.pl, menuLanguage.value);
+            // The settings are saved as the game closes, in this test's own folder.
+            Engine.Reset();
+        }
+
+        [Fact]
         public void ASettingChangedOnTheSettingsPanelIsBackAtTheNextStart()
         {
             Game.Start();

@@ -135,6 +135,8 @@ namespace Taldatec.CoAdapt.UI
 
 		private void CopyHeatmap(Texture2D heatmap, ref Texture2D target)
 		{
+			if (target != null)
+				Destroy(target);
 			target = new Texture2D(heatmap.width, heatmap.height);
 			target.SetPixels(heatmap.GetPixels());
 			target.Apply();

@@ -61,7 +61,7 @@ namespace Taldatec.CoAdapt.UI
 
             _toolName.ConfigElementKey = (TOOLS_TRANSLATION_PREFIX + "Select");
             _toolSelector.OnToolChanged += _toolSelector_OnToolChanged;
-            _cameraViewButton.onClick.AddListener(_cameraController.CameraTopDownRotation);
+            _cameraViewButton.onClick.AddListener(SwitchCameraView);
         }
 
         private void _toolSelector_OnToolChanged(Type toolType)

@@ -135,7 +135,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
 
         private void ShowPanel(MainMenuPanel panel)
         {
-            if (_currentPanel == panel)
+            if (_currentPanel == panel && panel.GetComponent<CanvasGroup>().blocksRaycasts)
             {
                 return;
             }

@@ -37,6 +37,7 @@ namespace Taldatec.CoAdapt.UI
 
         protected void OnDestroy() {
             UnsubcribeGameSettingsManager();
+            Localization_v2.LocalizationManagerScript.Instance?.LocalizationUpdated -= LocalizationManager_OnLocalizationUpdated;
         }
         #endregion
 

@@ -19,7 +19,7 @@ namespace Taldatec.CoAdapt.UI
         // Update is called once per frame
         void Update()
         {
-            _rt.sizeDelta = new Vector2(_tmp.textBounds.size.x + _tmp.margin.z + _tmp.margin.w, 0);
+            _rt.sizeDelta = new Vector2(_tmp.textBounds.size.x + _tmp.margin.x + _tmp.margin.z, 0);
 
         }
     }

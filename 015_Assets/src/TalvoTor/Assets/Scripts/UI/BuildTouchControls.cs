@@ -30,6 +30,11 @@ namespace Taldatec.CoAdapt.UI
             gameObject.SetActive(false);
         }
 
+        private void Start()
+        {
+            Setup();
+        }
+
         #region basicSetup
         
         private void Setup()

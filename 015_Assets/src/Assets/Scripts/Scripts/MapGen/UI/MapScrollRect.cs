@@ -24,10 +24,10 @@ namespace Taldatec.CoAdapt.UI
 			scrollSensitivity = 0;
 			if (Time.time > _lastScroll + _scrollCooldown)
 			{
-				if (data.scrollDelta.y == 1)
+				if (data.scrollDelta.y > 0)
 					_mapBoundariesChoice.ZoomIn();
 
-				if (data.scrollDelta.y == -1)
+				if (data.scrollDelta.y < 0)
 					_mapBoundariesChoice.ZoomOut();
 
 				_lastScroll = Time.time;

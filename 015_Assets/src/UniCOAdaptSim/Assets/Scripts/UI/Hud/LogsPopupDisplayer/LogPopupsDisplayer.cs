@@ -43,6 +43,7 @@ namespace Taldatec.CoAdapt.UI
 			}
 
 			InvokeRepeating(nameof(TryToSpawnPopup), .3f, .5f);
+			InvokeRepeating(nameof(CheckLifetimes), .5f, .5f);
 		}
 
 		public void MakeLogPopup(PopupData popupData)

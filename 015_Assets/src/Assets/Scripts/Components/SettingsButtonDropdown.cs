@@ -37,7 +37,8 @@ namespace Taldatec.CoAdapt.UI
 
         protected void OnDestroy() {
             UnsubcribeGameSettingsManager();
-            Localization_v2.LocalizationManagerScript.Instance?.LocalizationUpdated -= LocalizationManager_OnLocalizationUpdated;
+            if (Localization_v2.LocalizationManagerScript.Instance != null)
+                Localization_v2.LocalizationManagerScript.Instance.LocalizationUpdated -= LocalizationManager_OnLocalizationUpdated;
         }
         #endregion
 

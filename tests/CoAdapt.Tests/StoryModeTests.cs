@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using CoAdapt.Launcher;
 using Taldatec.CoAdapt;
 using Taldatec.CoAdapt.Data;
 using Taldatec.CoAdapt.Data.MapElements;
 using Taldatec.CoAdapt.MapEditor.Data;
+using Taldatec.CoAdapt.Saver;
 using Taldatec.CoAdapt.Simulator;
 using Taldatec.CoAdapt.StoryMode;
 using Taldatec.Localization_v2;
@@ -18,8 +20,10 @@ using Scenario = Taldatec.CoAdapt.StoryMode.Scenario;
 namespace CoAdapt.Tests
 {
     /// <summary>Story mode as "SampleScene 1" joins it: a scenario handed over as its asset runs on the game clock.</summary>
-    public class StoryModeTests
+    public class StoryModeTests : OwnDataFolderTests
     {
+        internal static readonly string PreparedMap = Path.Combine(Application.GameRoot, "config", "PreparedMaps", "Lakowa.coadapt");
+
         private readonly DataAssets _assets = new DataAssets();
 
         /// <summary>
@@ -44,6 +48,42 @@ namespace CoAdapt.Tests
             }
             Assert.Equal(id, story.ScenarioId);
             return story;
+        }
+
+        /// <summary>The prepared map started as the new game panel starts it: a sandbox (none) or the scenario.</summary>
+        internal static StoryModeController StartOnPreparedMap(Scenario.ID id)
+        {
+            Game.Start();
+            SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
+            StoryModeController story = Object.FindObjectOfType<StoryModeController>();
+            story.SetScenario(id == Scenario.ID.none ? null : Scenes.Scenarios[(int)id]);
+            MapInitializer.Instance.FindLoaderAndLoadOverrideScenario(PreparedMap);
+            Engine.Step(3);
+            return story;
+        }
+
+        /// <summary>Saves the game as the pause menu does and loads it in a fresh scene as the load panel does; returns its scenario.</summary>
+        internal static Scenario SaveAndLoad()
+        {
+            Directory.CreateDirectory(Application.persistentDataPath + "/tmp");
+            File.WriteAllBytes(Application.persistentDataPath + "/tmp/map_preview.png", new Texture2D(8, 8).EncodeToPNG());
+            GameSaver saver = Object.FindObjectOfType<GameSaver>();
+            bool saved = false;
+            saver.OnSaveFinished += () => saved = true;
+            saver.SaveGameState();
+            // The file is written in the background while the frames run.
+            for (int i = 0; i < 5000 && !saved; i++)
+            {
+                Engine.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.True(saved);
+
+            SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
+            Scenario loaded = null;
+            Object.FindObjectOfType<StoryModeController>().OnScenarioLoaded += scenario => loaded = scenario;
+            MapInitializer.Instance.FindLoaderAndLoad(Assert.Single(Object.FindObjectOfType<GameLoader>().GetGameSaveFiles()).File.FullName);
+            return loaded;
         }
 
         /// <summary>Runs frames until the game day is reached or the clock stops.</summary>
@@ -152,6 +192,35 @@ namespace CoAdapt.Tests
                 Assert.Equal(trees - left, damage.Sum(m => int.Parse(m.Substring(Popup("WindDamage").Length))));
                 Assert.DoesNotContain(Popup("WindSuccess"), messages);
             }
+        }
+
+        [Theory]
+        [InlineData(10f)]
+        [InlineData(5.5f)]
+        public void AWindGameSavedAfterTheFirstGustLoadsBackBlowingCalmingAndEndingAsItWould(float saveDay)
+        {
+            StoryModeController story = StartScenario(Scenario.ID.wind, 40, new List<string>());
+            ScenarioDataHolder wind = Scenes.Scenarios[(int)Scenario.ID.wind];
+            // From its first tick the wind blows a tick time times the frequency multiplier, then calms a tick time divided by it.
+            float gust = wind.TickTime * wind.TickFrequencyMultiplier;
+            float next = wind.FirstTickDelay + gust + wind.TickTime / wind.TickFrequencyMultiplier;
+            RunUntil(story, saveDay);
+            story.PauseTime();
+
+            var loaded = (WindScenario)SaveAndLoad();
+            story = Object.FindObjectOfType<StoryModeController>();
+
+            Assert.Equal(saveDay < wind.FirstTickDelay + gust, loaded.IsWindActive);
+            RunUntil(story, next - 0.2f);
+            Assert.False(loaded.IsWindActive);
+            RunUntil(story, next + 0.2f);
+            Assert.True(loaded.IsWindActive);
+            RunUntil(story, next + gust + 0.2f);
+            Assert.False(loaded.IsWindActive);
+            // The loaded game ends on the scenario's last day, as it would have.
+            RunUntil(story, wind._scenarioDuration + 1f);
+            Assert.True(story.IsTimePaused());
+            Assert.InRange(story.CurrentTime, wind._scenarioDuration, wind._scenarioDuration + 0.1f);
         }
 
         [Fact]

@@ -126,7 +126,9 @@ namespace Taldatec.CoAdapt.StoryMode
             InitializeAnnualIncome();
             SwitchToolsToStoryMode();
 
-            _gameTimer.StartNewTimer(_activeScenario.Duration - _activeScenario.TickTime, FinishScenario, null);
+            // The saved effect is the one in force: it steps on to the next tick's, as scheduling that tick did before the save.
+            _ = _activeScenario.TickTime;
+            _gameTimer.StartNewTimer(_activeScenario.Duration, FinishScenario, null);
             _gameTimer.InitializeTimer();
 
             OnScenarioLoaded?.Invoke(_activeScenario);

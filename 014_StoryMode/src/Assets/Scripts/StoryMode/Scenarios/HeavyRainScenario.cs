@@ -145,7 +145,7 @@ namespace Taldatec.CoAdapt.StoryMode
                 }
             }
 
-            if(_rainCheck < 3)
+            if(_rainCheck < 4)
             {
                 _data.TickFrequencyMultiplier = 1;
             }

@@ -61,6 +61,7 @@ namespace Taldatec.CoAdapt.StoryMode
             while (toInvokeTime < currentTime)
             {
                 toInvokeTime += _data.TickTime;
+                _currentMonth++;
             }
 
             return toInvokeTime - currentTime;

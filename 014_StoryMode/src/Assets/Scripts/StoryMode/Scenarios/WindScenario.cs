@@ -211,19 +211,25 @@ namespace Taldatec.CoAdapt.StoryMode
                 return _data.FirstTickDelay - currentTime;
             }
 
-            float timeStep = 2 * (_data.TickFrequencyMultiplier < 0 ? 1/_data.TickFrequencyMultiplier : _data.TickFrequencyMultiplier);
+            float timeStep = _data.TickTime / _data.TickFrequencyMultiplier;
             float toInvokeTime = _data.FirstTickDelay;
             bool startOn = true;
             while (toInvokeTime < currentTime)
             {
                 if (startOn)
                 {
-                    toInvokeTime += 2;
+                    toInvokeTime += _data.TickTime * _data.TickFrequencyMultiplier;
                 }
                 else
                 {
                     toInvokeTime += timeStep;
                 }
+                startOn = !startOn;
+            }
+
+            if (!startOn)
+            {
+                InvokeScenarioEffect();
             }
 
             return toInvokeTime - currentTime;

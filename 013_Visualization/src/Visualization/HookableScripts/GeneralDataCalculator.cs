@@ -106,10 +106,10 @@ namespace Taldatec.CoAdapt.Simulator
         public void SetCoordinates(float latMin, float longMin, float latMax, float longMax)
         {
             var box = new GeneralData.BoundingBox();
-            box.Bottom = longMin;
-            box.Top = longMax;
-            box.Left = latMin;
-            box.Right = latMax;
+            box.Bottom = latMin;
+            box.Top = latMax;
+            box.Left = longMin;
+            box.Right = longMax;
 
             _generalData.Coordinates = box;
         }

@@ -212,7 +212,7 @@ namespace Taldatec.CoAdapt.Simulator
                     
                 }
             }
-            return totalValue / totalCount;
+            return totalCount == 0 ? 0 : totalValue / totalCount;
         }
         private float CalculateAverageDiveristy()
         {
@@ -223,7 +223,7 @@ namespace Taldatec.CoAdapt.Simulator
                 totalValue += ((j + 1) * _simulationData.GetBiologicalDiversity(j));
                 totalCount += _simulationData.GetBiologicalDiversity(j);
             }
-            return totalValue / totalCount;
+            return totalCount == 0 ? 0 : totalValue / totalCount;
         }
         // Executing a coroutine that will set the final color to the texture at the end of frame to improve efficency
         private void UpdateMapOnEndOfFrame()

@@ -247,7 +247,6 @@ namespace Taldatec.CoAdapt.Simulator
             if (val < min)
             {
                 min = val;
-                return;
             }
 
             if (val > max)

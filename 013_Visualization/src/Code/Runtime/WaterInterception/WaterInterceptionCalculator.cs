@@ -27,7 +27,7 @@ namespace Taldatec.CoAdapt.Simulator
                 drainageArea_A_ha += drainageData[i].Value;
                 drainageCoeficient += drainageData[i].Value * _waterInterceptionDataHolder.StartingRainLoss[drainageData[i].Key.WaterInterceptionGroup];
             }
-            drainageCoeficient /= drainageArea_A_ha;
+            drainageCoeficient = drainageArea_A_ha == 0 ? 0 : drainageCoeficient / drainageArea_A_ha;
             float retention = 0;
             for (int i = 0; i < _waterInterceptionDataHolder.MeterologicalData.Length; i++)
             {
@@ -201,7 +201,7 @@ namespace Taldatec.CoAdapt.Simulator
             }
 
             var drillingArea = .25f * Mathf.PI * Mathf.Pow(_waterInterceptionDataHolder.SoakingWell.Diameter, 2) * drillingHoles;
-            var maxVolume = drillingArea * _waterInterceptionDataHolder.SoakingWell.Depth * drillingHoles;
+            var maxVolume = drillingArea * _waterInterceptionDataHolder.SoakingWell.Depth;
             var beta = 6 * _waterInterceptionDataHolder.SoakingWell.InfiltrationValue;
             var alpha = beta / 24f;
             var fillnessFromLastTime = (_waterInterceptionDataHolder.SoakingWell.Depth * drillingHoles - _waterInterceptionDataHolder.SoakingWell.Depth * drillingHoles * Mathf.Exp(-alpha* _waterInterceptionDataHolder.SoakingWell.RainDuration))* drillingArea;
@@ -230,7 +230,7 @@ namespace Taldatec.CoAdapt.Simulator
                 var x = newAbsorbtion / (3.14f * _waterInterceptionDataHolder.SoakingWell.Diameter * drillingHoles* _waterInterceptionDataHolder.SoakingWell.InfiltrationValue);
                 spentWater += mnn - newAbsorbtion;
 
-                var y = (currentFillness - x) * Mathf.Exp(-beta) * x;
+                var y = (currentFillness - x) * Mathf.Exp(-beta) + x;
                 if (y > (_waterInterceptionDataHolder.SoakingWell.Depth * drillingHoles))
                 {
                     currentFillness = _waterInterceptionDataHolder.SoakingWell.Depth * drillingHoles;

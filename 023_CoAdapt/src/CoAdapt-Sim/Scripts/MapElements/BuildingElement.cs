@@ -178,7 +178,8 @@ namespace Taldatec.CoAdapt.Data.MapElements
         {
             ElementData data = _pvElementData;
             _pvElementData = null;
-            _pvPanels.SetActive(false);
+            if (_pvPanels)
+                _pvPanels.SetActive(false);
             ManageMaterials();
             if (eventInvoke)
                 InvokeUpdatedEvent();
@@ -232,7 +233,7 @@ namespace Taldatec.CoAdapt.Data.MapElements
             if (IsInConstruction())
             {
                 //Swap materials in construction component with PV upgrade
-                if (_pvElementData != null)
+                if (_pvElementData != null && _pvPanels)
                 {
                     foreach (MeshRenderer meshRenderer in _pvPanels.GetComponentsInChildren<MeshRenderer>())
                     {
@@ -243,7 +244,7 @@ namespace Taldatec.CoAdapt.Data.MapElements
             }
             else
             {
-                if (_pvElementData != null)
+                if (_pvElementData != null && _pvPanels)
                 {
                     foreach (MeshRenderer meshRenderer in _pvPanels.GetComponentsInChildren<MeshRenderer>())
                     {

@@ -97,7 +97,8 @@ namespace Taldatec.CoAdapt.Data.MapElements
         }
         protected virtual void EndConstructionEffects()
         {
-            _renderer.sharedMaterials = _sharedMaterials;
+            if (_renderer != null)
+                _renderer.sharedMaterials = _sharedMaterials;
 
             if (_constructionEffects != null)
             {
@@ -150,7 +151,7 @@ namespace Taldatec.CoAdapt.Data.MapElements
             MeshCollider collider = GetComponent<MeshCollider>();
 
             Vector2Int minCorner = new Vector2Int(Mathf.Max(Mathf.FloorToInt(collider.bounds.min.x / mapData.CellSize), 0), Mathf.Max(Mathf.FloorToInt(collider.bounds.min.z / mapData.CellSize), 0));
-            Vector2Int maxCorner = new Vector2Int(Mathf.Min(Mathf.CeilToInt(collider.bounds.max.x / mapData.CellSize), (int)(mapData.WorldSize.x - mapData.CellSize)), Mathf.Min(Mathf.CeilToInt(collider.bounds.max.z / mapData.CellSize), (int)(mapData.WorldSize.y - mapData.CellSize)));
+            Vector2Int maxCorner = new Vector2Int(Mathf.Min(Mathf.CeilToInt(collider.bounds.max.x / mapData.CellSize), Mathf.CeilToInt(mapData.WorldSize.x / mapData.CellSize) - 1), Mathf.Min(Mathf.CeilToInt(collider.bounds.max.z / mapData.CellSize), Mathf.CeilToInt(mapData.WorldSize.y / mapData.CellSize) - 1));
 
             System.Collections.Generic.List<Vector2Int> results = new System.Collections.Generic.List<Vector2Int>();
 

@@ -34,6 +34,8 @@ namespace Taldatec.CoAdapt.MapGenerator.Data
         [SerializeField] NativeArray<int> _heightMapLength = new(1, Allocator.Persistent);
         [SerializeField] float _squareKilometers;
         Coroutine _updateHeightMapCoroutine;
+        JobHandle _updateHeightMapJobHandle;
+        NativeArray<float> _minHeight;
     
         void Awake()
         {
@@ -77,6 +79,9 @@ namespace Taldatec.CoAdapt.MapGenerator.Data
             if (_updateHeightMapCoroutine != null)
             {
                 StopCoroutine(_updateHeightMapCoroutine);
+                _updateHeightMapJobHandle.Complete();
+                if (_minHeight.IsCreated)
+                    _minHeight.Dispose();
             }
 
             _updateHeightMapCoroutine = StartCoroutine(UpdateHeightMapCoroutine(heightMap));
@@ -193,14 +198,14 @@ namespace Taldatec.CoAdapt.MapGenerator.Data
             _heightMap.Dispose();
             _heightMap = new NativeArray<float>(heightMap, Allocator.Persistent);
 
-            var minHeight = new NativeArray<float>(new []{float.MaxValue}, Allocator.Persistent);
+            var minHeight = _minHeight = new NativeArray<float>(new []{float.MaxValue}, Allocator.Persistent);
 
             var getDataMinHeightJob = new GetDataMinHeightJob()
             {
                 InputHeightMap = _heightMap,
                 MinHeight = minHeight
             };
-            var getDataMinHeightJobHandle = getDataMinHeightJob.Schedule();
+            var getDataMinHeightJobHandle = _updateHeightMapJobHandle = getDataMinHeightJob.Schedule();
         
             while (!getDataMinHeightJobHandle.IsCompleted)
             {
@@ -215,7 +220,7 @@ namespace Taldatec.CoAdapt.MapGenerator.Data
                     InputHeightMap = _heightMap,
                     MinHeight = minHeight[0]
                 };
-                var normalizeDataHeightJobHandle = normalizeDataHeightJob.Schedule(_heightMap.Length, 32, getDataMinHeightJobHandle);
+                var normalizeDataHeightJobHandle = _updateHeightMapJobHandle = normalizeDataHeightJob.Schedule(_heightMap.Length, 32, getDataMinHeightJobHandle);
                 while (!normalizeDataHeightJobHandle.IsCompleted)
                 {
                     yield return null;
@@ -223,7 +228,7 @@ namespace Taldatec.CoAdapt.MapGenerator.Data
                 normalizeDataHeightJobHandle.Complete();
             }
 
-            minHeight.Dispose();
+            _minHeight.Dispose();
             _updateHeightMapCoroutine = null;
         }
     

@@ -29,7 +29,7 @@ namespace Taldatec.CoAdapt.Data
 
         public void GenerateGameID()
         {
-            _gameID = long.Parse(System.DateTime.Now.ToString("yyyyMMddhhmmssff00")) + UnityEngine.Random.Range(0, 99);
+            _gameID = long.Parse(System.DateTime.Now.ToString("yyyyMMddHHmmssff00")) + UnityEngine.Random.Range(0, 99);
         }
 
         public bool HasEnoughMoneyForOperation(int value)

@@ -47,6 +47,7 @@ namespace Taldatec.CoAdapt.Data
         public TemperatureMapUpdatedEvent OnTemperatureMapUpdated;
         private Texture2D _temperatureMap;
         private Texture2D _temperatureMapLegend;
+        private Sprite _temperatureMapSprite;
         private float _maintenceCostMultiplier = 1f; 
 
         private float _averageTemperature;
@@ -236,7 +237,7 @@ namespace Taldatec.CoAdapt.Data
             {
                 _energyConsumptionExtremas = value;
                 OnEnergyConsumptionUpdatedMinMax?.Invoke(value.Minimum, value.Maximum);
-                OnEnergyConsumptionUpdated?.Invoke(_energyConsumption);
+                OnEnergyConsumptionUpdated?.Invoke(TotalEnergyConsumption);
             }
         }
         public MinMax WaterInterceptionExtremas
@@ -281,7 +282,7 @@ namespace Taldatec.CoAdapt.Data
             {
                 _maintenceCostsExtremas = value;
                 OnMaintenaceCostsUpdatedMinMax?.Invoke(value.Minimum, value.Maximum);
-                OnMaintenaceCostsUpdated?.Invoke(_maintenaceCosts);
+                OnMaintenaceCostsUpdated?.Invoke(TotalMaintanceCosts);
             }
         }
 
@@ -315,7 +316,7 @@ namespace Taldatec.CoAdapt.Data
                     sum += (j + 1) * _socialBenefits[i, j];
                     weights += _socialBenefits[i, j];
                 }
-                benefitCategories[i] = sum / weights;
+                benefitCategories[i] = weights == 0 ? 0 : sum / weights;
             }
             return benefitCategories;
 
@@ -343,7 +344,12 @@ namespace Taldatec.CoAdapt.Data
 
         public void InvokeTemperatureMapUpdatedEvent()
         {
-            Sprite heatmapSprite = Sprite.Create(RemoveAlpha(_temperatureMap), new Rect(0, 0, _temperatureMap.width, _temperatureMap.height), Vector2.zero);
+            if (_temperatureMapSprite != null)
+            {
+                Destroy(_temperatureMapSprite.texture);
+                Destroy(_temperatureMapSprite);
+            }
+            Sprite heatmapSprite = _temperatureMapSprite = Sprite.Create(RemoveAlpha(_temperatureMap), new Rect(0, 0, _temperatureMap.width, _temperatureMap.height), Vector2.zero);
             if (_temperatureMapLegend == null)
             {
             _temperatureMapLegend = new Texture2D(50, 200);

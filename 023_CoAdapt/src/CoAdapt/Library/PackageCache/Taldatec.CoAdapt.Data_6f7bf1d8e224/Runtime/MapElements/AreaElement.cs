@@ -60,7 +60,7 @@ namespace Taldatec.CoAdapt.Data.MapElements
 
         private float CalculateWallArea()
         {
-            if (_circuit == null)
+            if (_circuit == null || _circuit.Length == 0)
             {
                 return 0;
             }

@@ -126,7 +126,7 @@ namespace Taldatec.CoAdapt.StoryMode
             InitializeAnnualIncome();
             SwitchToolsToStoryMode();
 
-            // The saved effect is the one in force: it steps on to the next tick's, as scheduling that tick did before the save.
+            // Reading TickTime steps the saved effect on to the one in force, as scheduling the next tick did before the save.
             _ = _activeScenario.TickTime;
             _gameTimer.StartNewTimer(_activeScenario.Duration, FinishScenario, null);
             _gameTimer.InitializeTimer();

@@ -180,9 +180,30 @@ namespace CoAdapt.Tests
         }
 
         [Fact]
-        public void LineToolBuildsAHedgeBetweenTwoPointsAndRefusesWithoutMoney()
+        public void PointToolPlantsTheTreeTurnedAsThePressWasDragged()
+        {
+            LoadMap(5000);
+            _selector.SelectedElementToPlace(Scenes.Spawning[ID.bigDecidousTree]);
+
+            // Dragged 60 pixels to the right before the release, the tree turns by 60 degrees.
+            PointAt(new Vector3(4f, 0f, 11f));
+            Press(true);
+            Input.SetMousePosition(Input.mousePosition + new Vector3(60f, 0f, 0f));
+            Engine.Step();
+            Press(false);
+
+            PointElement tree = Assert.Single(Object.FindObjectsOfType<PointElement>());
+            Assert.Equal(-60f, tree.Rotation, 3);
+            Assert.Equal(1f, Mathf.Abs(Quaternion.Dot(Quaternion.Euler(0f, tree.Rotation, 0f), tree.transform.rotation)), 4);
+        }
+
+        [Theory]
+        [InlineData(1f)]
+        [InlineData(2f)]
+        public void LineToolBuildsAHedgeBetweenTwoPointsAndRefusesWithoutMoney(float cellSize)
         {
             LoadMap(100);
+            _map.SetCellSize(cellSize);
             var line = Object.FindObjectOfType<LineBuildingTool>(true);
             ElementData hedge = Data(ID.Hedge);
             _selector.SelectedElementToPlace(Scenes.Spawning[ID.Hedge]);
@@ -210,6 +231,13 @@ namespace CoAdapt.Tests
             _selector.SelectedElementToPlace(Scenes.Spawning[ID.flowerBed]);
             (Vector3 position, Vector2Int dimensions, int quantity) broadcast = default;
             grid.EndPositionBroadcast += (position, dimensions, quantity) => broadcast = (position, dimensions, quantity);
+
+            // The preview's tiles are made again each frame, and the mesh of the frame before is released.
+            PointAt(new Vector3(10.5f, 0f, 9.5f));
+            MeshFilter preview = Object.FindObjectOfType<Taldatec.CoAdapt.MapEditor.ObjectPreview>().GetComponent<MeshFilter>();
+            Mesh previous = preview.sharedMesh;
+            Engine.Step();
+            Assert.True(previous == null && preview.sharedMesh != null);
 
             // Two rows of four tiles from x 10 to 14: those on the lawn are laid; those on the second lawn are holes, a grid lies on one area.
             Drag(new Vector3(10.5f, 0f, 9.5f), new Vector3(13.5f, 0f, 10.5f));
@@ -365,11 +393,20 @@ namespace CoAdapt.Tests
             Assert.Equal(5000, _general.Money);
         }
 
-        [Fact]
-        public void MergingToolMergesTheTwoTouchingLawns()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void MergingToolMergesTheTwoTouchingLawns(bool secondLawnPlaced)
         {
             LoadMap(5000);
             float lawn = Quantity(ID.lawn);
+            if (secondLawnPlaced)
+            {
+                // The same lawn placed at (12, 0, 8) with its mesh around that point.
+                _secondLawn.GetComponent<MeshFilter>().sharedMesh = Quad(0, 0, 5, 10, 0.05f);
+                _secondLawn.GetComponent<MeshCollider>().sharedMesh = _secondLawn.GetComponent<MeshFilter>().sharedMesh;
+                _secondLawn.transform.position = new Vector3(12f, 0f, 8f);
+            }
 
             Device.Run("click HUD/Tools/MergeButton", System.IO.TextWriter.Null);
             Engine.Step();

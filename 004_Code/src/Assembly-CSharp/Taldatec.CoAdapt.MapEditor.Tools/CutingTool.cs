@@ -204,7 +204,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools
             var createdMeshes = new DM.MeshCutting().Cut(ref cutInfo);
 
             cutInfo.CreatedMeshes = createdMeshes;
-            cutedParts = new DM.MeshTarget[createdMeshes.Length];
+            cutedParts = new DM.MeshTarget[createdMeshes?.Length ?? 0];
             if (createdMeshes != null)
             {
                 var data = DM.MeshCreation.CreateObjects(cutInfo, material, 1);

@@ -233,13 +233,10 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
         {
             if (Input.GetMouseButtonUp(0))
             {
+                _currentYRotation = CalculateRotation();
                 if (!_isColliding)
                 {
                     PlaceObject();
-                }
-                else
-                {
-                    _currentYRotation = CalculateRotation();
                 }
                 onHandleState = PositionStateHandler;
             }

@@ -64,7 +64,7 @@ namespace Taldatec.CoAdapt.MapEditor
                     }
                 }       
             }
-            vertices = vertices.FindAll(vertex => triangles.Exists(triangle => System.Array.Exists(triangle.triangleVertices, vert => vert == vertex)));
+            vertices.RemoveAll(vertex => !triangles.Exists(triangle => System.Array.Exists(triangle.triangleVertices, vert => vert == vertex)));
         }
 
         private static bool CornerVerticesExists(Vector3 averagePosition, List<Vertex> vertices, out Vertex v1, out Vertex v2)

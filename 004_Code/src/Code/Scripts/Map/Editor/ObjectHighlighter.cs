@@ -10,6 +10,8 @@ namespace Taldatec.CoAdapt.MapEditor
         [SerializeField] private CameraController _cameraController;
         [SerializeField] private OutlineRenderer _outlineRenderer;
 
+        private Mesh _combinedMesh;
+
         public void OutlineObject(GameObject objectToHighlight)
         {
             if (objectToHighlight.TryGetComponent(out MeshCollider collider))
@@ -19,7 +21,8 @@ namespace Taldatec.CoAdapt.MapEditor
             }
             else
             {
-                _outlineObjectMeshFilter.mesh = CombineMeshes(objectToHighlight.GetComponentsInChildren<MeshFilter>());
+                Destroy(_combinedMesh);
+                _outlineObjectMeshFilter.mesh = _combinedMesh = CombineMeshes(objectToHighlight.GetComponentsInChildren<MeshFilter>());
                 _outlineObjectMeshFilter.transform.ResetTransform();
             }
 
@@ -53,7 +56,7 @@ namespace Taldatec.CoAdapt.MapEditor
 
             for (int i = 0; i < filters.Length; i++)
             {
-                combineInstances[i].mesh = filters[i].mesh;
+                combineInstances[i].mesh = filters[i].sharedMesh;
                 combineInstances[i].transform = filters[i].transform.localToWorldMatrix;
             }
 

@@ -216,6 +216,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
             if (_preview != null)
             {
                 _preview.transform.position = _startPosition.ToFlat3();
+                Destroy(_preview.GetComponent<MeshFilter>().sharedMesh);
                 _preview.GetComponent<MeshFilter>().sharedMesh = GenerateGridMesh(_preview.transform, TileSize, _dimensions, _holes);
                 _preview.SetAvailable(_blockedReasonKey == ActionBlockedReasonKey.none);
             }

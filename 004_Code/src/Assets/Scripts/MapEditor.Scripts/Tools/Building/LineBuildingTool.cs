@@ -447,7 +447,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
             {
                 _terrainHoleGenerator.GenerateHoleInShape(paveLine.gameObject, placePosition + (_lineArrow.EndPosition - _lineArrow.StartPosition).normalized * _mapData.CellSize / 2, shape, 0.1f, 0.01f, 0.05f, 0.001f);
             }
-            paveLine.SetPoints(new Vector2[] { _lineArrow.StartPosition.CovnertToFlat2(), _lineArrow.StartPosition.CovnertToFlat2() + (_lineArrow.EndPosition.CovnertToFlat2() - _lineArrow.StartPosition.CovnertToFlat2()).normalized * shapeLen });
+            paveLine.SetPoints(new Vector2[] { _lineArrow.StartPosition.CovnertToFlat2(), _lineArrow.StartPosition.CovnertToFlat2() + (_lineArrow.EndPosition.CovnertToFlat2() - _lineArrow.StartPosition.CovnertToFlat2()).normalized * shapeLen * _mapData.CellSize });
             paveLine.ConstructionFinishTime = paveLine.BuildTime + CurrentTime;
             EnqueueTimerOperation(paveLine.BuildTime, UpdateMapData, new Tuple<ElementData, float>(paveLine.Data, paveLine.Size));
             EnqueueTimerOperation(paveLine.BuildTime, paveLine.FinishConstruction, null);

@@ -116,10 +116,10 @@ namespace Taldatec.CoAdapt.MapEditor.Tools
 			MeshFilter firstMeshFilter = firstArea.GetComponent<MeshFilter>();
 			MeshFilter secondMeshFilter = secondArea.GetComponent<MeshFilter>();
 
-			if (firstMeshFilter.mesh.bounds.Intersects(secondMeshFilter.mesh.bounds) == false) { return false; }
+			if (firstArea.GetComponent<MeshCollider>().bounds.Intersects(secondArea.GetComponent<MeshCollider>().bounds) == false) { return false; }
 
-			Vector3[] firstVertices = firstMeshFilter.mesh.vertices.Distinct().ToArray();
-			Vector3[] secondVertices = secondMeshFilter.mesh.vertices.Distinct().ToArray();
+			Vector3[] firstVertices = firstMeshFilter.mesh.vertices.Select(firstArea.transform.TransformPoint).Distinct().ToArray();
+			Vector3[] secondVertices = secondMeshFilter.mesh.vertices.Select(secondArea.transform.TransformPoint).Distinct().ToArray();
 
 			for (int i = 0; i < firstVertices.Length; i++)
 			{

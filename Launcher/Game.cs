@@ -10,7 +10,7 @@ namespace CoAdapt.Launcher
     {
         public const string FIRST_SCENE = "MainMenu";
 
-        /// <summary>The game reads OpenStreetMap's numbers with ',' decimals: it runs as on a Polish machine.</summary>
+        /// <summary>The game runs as on a Polish machine.</summary>
         public static readonly CultureInfo Culture = CultureInfo.GetCultureInfo("pl-PL");
 
         public static void Start()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Linq;
@@ -10,6 +11,7 @@ using Taldatec.CoAdapt;
 using Taldatec.CoAdapt.Data;
 using Taldatec.CoAdapt.Data.MapElements;
 using Taldatec.CoAdapt.MapGenerator.Data;
+using Taldatec.CoAdapt.MapGenerator.OpenStreetMap;
 using Taldatec.CoAdapt.Saver;
 using Taldatec.CoAdapt.UI.MainMenu;
 using Taldatec.CoAdapt.MapGenerator.OpenStreetMap.Jobs;
@@ -32,8 +34,10 @@ namespace CoAdapt.Tests
         /// The editor scene generates the map of the box, as the menu's confirmed choice starts it (through the map
         /// initializer the menu made), with the map services
         /// on the port; returns the generator's result (null: none came) and the errors logged until then and in the frames after.
+        /// With a culture the game runs in it; stopped once, the generation is stopped as it starts building the elements, and asked again.
         /// </summary>
-        private static Generator.Result? Generate(int port, int framesAfter, List<string> errors, float left = LEFT, float bottom = BOTTOM)
+        private static Generator.Result? Generate(int port, int framesAfter, List<string> errors, float left = LEFT, float bottom = BOTTOM,
+            CultureInfo culture = null, bool stoppedOnce = false)
         {
             void OnMessage(string text, LogType type)
             {
@@ -48,6 +52,7 @@ namespace CoAdapt.Tests
             try
             {
                 Game.Start();
+                CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = culture ?? Game.Culture;
                 // The menu's choice: the editor's map preview shows the area.
                 if (ConfigurationCollector.Instance == null)
                 {
@@ -56,8 +61,25 @@ namespace CoAdapt.Tests
                 ConfigurationCollector.Instance.ActiveAreaCords = new MapInitializer.AreaCords(bottom, left, bottom + TOP - BOTTOM, left + RIGHT - LEFT);
                 SceneManager.LoadSceneNow(Scenes.EDITOR_SCENE);
                 Generator.Result? result = null;
-                Object.FindObjectOfType<Generator>().OnGeneratorComplete += r => result = r;
+                Generator generator = Object.FindObjectOfType<Generator>();
+                generator.OnGeneratorComplete += r => result = r;
                 MapInitializer.Instance.FindGeneratorAndGenerate(ConfigurationCollector.Instance.ActiveAreaCords);
+                if (stoppedOnce)
+                {
+                    for (var clock = Stopwatch.StartNew(); !Object.FindObjectOfType<OpenStreetMapElementsGenerator>().IsGenerating && clock.Elapsed.TotalSeconds < 60;)
+                    {
+                        Engine.Step();
+                        System.Threading.Thread.Sleep(1);
+                    }
+                    generator.StopGenerating();
+                    for (var clock = Stopwatch.StartNew(); generator.IsGenerating && clock.Elapsed.TotalSeconds < 10;)
+                    {
+                        Engine.Step();
+                        System.Threading.Thread.Sleep(1);
+                    }
+                    result = null;
+                    MapInitializer.Instance.FindGeneratorAndGenerate(ConfigurationCollector.Instance.ActiveAreaCords);
+                }
                 for (var clock = Stopwatch.StartNew(); result == null && clock.Elapsed.TotalSeconds < 60;)
                 {
                     Engine.Step();
@@ -70,6 +92,7 @@ namespace CoAdapt.Tests
             {
                 Debug.MessageLogged -= OnMessage;
                 Services.MapServicesPort = null;
+                CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = Game.Culture;
             }
         }
 
@@ -94,7 +117,7 @@ namespace CoAdapt.Tests
 
             string[] kinds = { "Bridge", "Building", "Grass", "Highway", "Meadow", "Parking", "Sand", "Water" };
             Assert.Equal(kinds, Object.FindObjectsOfType<MapElement>().Select(element => element.name.Split(' ')[0]).Intersect(kinds).OrderBy(kind => kind));
-            // A building where OpenStreetMap has it: coordinates read with the Polish decimal comma.
+            // A building where OpenStreetMap has it.
             MapGeneratorData map = MapGeneratorData.Instance;
             Bounds building = GameObject.Find("Building 110").GetComponent<MeshCollider>().bounds;
             Assert.Equal(Mathf.InverseLerp(LEFT, RIGHT, 19.93425f) * map.TerrainWidth, building.center.x, 1f);
@@ -127,6 +150,48 @@ namespace CoAdapt.Tests
             // The areas are measured again on the saved meshes.
             Assert.All(loaded, entry => Assert.Equal(quantities[entry.Key], entry.Value, 0.01f + entry.Value * 1e-5f));
             Assert.Equal(4, GameObject.Find("Surface Solid").transform.childCount);
+        }
+
+        [Theory]
+        [InlineData("pl-PL")]
+        [InlineData("en-US")]
+        public void StoppedAndAskedAgainTheGeneratorBuildsEachElementOnceAsMappedInEitherCulture(string culture)
+        {
+            // The services' data with the road of the way 104 4.5 m wide; two like squares of wood on bare ground: a way, and the
+            // outer part of a multipolygon whose other part lies under the building 110; and a lawn over the map's top edge, with a
+            // notch beyond it.
+            string source = Path.Combine(MapServices.Server.GameRoot, "stubs", "MapServices", "Data"), data = Path.Combine(Application.persistentDataPath, "services");
+            string Square(int id, float lon, float lat, float width, float length) => FormattableString.Invariant(
+                $"<node id=\"{id}\" lat=\"{lat}\" lon=\"{lon}\"/><node id=\"{id + 1}\" lat=\"{lat}\" lon=\"{lon + width}\"/><node id=\"{id + 2}\" lat=\"{lat + length}\" lon=\"{lon + width}\"/><node id=\"{id + 3}\" lat=\"{lat + length}\" lon=\"{lon}\"/><way id=\"{id}\"><nd ref=\"{id}\"/><nd ref=\"{id + 1}\"/><nd ref=\"{id + 2}\"/><nd ref=\"{id + 3}\"/><nd ref=\"{id}\"/>");
+            Directory.CreateDirectory(data);
+            File.Copy(Path.Combine(source, "heights.json"), Path.Combine(data, "heights.json"));
+            File.WriteAllText(Path.Combine(data, "map.osm"), File.ReadAllText(Path.Combine(source, "map.osm"))
+                .Replace("<tag k=\"width\" v=\"5\"/>", "<tag k=\"width\" v=\"4.5\"/>")
+                .Replace("</osm>", Square(300, 19.9337f, 50.0506f, 0.0005f, 0.0003f) + "<tag k=\"natural\" v=\"wood\"/></way>"
+                    + Square(310, 19.9313f, 50.0531f, 0.0005f, 0.0003f) + "</way>" + Square(320, 19.9341f, 50.0524f, 0.0002f, 0.0002f) + "</way>"
+                    + "<relation id=\"330\"><member type=\"way\" ref=\"310\" role=\"outer\"/><member type=\"way\" ref=\"320\" role=\"outer\"/>"
+                    + "<tag k=\"type\" v=\"multipolygon\"/><tag k=\"natural\" v=\"wood\"/></relation>"
+                    + "<node id=\"340\" lat=\"50.0532\" lon=\"19.9321\"/><node id=\"341\" lat=\"50.0540\" lon=\"19.9321\"/><node id=\"342\" lat=\"50.0540\" lon=\"19.9330\"/>"
+                    + "<node id=\"343\" lat=\"50.0537\" lon=\"19.9330\"/><node id=\"344\" lat=\"50.0537\" lon=\"19.9325\"/><node id=\"345\" lat=\"50.0532\" lon=\"19.9325\"/>"
+                    + "<way id=\"340\"><nd ref=\"340\"/><nd ref=\"341\"/><nd ref=\"342\"/><nd ref=\"343\"/><nd ref=\"344\"/><nd ref=\"345\"/><nd ref=\"340\"/>"
+                    + "<tag k=\"landuse\" v=\"grass\"/></way></osm>"));
+            using var server = new MapServices.Server(data);
+            server.Start(0);
+
+            Assert.Equal(Generator.Result.Success, Generate(server.Port, 1, new List<string>(), culture: CultureInfo.GetCultureInfo(culture), stoppedOnce: true));
+
+            MapGeneratorData map = MapGeneratorData.Instance;
+            Bounds building = GameObject.Find("Building 110").GetComponent<MeshCollider>().bounds;
+            Assert.Equal(Mathf.InverseLerp(LEFT, RIGHT, 19.93425f) * map.TerrainWidth, building.center.x, 1f);
+            Assert.Equal(4.5f, GameObject.Find("Highway Path 104").GetComponent<MeshCollider>().bounds.size.x, 1);
+            // The lawn ends at the map's edge: the notch beyond it leaves no point along the edge.
+            Assert.Equal(Mathf.InverseLerp(LEFT, RIGHT, 19.9325f) * map.TerrainWidth, GameObject.Find("Grass 340").GetComponent<MeshFilter>().sharedMesh.bounds.max.x, 1);
+            // The multipolygon's square has about as many trees and shrubs as the way's.
+            int Plants(float lon, float lat) => Object.FindObjectsOfType<PointElement>().Select(plant => plant.transform.position).Count(p =>
+                Mathf.InverseLerp(LEFT, RIGHT, lon) * map.TerrainWidth < p.x && p.x < Mathf.InverseLerp(LEFT, RIGHT, lon + 0.0005f) * map.TerrainWidth
+                && Mathf.InverseLerp(BOTTOM, TOP, lat) * map.TerrainLength < p.z && p.z < Mathf.InverseLerp(BOTTOM, TOP, lat + 0.0003f) * map.TerrainLength);
+            int way = Plants(19.9337f, 50.0506f);
+            Assert.InRange(Plants(19.9313f, 50.0531f), way * 0.8f, way * 1.25f);
         }
 
         [Fact]
@@ -189,16 +254,42 @@ namespace CoAdapt.Tests
         }
 
         [Theory]
-        [InlineData(1f, 1f, 7f, 4f)]
-        [InlineData(7f, 1f, 1f, 4f)]
-        public void SegmentGetsItsGridCrossingsInOrder(float x1, float y1, float x2, float y2)
+        [InlineData(1f, 1f, 7f, 4f, new[] { 1f, 2f, 3f, 4f, 6f })]
+        [InlineData(7f, 1f, 1f, 4f, new[] { 7f, 6f, 5f, 4f, 2f })]
+        // Through the grid's corners: each corner once, though both its lines cross there.
+        [InlineData(1f, 1f, 7f, 7f, new[] { 1f, 2f, 4f, 6f })]
+        public void SegmentGetsItsGridCrossingsInOrder(float x1, float y1, float x2, float y2, float[] xs)
         {
             var start = new Vector2(x1, y1);
             List<Vector2> vertices = SegmentVertices(start, new Vector2(x2, y2), 2);
 
-            float[] xs = x1 < x2 ? new[] { 1f, 2f, 3f, 4f, 6f } : new[] { 7f, 6f, 5f, 4f, 2f };
             Assert.Equal(xs, vertices.Select(v => v.x));
             Assert.All(vertices, v => Assert.Equal(y1 + (v.x - x1) * (y2 - y1) / (x2 - x1), v.y, 3));
+        }
+
+        /// <summary>A building's walls reach down to the ground between the height map's points, read as the map's data reads it.</summary>
+        [Theory]
+        [InlineData(0.25f, 0.25f, 10f)]
+        [InlineData(1f, 0.25f, 17.5f)]
+        [InlineData(0.25f, 1f, 25f)]
+        public void WallsReachTheGroundBetweenHeightMapPoints(float x, float z, float ground)
+        {
+            // Heights 0 and 10 on the first row of the map, 20 and 40 on the second.
+            var vertices = new NativeList<Vector3>(Allocator.Persistent);
+            vertices.Add(new Vector3(x, 50f, z));
+
+            new BuildWallsJob
+            {
+                VerticesList = vertices,
+                TrianglesList = new NativeList<int>(Allocator.Persistent),
+                TileSize = new NativeArray<int>(new[] { 1 }, Allocator.Persistent),
+                HeightMapWidth = new NativeArray<int>(new[] { 2 }, Allocator.Persistent),
+                HeightMapLength = new NativeArray<int>(new[] { 2 }, Allocator.Persistent),
+                HeightMap = new NativeArray<float>(new[] { 0f, 10f, 20f, 40f }, Allocator.Persistent)
+            }.Schedule().Complete();
+
+            // The outline at the roof's height three times, then twice on the ground.
+            Assert.Equal(new[] { 50f, 50f, 50f, ground, ground }, vertices.AsArray().ToArray().Select(v => v.y));
         }
 
         [Fact]

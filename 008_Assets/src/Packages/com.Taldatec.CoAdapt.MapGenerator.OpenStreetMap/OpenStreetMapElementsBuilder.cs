@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -57,6 +58,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                 }
 
                 _buildElementCoroutineList.Clear();
+                _workingCoroutinesNumber = 0;
             }
         }
 
@@ -137,7 +139,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
             {
                 XmlNode nodeElement = itemNode.ParentNode.SelectSingleNode("node[@id=" + ndElements[x].Attributes["ref"].Value + "]");
 
-                if (!long.TryParse(nodeElement.Attributes["id"].Value, out long nodeElementId) || !float.TryParse(nodeElement.Attributes["lat"].Value.Replace('.', ','), out float latitude) || !float.TryParse(nodeElement.Attributes["lon"].Value.Replace('.', ','), out float longitude))
+                if (!long.TryParse(nodeElement.Attributes["id"].Value, out long nodeElementId) || !float.TryParse(nodeElement.Attributes["lat"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float latitude) || !float.TryParse(nodeElement.Attributes["lon"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float longitude))
                 {
                     continue;
                 }
@@ -582,7 +584,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                 data.Id = elementNodeIdValue;
             }
 
-            if (long.TryParse(elementNode.Attributes["id"].Value, out long nodeElementId) && float.TryParse(elementNode.Attributes["lat"].Value.Replace('.', ','), out float latitude) && float.TryParse(elementNode.Attributes["lon"].Value.Replace('.', ','), out float longitude))
+            if (long.TryParse(elementNode.Attributes["id"].Value, out long nodeElementId) && float.TryParse(elementNode.Attributes["lat"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float latitude) && float.TryParse(elementNode.Attributes["lon"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float longitude))
             {
                 if (longitude <= MapGeneratorData.Instance.MapBoundingBox.Left || longitude >= MapGeneratorData.Instance.MapBoundingBox.Right || latitude <= MapGeneratorData.Instance.MapBoundingBox.Bottom || latitude >= MapGeneratorData.Instance.MapBoundingBox.Top)
                 {
@@ -611,7 +613,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 
             data.Contours.Add(GetNodesFromElementXmlNode(elementNode, true));
 
-            return data.Contours != null ? data : null;
+            return data.Contours[0] != null ? data : null;
         }
 
         private OpenStreetMapElementData ParseRelationElement(XmlNode elementNode)
@@ -664,7 +666,10 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                     {
                         List<Vertex> holesContourData = GetNodesFromElementXmlNode(wayNode, true);
 
-                        data.Holes.AddRange(ParseHoleContour(holesContourData));
+                        if (holesContourData != null && holesContourData.Count > 0)
+                        {
+                            data.Holes.AddRange(ParseHoleContour(holesContourData));
+                        }
                     }
                 }
 
@@ -692,7 +697,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                 info |= (int)OutOfMapBoundingBoxBytesEnum.OutBottom;
             }
 
-            if (nodePosition.Y >= MapGeneratorData.Instance.TerrainLength * MapGeneratorData.Instance.TileSize)
+            if (nodePosition.Y >= MapGeneratorData.Instance.TerrainLength)
             {
                 info |= (int)OutOfMapBoundingBoxBytesEnum.OutTop;
             }

@@ -6,6 +6,7 @@ using Taldatec.CoAdapt.MapGenerator.Data;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using System.Xml;
 using TriangleNet.Geometry;
@@ -189,9 +190,9 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 				XmlNode widthTagNode = elementNode.SelectSingleNode(@"tag[@k=""width""]");
 				if (widthTagNode != null)
 				{
-					if (float.TryParse(widthTagNode.Attributes["v"]?.Value, out elementData.Width))
+					if (float.TryParse(widthTagNode.Attributes["v"]?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float width))
 					{
-						elementData.Width /= 2;
+						elementData.Width = width / 2;
 					}
 				}
 				else
@@ -199,7 +200,10 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 					XmlNode lanesTagNode = elementNode.SelectSingleNode(@"tag[@k=""lanes""]");
 					if (lanesTagNode != null)
 					{
-						Int32.TryParse(lanesTagNode.Attributes["v"]?.Value, out elementData.Lanes);
+						if (Int32.TryParse(lanesTagNode.Attributes["v"]?.Value, out int lanes))
+						{
+							elementData.Lanes = lanes;
+						}
 					}
 
 					elementData.Width = GetWidth(elementData);

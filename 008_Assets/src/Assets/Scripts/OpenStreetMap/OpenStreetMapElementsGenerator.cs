@@ -64,8 +64,10 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 
             if (_generateCoroutine != null)
                 StopCoroutine(_generateCoroutine);
+            _generateCoroutine = null;
 
             cancelationTokenSource.Cancel();
+            cancelationTokenSource = new CancellationTokenSource();
             
             _grassElementBuilder.Stop();
             _meadowElementBuilder.Stop();

@@ -80,6 +80,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                     }
 
                     yield return PlaceWoodCoroutine(elementData, parent);
+                    break;
                 }
 
                 elementData.Contours.Clear();
@@ -154,6 +155,8 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                 var getContourWoodTreesVerticesJobHandle = getContourWoodTreesVerticesJob.Schedule();
                 yield return new WaitUntil(() => getContourWoodTreesVerticesJobHandle.IsCompleted);
                 getContourWoodTreesVerticesJobHandle.Complete();
+                if (!MapGeneratorData.Instance.HeightMapNativeArray.IsCreated)
+                    getContourWoodTreesVerticesJob.HeightMap.Dispose();
 
                 contourVertices.Dispose();
             }

@@ -242,6 +242,8 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 			JobHandle buildWallsJobHandle = buildWallsJob.Schedule();
 			yield return new WaitUntil(() => buildWallsJobHandle.IsCompleted);
 			buildWallsJobHandle.Complete();
+			if(!MapGeneratorData.Instance.HeightMapNativeArray.IsCreated)
+				buildWallsJob.HeightMap.Dispose();
 
 
 			NativeArray<Vector2> uvArray = new NativeArray<Vector2>(vertices.Length, Allocator.Persistent);

@@ -180,14 +180,14 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap.Jobs
 			{
 				var lower = HeightMap[(int)x + HeightMapWidth[0] * ymin];
 				var upper = HeightMap[(int)x + HeightMapWidth[0] * ymax];
-				return (lower + upper) / 2;
+				return Mathf.Lerp(lower, upper, y % 1);
 			}
 
 			if (y % 1 == 0)
 			{
 				var left = HeightMap[xmin + HeightMapWidth[0] * (int)y];
 				var right = HeightMap[xmax + HeightMapWidth[0] * (int)y];
-				return (left + right) / 2;
+				return Mathf.Lerp(left, right, x % 1);
 			}
 
 			float xDecimal = x % 1;
@@ -222,7 +222,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap.Jobs
 
 			var middlePointDist = Vector2.Distance(pointA, pointB);
 			var ectraPointDist = Vector2.Distance(pointA, new Vector2(x, y));
-			return Mathf.Lerp(HeightMap[xmin + HeightMapWidth[0] * ymin], HeightMap[xmax + HeightMapWidth[0] * ymax], (middlePointDist - ectraPointDist) / middlePointDist);
+			return Mathf.Lerp(HeightMap[xmax + HeightMapWidth[0] * ymax], HeightMap[xmin + HeightMapWidth[0] * ymin], (middlePointDist - ectraPointDist) / middlePointDist);
 		}
 
 		private bool IsSegmentItersectsWithPointRaycast(Vector2 point, Vector2 raycastPoint, Vector2 segmentStart, Vector2 segmentEnd)

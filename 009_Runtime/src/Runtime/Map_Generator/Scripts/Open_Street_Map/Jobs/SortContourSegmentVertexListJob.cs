@@ -32,7 +32,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap.Jobs
 
                 for (int j = i; j < ContourSegmentVertices.Length; j++)
                 {
-                    float distance = Vector2.Distance(ContourSegmentVertices[0], ContourSegmentVertices[j]);
+                    float distance = Vector2.Distance(ContourSegmentVertices[i - 1], ContourSegmentVertices[j]);
                     if (targetIndex == -1 || distance < minDistance)
                     {
                         targetIndex = j;

@@ -124,7 +124,7 @@ namespace CoAdapt.Tests
             }
         }
 
-        private static void Save(Action<GameSaver> save)
+        internal static void Save(Action<GameSaver> save)
         {
             GameSaver saver = Object.FindObjectOfType<GameSaver>();
             bool saved = false;

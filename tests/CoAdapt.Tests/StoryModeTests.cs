@@ -67,17 +67,7 @@ namespace CoAdapt.Tests
         {
             Directory.CreateDirectory(Application.persistentDataPath + "/tmp");
             File.WriteAllBytes(Application.persistentDataPath + "/tmp/map_preview.png", new Texture2D(8, 8).EncodeToPNG());
-            GameSaver saver = Object.FindObjectOfType<GameSaver>();
-            bool saved = false;
-            saver.OnSaveFinished += () => saved = true;
-            saver.SaveGameState();
-            // The file is written in the background while the frames run.
-            for (int i = 0; i < 5000 && !saved; i++)
-            {
-                Engine.Step();
-                System.Threading.Thread.Sleep(1);
-            }
-            Assert.True(saved);
+            SaveLoadTests.Save(saver => saver.SaveGameState());
 
             SceneManager.LoadSceneNow(Scenes.GAME_SCENE);
             Scenario loaded = null;

@@ -23,9 +23,9 @@ namespace Taldatec.Extensions.Enum
 
         public static T Next<T>(this T src) where T : System.Enum
         {
-            T[] Arr = (T[])System.Enum.GetValues(typeof(T));
-            int j = Array.IndexOf<T>(Arr, src) + 1;
-            return (Arr.Length == j) ? Arr[0] : Arr[j];
+            T[] values = (T[])System.Enum.GetValues(typeof(T));
+            int nextIndex = Array.IndexOf(values, src) + 1;
+            return (values.Length == nextIndex) ? values[0] : values[nextIndex];
         }
     }
 }

@@ -3,12 +3,12 @@ public static class AudioSourceExtensions
 {
     public static float GetClipRemainingTime(this AudioSource source)
     {
-        var treminnedTime = (source.clip.length - source.time) / source.pitch;
+        var remainingTime = (source.clip.length - source.time) / source.pitch;
 
         if (source.pitch < 0)
         {
-            return source.clip.length + treminnedTime;
+            return source.clip.length + remainingTime;
         }
-        return treminnedTime;
+        return remainingTime;
     }
 }

@@ -4,7 +4,7 @@ namespace Taldatec.CoAdapt.UI
 {
     public class CutTooltip : ToolToolTip
     {
-        private CutingTool _cutTooltip;
+        private CutingTool _cuttingTool;
         
         protected override void Start()
         {

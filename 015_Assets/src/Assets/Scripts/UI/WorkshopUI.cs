@@ -140,7 +140,7 @@ namespace Taldatec.CoAdapt.UI
             _logger.CollectEndData();
             _summaryPanel.Show();
             _client.SendLogsRequest();
-            _client.SendStateDataRequest(_storyModeController.StartDate.AddDays(_storyModeController.CurrentTime), (float)_generalData.Money);
+            _client.SendStateDataRequest(_storyModeController.StartDate.AddDays(_storyModeController.CurrentTime), _generalData.Money);
         }
 
         private IEnumerator SendStateDataRequester()
@@ -148,7 +148,7 @@ namespace Taldatec.CoAdapt.UI
             while (_connected)
             {
                 yield return new WaitForSeconds(1);
-                _client.SendStateDataRequest(_storyModeController.StartDate.AddDays(_storyModeController.CurrentTime), (float)_generalData.Money);
+                _client.SendStateDataRequest(_storyModeController.StartDate.AddDays(_storyModeController.CurrentTime), _generalData.Money);
             }
         }
     }

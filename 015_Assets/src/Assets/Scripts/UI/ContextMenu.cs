@@ -395,11 +395,11 @@ namespace Taldatec.CoAdapt.UI
         {
             if (_element.GetType() == typeof(PointElement))
             {
-                return Mathf.CeilToInt((float) _element.Data.DemolishCost);
+                return Mathf.CeilToInt(_element.Data.DemolishCost);
             }
             else
             {
-                return Mathf.CeilToInt((float) (_element.Data.DemolishCost * _element.Size));
+                return Mathf.CeilToInt(_element.Data.DemolishCost * _element.Size);
             }
         }
 

@@ -49,7 +49,7 @@ namespace Taldatec.CoAdapt.UI
                 System.IO.Directory.CreateDirectory(Application.persistentDataPath + SAVE_PATH);
             }
 
-            using (FileStream fs = File.Create(Application.persistentDataPath + "/tmp/map_preview.png"))
+            using (FileStream fs = File.Create(Application.persistentDataPath + SAVE_PATH + SAVE_NAME))
             {
                 fs.Write(bytes);
             }

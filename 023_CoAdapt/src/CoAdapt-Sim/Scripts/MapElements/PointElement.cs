@@ -15,11 +15,11 @@ namespace Taldatec.CoAdapt.Data.MapElements
 
         public override Vector3 Position => _position.ToVector3Pos();
         public float Rotation => _yRotation;
-        public void SetPositionAndRotation(Vector2 vector2, float rotation)
+        public void SetPositionAndRotation(Vector2 position, float rotation)
         {
             if (_position != Vector2.zero)
                 throw new InvalidOperationException("Cant assign position to initialized point element");
-            _position = vector2;
+            _position = position;
             _yRotation = rotation;
             OnPositionChanged?.Invoke();
         }

@@ -17,11 +17,11 @@ namespace Taldatec.CoAdapt.Data
 
         public WorkshopSettings(string settings)
         {
-            string[] array = settings.Split(",");
-            GameTimeInMinutes = int.Parse(array[0]);
-            Difficulty = Enum.Parse<WorkshopDifficulty>(array[1]);
-            WaitForAllPlayersToStart = bool.Parse(array[2]);
-            RandomEventsChance = float.Parse(array[3], CultureInfo.InvariantCulture);
+            string[] values = settings.Split(",");
+            GameTimeInMinutes = int.Parse(values[0]);
+            Difficulty = Enum.Parse<WorkshopDifficulty>(values[1]);
+            WaitForAllPlayersToStart = bool.Parse(values[2]);
+            RandomEventsChance = float.Parse(values[3], CultureInfo.InvariantCulture);
         }
 
         public WorkshopSettings(int gameTimeInMinutes, WorkshopDifficulty difficulty, bool waitForAllPlayersToStart, float randomEventsChance)

@@ -53,12 +53,12 @@ namespace Taldatec.CoAdapt.Data.MapElements
 
             _renderer.sharedMaterials = newUsedMaterials;
 
-            Material[] bottomDefaultMaterials = new Material[_bottomRenderer.sharedMaterials.Length];
-            for (int i = 0; i < bottomDefaultMaterials.Length; i++)
+            Material[] bottomConstructionMaterials = new Material[_bottomRenderer.sharedMaterials.Length];
+            for (int i = 0; i < bottomConstructionMaterials.Length; i++)
             {
-                bottomDefaultMaterials[i] = _constructionMaterial;
+                bottomConstructionMaterials[i] = _constructionMaterial;
             }
-            _bottomRenderer.sharedMaterials = bottomDefaultMaterials;
+            _bottomRenderer.sharedMaterials = bottomConstructionMaterials;
 
             if (_constructionEffectsPrefab != null && _constructionEffects == null)
             {

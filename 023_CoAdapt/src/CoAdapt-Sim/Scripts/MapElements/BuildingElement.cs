@@ -224,7 +224,7 @@ namespace Taldatec.CoAdapt.Data.MapElements
         private void ManageMaterials()
         {
             //Save default materials
-            if (_pvSharedMaterials == null || _pvSharedMaterials == null)
+            if (_pvSharedMaterials == null)
             {
                 if (_pvPanels)
                     _pvSharedMaterials = _pvPanels.GetComponentInChildren<MeshRenderer>(true).sharedMaterials;

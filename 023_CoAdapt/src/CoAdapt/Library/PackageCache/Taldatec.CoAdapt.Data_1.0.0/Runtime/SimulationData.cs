@@ -361,7 +361,6 @@ namespace Taldatec.CoAdapt.Data
         {
             
             Texture2D noAlpha = new(texture2D.width, texture2D.height, TextureFormat.RGB24, false);
-            texture2D.GetPixels();
             noAlpha.SetPixels(texture2D.GetPixels());
             noAlpha.Apply();
             return noAlpha;

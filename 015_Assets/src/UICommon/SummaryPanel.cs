@@ -3,7 +3,6 @@ using System.Net.Http;
 using DG.Tweening;
 using Taldatec.Localization_v2;
 using Taldatec.CoAdapt.Logger;
-using Taldatec.CoAdapt.Logger;
 using Taldatec.CoAdapt.Settings;
 using Taldatec.CoAdapt.StoryMode;
 using TMPro;

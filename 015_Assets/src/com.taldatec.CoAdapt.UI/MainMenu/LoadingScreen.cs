@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using Taldatec.CoAdapt.Saver;
 using Taldatec.CoAdapt.StoryMode;
-using Taldatec.CoAdapt.UI.MainMenu;
 using Taldatec.CoAdapt.Workshop;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using Taldatec.CoAdapt.UI.MainMenu;
 using Taldatec.CoAdapt.Settings;
-using Taldatec.CoAdapt.Settings;
 using Taldatec.CoAdapt.Saver;
 using Taldatec.CoAdapt.StoryMode;
 using UnityEngine.SceneManagement;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using Taldatec.CoAdapt.Settings;
 using Taldatec.CoAdapt.Saver;
-using Taldatec.CoAdapt.Settings;
 using Taldatec.Localization_v2;
 using TMPro;
 using UnityEngine;

@@ -128,9 +128,9 @@ namespace Taldatec.CoAdapt.UI
             _temperatureMapLegend.sprite = legend;
             var unit = LocalizationManagerScript.GetFieldValue("game.parameters.temperature.Unit." + LocalizationManagerScript.Instance.CurrentLocalization.ToString());
             _temperatureMapLegendMax.text = string.Format("{0:F2} {1}", 
-                _simulationData.AverageTemperatureExtremas.Maximum, (string)unit);
+                _simulationData.AverageTemperatureExtremas.Maximum, unit);
             _temperatureMapLegendMin.text = string.Format("{0:F2} {1}",
-                _simulationData.AverageTemperatureExtremas.Minimum, (string)unit);
+                _simulationData.AverageTemperatureExtremas.Minimum, unit);
         }
 
         private void SetBiologicalDiversityMinMax(float min, float max)

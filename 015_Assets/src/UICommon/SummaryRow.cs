@@ -25,7 +25,7 @@ namespace Taldatec.CoAdapt.UI
 
 		public void SetUp(string configKey, string previousValue, string newValue, bool isToMinimize, int index)
 		{
-			string unit = (string) LocalizationManagerScript.GetFieldValue("game.parameters." + configKey
+			string unit = LocalizationManagerScript.GetFieldValue("game.parameters." + configKey
 			                                                              + ".Unit."
 			                                                              + LocalizationManagerScript.Instance.CurrentLocalization);
 			_parameterName.ConfigElementKey = "game.parameters."+configKey+".Name";

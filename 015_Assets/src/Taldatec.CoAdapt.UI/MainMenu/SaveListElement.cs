@@ -56,7 +56,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
             _lastPlayedText.text      = savedMap.LastPlayed.ToString("y");
             _mapNameText.text         = savedMap.Name;
             _mapPreview.texture       = savedMap.PreviewTex;
-            _scenarioValue.ConfigElementKey = "game.scenarios[" + (((int)savedMap.ScenarioID + 1)) + "].Name";
+            _scenarioValue.ConfigElementKey = "game.scenarios[" + ((int)savedMap.ScenarioID + 1) + "].Name";
             _scenarioValue.gameObject.SetActive((int)savedMap.ScenarioID != -1);
             _scenarioText.gameObject.SetActive((int)savedMap.ScenarioID != -1);
             _gameModeIcon.sprite      = (int)savedMap.ScenarioID == -1 ? _sandboxIcon : _storyIcon;

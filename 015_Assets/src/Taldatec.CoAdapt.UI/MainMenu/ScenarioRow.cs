@@ -24,7 +24,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
 
         public void Setup(Scenario.ID id, string length, UnityAction chooseAction)
         {
-            _nameText.ConfigElementKey = "game.scenarios[" + (((int)id + 1)) + "].Name";
+            _nameText.ConfigElementKey = "game.scenarios[" + ((int)id + 1) + "].Name";
             _lengthValue.text = length;
             _rowButton.onClick.AddListener(chooseAction);
         }

@@ -23,8 +23,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
             Editor,
             Sandbox,
             StoryMode,
-            Workshop,
-            Story = StoryMode
+            Workshop
         }
 
         public enum MapSource
@@ -33,8 +32,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
             Prepared,
             Save,
             Host,
-            Random,
-            User = Random
+            User
         }
 
         public static ConfigurationCollector Instance { get; private set; }

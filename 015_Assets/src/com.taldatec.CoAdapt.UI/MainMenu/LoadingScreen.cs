@@ -94,7 +94,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
                 _onGameInitialize += ConfigurationCollector.Instance.SetWorkshopUI;
                 _sceneToLoad = GAME_SCENE_NAME;
 
-                if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.Random &&
+                if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.User &&
                     ConfigurationCollector.Instance.ActiveGameMode == ConfigurationCollector.GameMode.StoryMode)
                 {
                     _onGameInitialize += () => ConfigurationCollector.Instance.InitializeStoryMode();
@@ -102,7 +102,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
                         ConfigurationCollector
                             .Instance.ActiveMapSourcePath);
                 }
-                else if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.Random &&
+                else if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.User &&
                          ConfigurationCollector.Instance.ActiveGameMode == ConfigurationCollector.GameMode.Sandbox)
                 {
                     _onGameInitialize += () => MapInitializer.Instance.FindLoaderAndLoadOverrideScenario(

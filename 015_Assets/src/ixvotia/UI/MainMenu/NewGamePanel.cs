@@ -57,7 +57,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
             _confirmBoundariesButton.onClick.AddListener(StartEditor);
             
             _storyModeButton.onClick.AddListener(() => SetActiveChoice(State.scenario));
-            _storyModeButton.onClick.AddListener(() => ConfigurationCollector.Instance.ActiveGameMode = ConfigurationCollector.GameMode.Story);
+            _storyModeButton.onClick.AddListener(() => ConfigurationCollector.Instance.ActiveGameMode = ConfigurationCollector.GameMode.StoryMode);
             
             _sandboxModeButton.onClick.AddListener(()=>ConfigurationCollector.Instance.ActiveGameMode = ConfigurationCollector.GameMode.Sandbox);
             _sandboxModeButton.onClick.AddListener(LoadGame);

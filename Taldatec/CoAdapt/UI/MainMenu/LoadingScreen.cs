@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using Taldatec.CoAdapt.Saver;
 using Taldatec.CoAdapt.StoryMode;
-using Taldatec.CoAdapt.UI.MainMenu;
 using Taldatec.CoAdapt.Workshop;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -95,7 +94,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
                 _onGameInitialize += ConfigurationCollector.Instance.SetWorkshopUI;
                 _sceneToLoad = GAME_SCENE_NAME;
 
-                if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.Random &&
+                if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.User &&
                     ConfigurationCollector.Instance.ActiveGameMode == ConfigurationCollector.GameMode.StoryMode)
                 {
                     _onGameInitialize += () => ConfigurationCollector.Instance.InitializeStoryMode();
@@ -103,7 +102,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
                         ConfigurationCollector
                             .Instance.ActiveMapSourcePath);
                 }
-                else if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.Random &&
+                else if (ConfigurationCollector.Instance.ActiveMapSource == ConfigurationCollector.MapSource.User &&
                          ConfigurationCollector.Instance.ActiveGameMode == ConfigurationCollector.GameMode.Sandbox)
                 {
                     _onGameInitialize += () => MapInitializer.Instance.FindLoaderAndLoadOverrideScenario(

@@ -47,7 +47,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools
             _cutIndicator.SwitchMaterial(element.gameObject);
 
             _objectHighlighter.ForceLastEnabled();
-            _objectHighlighter.SetOutlineColor(OutlineRenderer.OutlineColor.White);
+            _objectHighlighter.SetOutlineColor(OutlineRenderer.OutlineColor.cyan);
 
             FindAnyObjectByType<CameraController>().FocusOnPosition(element.Center);
 

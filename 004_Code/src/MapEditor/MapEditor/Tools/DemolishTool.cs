@@ -150,7 +150,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools
             if(_hoveredElement == null)
                 return;
             _objectHighlighter.SetOutlineColor(_hoveredElement.CanBeRemoved && canRemove ? 
-                Camera.OutlineRenderer.OutlineColor.greenBase : Camera.OutlineRenderer.OutlineColor.redBase);
+                Camera.OutlineRenderer.OutlineColor.green : Camera.OutlineRenderer.OutlineColor.red);
         }
         
         private bool CheckForBuilding()

@@ -103,7 +103,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools
 		{
 			if (isHighlighted)
 			{
-				_objectHighlighter.SetOutlineColor(OutlineRenderer.OutlineColor.Green);
+				_objectHighlighter.SetOutlineColor(OutlineRenderer.OutlineColor.green);
 				_objectHighlighter.OutlineObject(element.gameObject);
 			}
 			else

@@ -12,15 +12,7 @@ namespace Taldatec.CoAdapt.Camera
             
             green,
             
-            cyan,
-
-            greenBase = green,
-
-            redBase = red,
-
-            Green = green,
-
-            White = cyan
+            cyan
         }
     
         [SerializeField] private Material[] _flatSubtractColor;

@@ -183,7 +183,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 				elementData.Surface = "concrete";
 			}
 
-			elementData.ContourDataType = (elementNode.SelectSingleNode(@"(tag[@k=""area""][@v=""yes""] | tag[@k=""area:highway""] | tag[@k=""bridge:support"" and @v=""abutment""] | tag[@k=""traffic_calming""])") != null) ? OpenStreetMapHighwayData.ContourDataTypeEnum.Element : OpenStreetMapHighwayData.ContourDataTypeEnum.Path;
+			elementData.ContourDataType = (elementNode.SelectSingleNode(@"(tag[@k=""area""][@v=""yes""] | tag[@k=""area:highway""] | tag[@k=""bridge:support"" and @v=""abutment""] | tag[@k=""traffic_calming""])") != null) ? OpenStreetMapHighwayData.ContourDataTypeEnum.Area : OpenStreetMapHighwayData.ContourDataTypeEnum.Path;
 
 			if (elementData.ContourDataType == OpenStreetMapHighwayData.ContourDataTypeEnum.Path)
 			{
@@ -307,7 +307,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 				elementData.Surface = "concrete";
 			}
 
-			elementData.ContourDataType = OpenStreetMapHighwayData.ContourDataTypeEnum.Element;
+			elementData.ContourDataType = OpenStreetMapHighwayData.ContourDataTypeEnum.Area;
 
 			return elementData;
 		}
@@ -536,7 +536,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 				{
 					_buildElementCoroutineList.Add(StartCoroutine(BuildPathElementCoroutine(elementData, objectNamePrefix, parent, layer, tag)));
 				}
-				else if (elementData.ContourDataType == OpenStreetMapHighwayData.ContourDataTypeEnum.Element)
+				else if (elementData.ContourDataType == OpenStreetMapHighwayData.ContourDataTypeEnum.Area)
 				{
 					_buildElementCoroutineList.Add(StartCoroutine(BuildAreaElementCoroutine(elementData, objectNamePrefix, parent, layer, tag)));
 				}

@@ -5,7 +5,7 @@ namespace Taldatec.CoAdapt.MapGenerator.Data
         public enum ContourDataTypeEnum
         {
             Path,
-            Element
+            Area
         }
         public string Type = string.Empty;
         public string Surface = "asphalt";

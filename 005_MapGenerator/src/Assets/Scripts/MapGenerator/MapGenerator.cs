@@ -82,7 +82,7 @@ namespace Taldatec.CoAdapt.MapGenerator
         {
             MapGeneratorData.Instance.UpdateMapBoundingBox(longitude1, latitude1, longitude2, latitude2);
 
-            _mapData.WorldSize = new Vector2((float)MapGeneratorData.Instance.TerrainWidth, (float)MapGeneratorData.Instance.TerrainLength);
+            _mapData.WorldSize = new Vector2(MapGeneratorData.Instance.TerrainWidth, MapGeneratorData.Instance.TerrainLength);
 
             _surfaceSolidDataDownloader.DownloadData();
             _openStreetMapDataDownloader.DownloadData();

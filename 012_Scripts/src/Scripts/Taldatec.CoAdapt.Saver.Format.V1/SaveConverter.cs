@@ -277,8 +277,8 @@ namespace Taldatec.CoAdapt.Saver {
 		public static string ShortVector(Vector3 vector3) {
 			return ShortFloat(vector3.x) + ";" + ShortFloat(vector3.y) + ";" + ShortFloat(vector3.z);
 		}
-		public static string ShortVector(Vector2 vector3) {
-            return ShortFloat(vector3.x) + ";" + ShortFloat(vector3.y);
+		public static string ShortVector(Vector2 vector2) {
+            return ShortFloat(vector2.x) + ";" + ShortFloat(vector2.y);
         }
 		public static string ShortFloat(float value) {
             return value.ToString("0.##");

@@ -483,16 +483,16 @@ namespace Taldatec.CoAdapt.Saver {
 		}
         internal static SaveData.Texture FromTexture(CompressedSaveData.Texture tmap)
         {
-			var chars = new Color[tmap.p.Length];
-            for (int i = 0; i < chars.Length; i++)
+			var colors = new Color[tmap.p.Length];
+            for (int i = 0; i < colors.Length; i++)
 			{
 				var c = tmap.p[i];
 				if (c == 1) c = '\0';
-                chars[i] = new Color(0, 0, 0, c / (float)255);
+                colors[i] = new Color(0, 0, 0, c / (float)255);
 			}
 			return new SaveData.Texture() { 
 				width = tmap.w, 
-				pixels = chars
+				pixels = colors
 			};
         }
 

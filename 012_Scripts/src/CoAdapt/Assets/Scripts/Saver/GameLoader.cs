@@ -416,7 +416,7 @@ namespace Taldatec.CoAdapt.Saver
                 return;
             }
 
-            var found = (ScenarioDataHolder)Array.Find(_scenarioDatas, data => (int)data.ID == storyMode.ScenarioId);
+            var found = Array.Find(_scenarioDatas, data => (int)data.ID == storyMode.ScenarioId);
             var scenario = new ScenarioData(found);
 
             scenario.EffectMultiplier = storyMode.CurrentEffectMultiplier;

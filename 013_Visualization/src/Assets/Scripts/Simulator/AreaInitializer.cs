@@ -82,7 +82,7 @@ namespace Taldatec.CoAdapt.Simulator
             foreach (var buildingElement in buildings)
             {
                 var size = CalculateBuildingSize(buildingElement);
-                buildingElement.SetSize(size.horizontalWalls, size.roof, size.volume, size.verticalWalls);
+                buildingElement.SetSize(size.roof, size.wall, size.volume, size.height);
 
                 _mapData.UpdateElementQuantity(buildingElement.Data, buildingElement.Volume, false);
                 _mapData.UpdateElementQuantity(buildingElement.RoofData, buildingElement.RoofArea, false);
@@ -201,7 +201,7 @@ namespace Taldatec.CoAdapt.Simulator
             return squaresArray;
         }
 
-        private (float horizontalWalls, float roof, float volume, float verticalWalls) CalculateBuildingSize(
+        private (float roof, float wall, float volume, float height) CalculateBuildingSize(
             BuildingElement building)
         {
             var returnValue = (0f, 0f, 0f, 0f);

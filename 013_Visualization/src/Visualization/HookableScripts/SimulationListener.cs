@@ -149,7 +149,7 @@ namespace Taldatec.CoAdapt.Simulator
                 return;
             }
 
-            _simulationData.WaterInterception = _waterInterceptionCalculator.CalculateGreenRoofs(false) + _waterInterceptionCalculator.CalculateGreenRoofs(true) + _waterInterceptionCalculator.CalculateInfiltrationBasin() + _waterInterceptionCalculator.CalculateSingingWell() + _waterInterceptionCalculator.CalculateWaterBarrels() + _waterInterceptionCalculator.CalculateAbsorbtoinDirchAndGardens(ID.AbsorbtionDichAndGardenWithAbsorbtion) + _waterInterceptionCalculator.CalculateAbsorbtoinDirchAndGardens(ID.AbsorbtionDichAndGardenWithOutAbsorbtion);          
+            _simulationData.WaterInterception = _waterInterceptionCalculator.CalculateGreenRoofs(false) + _waterInterceptionCalculator.CalculateGreenRoofs(true) + _waterInterceptionCalculator.CalculateInfiltrationBasin() + _waterInterceptionCalculator.CalculateSoakingWell() + _waterInterceptionCalculator.CalculateWaterBarrels() + _waterInterceptionCalculator.CalculateAbsorbtoinDirchAndGardens(ID.AbsorbtionDichAndGardenWithAbsorbtion) + _waterInterceptionCalculator.CalculateAbsorbtoinDirchAndGardens(ID.AbsorbtionDichAndGardenWithOutAbsorbtion);          
         }
 
         private void HandleBiologicalDiversity(ElementData data, float difference)

@@ -192,7 +192,7 @@ namespace Taldatec.CoAdapt.Simulator
             return retention / (_waterInterceptionDataHolder.MeterologicalData.Length / 365f) - barrelOverflow;
         }
 
-        public float CalculateSingingWell()
+        public float CalculateSoakingWell()
         {
             var drillingHoles = (_mapData.SimpleList().Find((el) => el.Item1 == ID.SoakingWell)).Item2;
             if(drillingHoles==0)

@@ -303,7 +303,7 @@ namespace Taldatec.CoAdapt.Simulator
                 float HD_VRS;
                 if (HD_avg <= levellVRS)
                 {
-                    HD_VRS = Mathf.Max(HD_avg - levelVU, (float)0);
+                    HD_VRS = Mathf.Max(HD_avg - levelVU, 0);
                 }
                 else
                 {

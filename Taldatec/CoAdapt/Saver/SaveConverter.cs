@@ -277,8 +277,8 @@ namespace Taldatec.CoAdapt.Saver {
 		public static string ShortVector(Vector3 vector3) {
 			return ShortFloat(vector3.x) + ";" + ShortFloat(vector3.y) + ";" + ShortFloat(vector3.z);
 		}
-		public static string ShortVector(Vector2 vector3) {
-            return ShortFloat(vector3.x) + ";" + ShortFloat(vector3.y);
+		public static string ShortVector(Vector2 vector2) {
+            return ShortFloat(vector2.x) + ";" + ShortFloat(vector2.y);
         }
 		public static string ShortFloat(float value) {
             return value.ToString("0.##");
@@ -483,16 +483,16 @@ namespace Taldatec.CoAdapt.Saver {
 		}
         internal static SaveData.Texture FromTexture(CompressedSaveData.Texture tmap)
         {
-			var chars = new Color[tmap.p.Length];
-            for (int i = 0; i < chars.Length; i++)
+			var colors = new Color[tmap.p.Length];
+            for (int i = 0; i < colors.Length; i++)
 			{
 				var c = tmap.p[i];
 				if (c == 1) c = '\0';
-                chars[i] = new Color(0, 0, 0, c / (float)255);
+                colors[i] = new Color(0, 0, 0, c / (float)255);
 			}
 			return new SaveData.Texture() { 
 				width = tmap.w, 
-				pixels = chars
+				pixels = colors
 			};
         }
 

@@ -439,9 +439,9 @@ namespace Taldatec.CoAdapt.Workshop
                     }
                 case NetworkCommands.Requests.SET_READY_STATE:
                     {
-                        string correctString = command[1];
+                        string playerName = command[1];
                         string readiness = command[2];
-                        var player = GetPlayerInLobbyByName(correctString);
+                        var player = GetPlayerInLobbyByName(playerName);
                         if (player == null)
                         {
                             return NetworkCommands.MakeCommand(NetworkCommands.Responses.SET_READY_STATE_FAIL);
@@ -458,43 +458,43 @@ namespace Taldatec.CoAdapt.Workshop
                     }
                 case NetworkCommands.Requests.LOADING_STARTED:
                     {
-                        string correctString = command[1];
-                        var player = GetPlayerInLobbyByName(correctString);
+                        string playerName = command[1];
+                        var player = GetPlayerInLobbyByName(playerName);
                         player.State = Player.LobbyState.Loading;
                         return NetworkCommands.MakeCommand(NetworkCommands.Responses.LOADING_STARTED_OK);
                     }
                 case NetworkCommands.Requests.LOADING_FINISHED:
                     {
-                        string correctString = command[1];
-                        var player = GetPlayerInLobbyByName(correctString);
+                        string playerName = command[1];
+                        var player = GetPlayerInLobbyByName(playerName);
                         player.State = Player.LobbyState.Waiting;
                         return NetworkCommands.MakeCommand(NetworkCommands.Responses.LOADING_FINISHED_OK);
                     }
                 case NetworkCommands.Requests.GAME_STARTED:
                     {
-                        string correctString = command[1];
-                        var player = GetPlayerInLobbyByName(correctString);
+                        string playerName = command[1];
+                        var player = GetPlayerInLobbyByName(playerName);
                         player.State = Player.LobbyState.Playing;
                         return NetworkCommands.MakeCommand(NetworkCommands.Responses.GAME_STARTED_OK);
                     }
                 case NetworkCommands.Requests.GAME_PAUSED:
                     {
-                        string correctString = command[1];
-                        var player = GetPlayerInLobbyByName(correctString);
+                        string playerName = command[1];
+                        var player = GetPlayerInLobbyByName(playerName);
                         player.State = Player.LobbyState.Paused;
                         return NetworkCommands.MakeCommand(NetworkCommands.Responses.GAME_PAUSED_OK);
                     }
                 case NetworkCommands.Requests.GAME_UNPAUSED:
                     {
-                        string correctString = command[1];
-                        var player = GetPlayerInLobbyByName(correctString);
+                        string playerName = command[1];
+                        var player = GetPlayerInLobbyByName(playerName);
                         player.State = Player.LobbyState.Playing;
                         return NetworkCommands.MakeCommand(NetworkCommands.Responses.GAME_UNPAUSED_OK);
                     }
                 case NetworkCommands.Requests.GAME_FINISHED:
                     {
-                        string correctString = command[1];
-                        var player = GetPlayerInLobbyByName(correctString);
+                        string playerName = command[1];
+                        var player = GetPlayerInLobbyByName(playerName);
                         player.State = Player.LobbyState.Finished;
                         Debug.Log("game finished " + player.Name);
                         if (AreAllPlayersFinished())
@@ -504,14 +504,14 @@ namespace Taldatec.CoAdapt.Workshop
                     }
                 case NetworkCommands.Requests.GET_COMMAND:
                     {
-                        string correctString = command[1];
-                        var player = GetPlayerInLobbyByName(correctString);
+                        string playerName = command[1];
+                        var player = GetPlayerInLobbyByName(playerName);
                         return _playerQueues[player].WaitingCommands.Dequeue();
                     }
                 case NetworkCommands.Requests.SEND_STATE_DATA:
                     {
-                        string correctString = command[1];
-                        var player = GetPlayerInLobbyByName(correctString);
+                        string playerName = command[1];
+                        var player = GetPlayerInLobbyByName(playerName);
                         _playerStateDatas[player].Time = command[2];
                         _playerStateDatas[player].Money = float.Parse(command[3]);
 

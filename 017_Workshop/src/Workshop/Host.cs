@@ -831,9 +831,9 @@ namespace Taldatec.CoAdapt.Workshop
         {
             bool isAvailable = true;
             IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
-            TcpConnectionInformation[] activeTcpListeners = ipGlobalProperties.GetActiveTcpConnections();
+            TcpConnectionInformation[] activeTcpConnections = ipGlobalProperties.GetActiveTcpConnections();
 
-            foreach (TcpConnectionInformation connection in activeTcpListeners)
+            foreach (TcpConnectionInformation connection in activeTcpConnections)
             {
                 if (connection.LocalEndPoint.Port == port)
                 {

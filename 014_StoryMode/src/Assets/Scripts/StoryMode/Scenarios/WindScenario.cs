@@ -17,7 +17,7 @@ namespace Taldatec.CoAdapt.StoryMode
     {
         #region Consts
 
-        private readonly Taldatec.CoAdapt.Data.ID[] ELEMENT_IDS = new[] { Taldatec.CoAdapt.Data.ID.tree1, Taldatec.CoAdapt.Data.ID.tree2, Taldatec.CoAdapt.Data.ID.tree3, Taldatec.CoAdapt.Data.ID.treeNew1, Taldatec.CoAdapt.Data.ID.treeNew2, Taldatec.CoAdapt.Data.ID.treeNew3, Taldatec.CoAdapt.Data.ID.treeNew4 };
+        private readonly Taldatec.CoAdapt.Data.ID[] TREE_IDS = new[] { Taldatec.CoAdapt.Data.ID.tree1, Taldatec.CoAdapt.Data.ID.tree2, Taldatec.CoAdapt.Data.ID.tree3, Taldatec.CoAdapt.Data.ID.treeNew1, Taldatec.CoAdapt.Data.ID.treeNew2, Taldatec.CoAdapt.Data.ID.treeNew3, Taldatec.CoAdapt.Data.ID.treeNew4 };
         private readonly Taldatec.CoAdapt.Data.ID[] REMOVABLE_IDS = new[] { Taldatec.CoAdapt.Data.ID.tree1, Taldatec.CoAdapt.Data.ID.tree2, Taldatec.CoAdapt.Data.ID.tree3, Taldatec.CoAdapt.Data.ID.treeNew1, Taldatec.CoAdapt.Data.ID.treeNew2, Taldatec.CoAdapt.Data.ID.treeNew3, Taldatec.CoAdapt.Data.ID.treeNew4, Taldatec.CoAdapt.Data.ID.roadCommon, Taldatec.CoAdapt.Data.ID.roadHighway, Taldatec.CoAdapt.Data.ID.bush };
 
         private const string WIND_DAMAGE_CONFIG_KEY = "WindDamage";
@@ -145,7 +145,7 @@ namespace Taldatec.CoAdapt.StoryMode
             {
                 for (int a = 0; a < _mapData.WorldSize.y; ++a)
                 {
-                    if (existanceGrid[i, a].Elements == null || !Array.Exists(existanceGrid[i, a].Elements, element => Array.Exists(ELEMENT_IDS, id => element.elementID == id)))
+                    if (existanceGrid[i, a].Elements == null || !Array.Exists(existanceGrid[i, a].Elements, element => Array.Exists(TREE_IDS, id => element.elementID == id)))
                     {
                         elementQuantity++;
                     }

@@ -54,12 +54,10 @@ namespace Taldatec.CoAdapt.StoryMode
 
             WindScenarioDataHolder data = (WindScenarioDataHolder)scenarioDataHolder;
 
-            MapData mapData = MonoBehaviour.FindObjectOfType<MapData>();
-
-            for (int i = 0; i < Mathf.Sqrt(mapData.WorldSize.x * mapData.WorldSize.y) / 10f; i++)
+            for (int i = 0; i < Mathf.Sqrt(_mapData.WorldSize.x * _mapData.WorldSize.y) / 10f; i++)
             {
                 GameObject obj = MonoBehaviour.Instantiate(data.windObjectPrefab);
-                obj.GetComponent<WindVFXSpawner>().StartSpawner(UnityEngine.Random.Range(2f,4f),mapData.WorldSize,this);
+                obj.GetComponent<WindVFXSpawner>().StartSpawner(UnityEngine.Random.Range(2f,4f),_mapData.WorldSize,this);
             }
         }
 

@@ -17,7 +17,7 @@ namespace Taldatec.CoAdapt.StoryMode
     {
         #region Consts
 
-        private readonly Taldatec.CoAdapt.Data.ID[] ELEMENT_IDS = new[] { Taldatec.CoAdapt.Data.ID.tree1, Taldatec.CoAdapt.Data.ID.tree2, Taldatec.CoAdapt.Data.ID.tree3, Taldatec.CoAdapt.Data.ID.treeNew1, Taldatec.CoAdapt.Data.ID.treeNew2, Taldatec.CoAdapt.Data.ID.treeNew3, Taldatec.CoAdapt.Data.ID.treeNew4 };
+        private readonly Taldatec.CoAdapt.Data.ID[] TREE_IDS = new[] { Taldatec.CoAdapt.Data.ID.tree1, Taldatec.CoAdapt.Data.ID.tree2, Taldatec.CoAdapt.Data.ID.tree3, Taldatec.CoAdapt.Data.ID.treeNew1, Taldatec.CoAdapt.Data.ID.treeNew2, Taldatec.CoAdapt.Data.ID.treeNew3, Taldatec.CoAdapt.Data.ID.treeNew4 };
         private readonly Taldatec.CoAdapt.Data.ID[] REMOVABLE_IDS = new[] { Taldatec.CoAdapt.Data.ID.tree1, Taldatec.CoAdapt.Data.ID.tree2, Taldatec.CoAdapt.Data.ID.tree3, Taldatec.CoAdapt.Data.ID.treeNew1, Taldatec.CoAdapt.Data.ID.treeNew2, Taldatec.CoAdapt.Data.ID.treeNew3, Taldatec.CoAdapt.Data.ID.treeNew4, Taldatec.CoAdapt.Data.ID.roadCommon, Taldatec.CoAdapt.Data.ID.roadHighway, Taldatec.CoAdapt.Data.ID.bush };
 
         private const string WIND_DAMAGE_CONFIG_KEY = "WindDamage";
@@ -54,12 +54,10 @@ namespace Taldatec.CoAdapt.StoryMode
 
             WindScenarioDataHolder data = (WindScenarioDataHolder)scenarioDataHolder;
 
-            MapData mapData = MonoBehaviour.FindObjectOfType<MapData>();
-
-            for (int i = 0; i < Mathf.Sqrt(mapData.WorldSize.x * mapData.WorldSize.y) / 10f; i++)
+            for (int i = 0; i < Mathf.Sqrt(_mapData.WorldSize.x * _mapData.WorldSize.y) / 10f; i++)
             {
                 GameObject obj = MonoBehaviour.Instantiate(data.windObjectPrefab);
-                obj.GetComponent<WindVFXSpawner>().StartSpawner(UnityEngine.Random.Range(2f,4f),mapData.WorldSize,this);
+                obj.GetComponent<WindVFXSpawner>().StartSpawner(UnityEngine.Random.Range(2f,4f),_mapData.WorldSize,this);
             }
         }
 
@@ -145,7 +143,7 @@ namespace Taldatec.CoAdapt.StoryMode
             {
                 for (int a = 0; a < _mapData.WorldSize.y; ++a)
                 {
-                    if (existanceGrid[i, a].Elements == null || !Array.Exists(existanceGrid[i, a].Elements, element => Array.Exists(ELEMENT_IDS, id => element.elementID == id)))
+                    if (existanceGrid[i, a].Elements == null || !Array.Exists(existanceGrid[i, a].Elements, element => Array.Exists(TREE_IDS, id => element.elementID == id)))
                     {
                         elementQuantity++;
                     }

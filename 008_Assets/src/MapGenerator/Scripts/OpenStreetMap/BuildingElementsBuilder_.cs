@@ -39,8 +39,8 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 
 		public void LoadData(XmlDocument data, CancellationTokenSource cancelationTokenSource)
 		{
-			_loadDataTask = Task.Run(() => LoadData(data.SelectNodes("//way[tag[@k=\"building\" or @k=\"building:part\"]]" +
-			                                         "| //relation[tag[@k=\"type\"][@v=\"multipolygon\"] and tag[@k=\"building\" or @k=\"building:part\"]]"), cancelationTokenSource)
+			_loadDataTask = Task.Run(() => LoadData(data.SelectNodes("//way[tag[" + XPATH_BUILDING_TAGS + "]]" +
+			                                         "| //relation[tag[@k=\"type\"][@v=\"multipolygon\"] and tag[" + XPATH_BUILDING_TAGS + "]]"), cancelationTokenSource)
 			);
 		}
 

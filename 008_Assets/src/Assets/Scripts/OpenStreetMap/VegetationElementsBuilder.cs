@@ -202,10 +202,10 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                 treesScale[i] = UnityEngine.Random.Range(TREE_MIN_SCALE, TREE_MAX_SCALE);
                 treesPrefabNumber[i] = UnityEngine.Random.Range(0, _treePrefabs.Length);
                 var extents = _treePrefabs[treesPrefabNumber[i]].GetComponentInChildren<MeshFilter>().sharedMesh.bounds.extents;
-                treesRaycastCommands[i * 4] = new(new Vector3(woodTreesPositionVertices[i].x - extents.x, woodTreesPositionVertices[i].y + 15, woodTreesPositionVertices[i].z - extents.z), Vector3.down, QueryParameters.Default, 30);
-                treesRaycastCommands[i * 4 + 1] = new(new Vector3(woodTreesPositionVertices[i].x + extents.x, woodTreesPositionVertices[i].y + 15, woodTreesPositionVertices[i].z - extents.z), Vector3.down, QueryParameters.Default, 30);
-                treesRaycastCommands[i * 4 + 2] = new(new Vector3(woodTreesPositionVertices[i].x + extents.x, woodTreesPositionVertices[i].y + 15, woodTreesPositionVertices[i].z + extents.z), Vector3.down, QueryParameters.Default, 30);
-                treesRaycastCommands[i * 4 + 3] = new(new Vector3(woodTreesPositionVertices[i].x - extents.x, woodTreesPositionVertices[i].y + 15, woodTreesPositionVertices[i].z + extents.z), Vector3.down, QueryParameters.Default, 30);
+                treesRaycastCommands[i * 4] = new(new Vector3(woodTreesPositionVertices[i].x - extents.x, woodTreesPositionVertices[i].y + RAYCAST_OFFSET, woodTreesPositionVertices[i].z - extents.z), Vector3.down, QueryParameters.Default, RAYCAST_LENGTH);
+                treesRaycastCommands[i * 4 + 1] = new(new Vector3(woodTreesPositionVertices[i].x + extents.x, woodTreesPositionVertices[i].y + RAYCAST_OFFSET, woodTreesPositionVertices[i].z - extents.z), Vector3.down, QueryParameters.Default, RAYCAST_LENGTH);
+                treesRaycastCommands[i * 4 + 2] = new(new Vector3(woodTreesPositionVertices[i].x + extents.x, woodTreesPositionVertices[i].y + RAYCAST_OFFSET, woodTreesPositionVertices[i].z + extents.z), Vector3.down, QueryParameters.Default, RAYCAST_LENGTH);
+                treesRaycastCommands[i * 4 + 3] = new(new Vector3(woodTreesPositionVertices[i].x - extents.x, woodTreesPositionVertices[i].y + RAYCAST_OFFSET, woodTreesPositionVertices[i].z + extents.z), Vector3.down, QueryParameters.Default, RAYCAST_LENGTH);
             }
             var treesRaycastJobHandle = RaycastCommand.ScheduleBatch(treesRaycastCommands, treesRaycastHitResult, 1, 1);
 
@@ -215,10 +215,10 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                 shrubsScale[i] = UnityEngine.Random.Range(SCRUB_MIN_SCALE, SCRUB_MAX_SCALE);
                 shrubsPrefabNumber[i] = UnityEngine.Random.Range(0, _shrubPrefabs.Length);
                 var extents = _shrubPrefabs[shrubsPrefabNumber[i]].GetComponentInChildren<MeshFilter>().sharedMesh.bounds.extents;
-                shrubRaycastCommands[i * 4] = new(new Vector3(woodShrubsPositionVertices[i].x - extents.x, woodShrubsPositionVertices[i].y + 15, woodShrubsPositionVertices[i].z - extents.z), Vector3.down, QueryParameters.Default, 30);
-                shrubRaycastCommands[i * 4 + 1] = new(new Vector3(woodShrubsPositionVertices[i].x + extents.x, woodShrubsPositionVertices[i].y + 15, woodShrubsPositionVertices[i].z - extents.z), Vector3.down, QueryParameters.Default, 30);
-                shrubRaycastCommands[i * 4 + 2] = new(new Vector3(woodShrubsPositionVertices[i].x + extents.x, woodShrubsPositionVertices[i].y + 15, woodShrubsPositionVertices[i].z + extents.z), Vector3.down, QueryParameters.Default, 30);
-                shrubRaycastCommands[i * 4 + 3] = new(new Vector3(woodShrubsPositionVertices[i].x - extents.x, woodShrubsPositionVertices[i].y + 15, woodShrubsPositionVertices[i].z + extents.z), Vector3.down, QueryParameters.Default, 30);
+                shrubRaycastCommands[i * 4] = new(new Vector3(woodShrubsPositionVertices[i].x - extents.x, woodShrubsPositionVertices[i].y + RAYCAST_OFFSET, woodShrubsPositionVertices[i].z - extents.z), Vector3.down, QueryParameters.Default, RAYCAST_LENGTH);
+                shrubRaycastCommands[i * 4 + 1] = new(new Vector3(woodShrubsPositionVertices[i].x + extents.x, woodShrubsPositionVertices[i].y + RAYCAST_OFFSET, woodShrubsPositionVertices[i].z - extents.z), Vector3.down, QueryParameters.Default, RAYCAST_LENGTH);
+                shrubRaycastCommands[i * 4 + 2] = new(new Vector3(woodShrubsPositionVertices[i].x + extents.x, woodShrubsPositionVertices[i].y + RAYCAST_OFFSET, woodShrubsPositionVertices[i].z + extents.z), Vector3.down, QueryParameters.Default, RAYCAST_LENGTH);
+                shrubRaycastCommands[i * 4 + 3] = new(new Vector3(woodShrubsPositionVertices[i].x - extents.x, woodShrubsPositionVertices[i].y + RAYCAST_OFFSET, woodShrubsPositionVertices[i].z + extents.z), Vector3.down, QueryParameters.Default, RAYCAST_LENGTH);
             }
             var shrubsRaycastJobHandle = RaycastCommand.ScheduleBatch(shrubRaycastCommands, shrubsRaycastHitResult, 1, 1);
 

@@ -85,7 +85,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                 }
             }
 
-            return triangleHeight + 0.5f;
+            return triangleHeight + HEIGHT_WATER_OFFSET;
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 			_workingCoroutinesNumber++;
 			Polygon polygon = new Polygon();
 			foreach(var contour in elementData.Contours)
-				yield return GetContourWithGridVertices((Action<Contour>) (contour => polygon.Add(contour)), contour);
+				yield return GetContourWithGridVertices(contour => polygon.Add(contour), contour);
 
 			elementData.Contours.Clear();
 
@@ -57,7 +57,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 				{
 					for(int i = elementData.Holes.Count - 1; i >= 0; i--)
 					{
-						yield return GetContourWithGridVertices((Action<Contour>) (contour => polygon.Add(contour, true)),
+						yield return GetContourWithGridVertices(contour => polygon.Add(contour, true),
 						       elementData.Holes[i]);
 						elementData.Holes[i].Clear();
 					}

@@ -957,7 +957,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
 
         private bool IsPointInsideContour(Vertex point, List<Vertex> contour)
         {
-            Vector2 rightPointCoords = new Vector2(contour.GetBoundingBox().Left - 1F, (float)point.Y);
+            Vector2 leftPointCoords = new Vector2(contour.GetBoundingBox().Left - 1F, (float)point.Y);
             int segmentsIntersectionsCounter = 0;
 
             for (int x = 0; x < contour.Count; x++)
@@ -973,7 +973,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                     continue;
                 }
 
-                if (IsSegmentItersectsWithPointRaycast(pointPosition, rightPointCoords, segmentStartPointPosition, segmentEndPointPosition))
+                if (IsSegmentItersectsWithPointRaycast(pointPosition, leftPointCoords, segmentStartPointPosition, segmentEndPointPosition))
                 {
                     segmentsIntersectionsCounter++;
                 }

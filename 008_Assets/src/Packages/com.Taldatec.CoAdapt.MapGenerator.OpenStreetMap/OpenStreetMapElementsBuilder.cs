@@ -303,7 +303,7 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                         thisListFirstPoint.X >= prevListFirstPoint.X && thisListFirstPoint.X >= prevListLastPoint.X && thisListLastPoint.X <= prevListFirstPoint.X && thisListLastPoint.X >= prevListLastPoint.X ||
                         thisListFirstPoint.X <= prevListFirstPoint.X && thisListFirstPoint.X <= prevListLastPoint.X && thisListLastPoint.X >= prevListFirstPoint.X && thisListLastPoint.X >= prevListLastPoint.X)
                     {
-                        bool xCoordsIntersection = true;
+                        bool yCoordsIntersection = true;
 
                         if (thisListFirstPoint.Y <= prevListFirstPoint.Y &&
                             thisListFirstPoint.Y <= prevListLastPoint.Y &&
@@ -322,14 +322,14 @@ namespace Taldatec.CoAdapt.MapGenerator.OpenStreetMap
                              thisListLastPoint.Y >= prevListFirstPoint.Y &&
                              thisListLastPoint.Y >= prevListLastPoint.Y))
                         {
-                            xCoordsIntersection = true;
+                            yCoordsIntersection = true;
                         }
                         else
                         {
-                            xCoordsIntersection = false;
+                            yCoordsIntersection = false;
                         }
 
-                        if (xCoordsIntersection)
+                        if (yCoordsIntersection)
                         {
                             result[prevListIndex].InsertRange(0, result[x]);
                             result.RemoveAt(x);

@@ -15,9 +15,9 @@ namespace Taldatec.CoAdapt.Utilities
             }
 
             Touch theTouch = input.GetTouch(0);
-            bool b, s;
+            bool pressed, released;
 
-            return GetTouchPointerEventData(theTouch, out b, out s).pointerCurrentRaycast.gameObject;
+            return GetTouchPointerEventData(theTouch, out pressed, out released).pointerCurrentRaycast.gameObject;
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
             onHandleState?.Invoke();
         }
 
-        public new void Clear()
+        public void Clear()
         {
             _currentElement = null;
             if (_spawnedElementPreview != null)

@@ -185,7 +185,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools
         private void AddCutTarget(out DM.MeshTarget target)
         {
             //add cut target element
-            target = _elementToCut.gameObject.AddComponent<DM.MeshTarget>() as DM.MeshTarget;
+            target = _elementToCut.gameObject.AddComponent<DM.MeshTarget>();
             target.CreateMeshCollider = new bool[2];
             target.CreateRigidbody = new bool[2];
             target.SeparateMeshes = true;

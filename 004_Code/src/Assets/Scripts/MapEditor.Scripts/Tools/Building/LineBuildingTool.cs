@@ -8,7 +8,6 @@ using Taldatec.CoAdapt.Extensions;
 using Taldatec.CoAdapt.MapEditor.Data;
 using Taldatec.CoAdapt.MapEditor.Data.MapElements;
 using UnityEngine;
-using static Taldatec.CoAdapt.MapEditor.Tools.EditorTool;
 
 namespace Taldatec.CoAdapt.MapEditor.Tools.Building
 {
@@ -209,7 +208,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
             if (_isSelectingStart)
             {
                 {
-                    canPlaceLine = !Physics.CheckSphere(_lineArrow.StartPosition, 0.001f, (int)_currentElement.collisionMask);
+                    canPlaceLine = !Physics.CheckSphere(_lineArrow.StartPosition, 0.001f, _currentElement.collisionMask);
                     if (canPlaceLine)
                     {
                         var hits = Physics.OverlapSphere(_lineArrow.StartPosition, 0.001f, (int)LayerMaskBase.AreaElementLayerMask);
@@ -250,7 +249,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
                         _lineArrow.Center,
                         _lineArrow.HalfSize + Vector3.up * 200,
                         _lineArrow.Orientation,
-                        (int)_currentElement.collisionMask
+                        _currentElement.collisionMask
                     );
                     if (canPlaceLine)
                     {

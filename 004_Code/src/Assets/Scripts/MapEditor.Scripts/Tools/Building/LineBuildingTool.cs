@@ -224,7 +224,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
                         {
                             bool inConstruction = false;
                             if (Array.Find(hits, hit =>
-                            (inConstruction = hit.TryGetComponent<AreaElement>(out var element) && element.InConstruction) || !Array.Exists(_currentElement.AllowedTags, tag => hit.gameObject.CompareTag(tag))) is var wrong && wrong)
+                            (inConstruction = hit.TryGetComponent<AreaElement>(out var element) && element.InConstruction) || !Array.Exists(_currentElement.AllowedTags, tag => hit.gameObject.CompareTag(tag))))
                             {
                                 canPlaceLine = false;
                                 BlockReason(inConstruction ? ActionBlockedReasonKey.ParentUnderConstruction : ActionBlockedReasonKey.WrongLayer);

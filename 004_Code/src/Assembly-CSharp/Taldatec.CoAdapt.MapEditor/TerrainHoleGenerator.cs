@@ -185,7 +185,7 @@ namespace Taldatec.CoAdapt.MapEditor
             }
 
             Vector3[] verticesArray = new Vector3[verticesCount + 1];
-            Array.Copy(vertices, verticesCount, verticesArray, 0, verticesArray.Length - 1); ;
+            Array.Copy(vertices, verticesCount, verticesArray, 0, verticesArray.Length - 1);
             verticesArray[verticesArray.Length - 1] = center - Vector3.up * depth * 1.2f;
 
             int[] ind = new int[(verticesCount - 1) * 3];

@@ -1,4 +1,4 @@
-// Namespaces the map editor's files import but nothing is declared in any more.
+// Namespaces that the game's files import but in which nothing is declared.
 namespace Taldatec.CoAdapt.Data.Costs
 {
 }

@@ -4,7 +4,7 @@ namespace Taldatec.CoAdapt.Extensions
 {
     public static class Vector3Extension
     {
-        public static Vector2 CovnertToFlat2(this Vector3 vector3)
+        public static Vector2 ConvertToFlat2(this Vector3 vector3)
         {
             return new Vector2(vector3.x, vector3.z);
         }

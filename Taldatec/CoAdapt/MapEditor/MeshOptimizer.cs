@@ -255,7 +255,7 @@ namespace Taldatec.CoAdapt.MapEditor
             {
                 vertices[i] = verts[i].position;
                 normals[i] = verts[i].normal;
-                uv[i] = vertices[i].CovnertToFlat2() / _worldSize;
+                uv[i] = vertices[i].ConvertToFlat2() / _worldSize;
             }
 
             int[] triangles = new int[tris.Count * 3];

@@ -234,7 +234,7 @@ namespace Taldatec.CoAdapt.MapEditor
             Vector2[] newUV = new Vector2[mesh.vertices.Length];
             for (int i = 0; i < newUV.Length; i++)
             {
-                newUV[i] = mesh.vertices[i].CovnertToFlat2() / _mapData.WorldSize;
+                newUV[i] = mesh.vertices[i].ConvertToFlat2() / _mapData.WorldSize;
             }
             mesh.uv = newUV;
         }

@@ -541,7 +541,7 @@ namespace Taldatec.CoAdapt.Saver
 
                 mapElement.transform.position = point.Position;
                 mapElement.transform.rotation = Quaternion.Euler(0, point.Rotation,0);
-                mapElement.SetPositionAndRotation(point.Position.CovnertToFlat2(), point.Rotation);
+                mapElement.SetPositionAndRotation(point.Position.ConvertToFlat2(), point.Rotation);
 
                 HandleElementConstructinonTime(mapElement, point.ConstructionFinishTime, currentTime);
             }
@@ -580,7 +580,7 @@ namespace Taldatec.CoAdapt.Saver
                 mapElement = Instantiate(found, _elementsParent).GetComponent<GridElement>();
 
                 _gridBuildingTool.GenerateGrid(mapElement, grid.Position, grid.Rotation, grid.Dimension, grid.CollisionGrid);
-                mapElement.SetValues(grid.Position.CovnertToFlat2(), grid.Rotation, grid.Dimension, grid.CollisionGrid);
+                mapElement.SetValues(grid.Position.ConvertToFlat2(), grid.Rotation, grid.Dimension, grid.CollisionGrid);
 
                 HandleElementConstructinonTime(mapElement, grid.ConstructionFinishTime, currentTime);
             }

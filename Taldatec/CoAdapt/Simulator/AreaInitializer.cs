@@ -119,7 +119,7 @@ namespace Taldatec.CoAdapt.Simulator
             foreach (var pointElement in pointElements)
             {
                 // Convert from 3D coordinates to flat Vector 2;
-                pointElement.SetPositionAndRotation(pointElement.transform.position.CovnertToFlat2(),
+                pointElement.SetPositionAndRotation(pointElement.transform.position.ConvertToFlat2(),
                     pointElement.transform.rotation.eulerAngles.y);
                 pointElement.FinishConstruction();
                 _mapData.UpdateElementQuantity(pointElement.Data, pointElement.Size, false);

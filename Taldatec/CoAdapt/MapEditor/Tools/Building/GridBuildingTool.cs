@@ -101,7 +101,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
             }
             GridElement grid = Instantiate(_currentElement.TargetPrefab, _buildingParent).GetComponent<GridElement>();
             GenerateGrid(grid, _startPosition, 0f, _dimensions, _holes);
-            grid.SetValues(_startPosition.CovnertToFlat2(), 0f, _dimensions, _holes);
+            grid.SetValues(_startPosition.ConvertToFlat2(), 0f, _dimensions, _holes);
             grid.ConstructionFinishTime = grid.BuildTime + CurrentTime;
 
             _baseArea.GetComponent<AreaColisionHelper>().AddElementOnTop(grid);

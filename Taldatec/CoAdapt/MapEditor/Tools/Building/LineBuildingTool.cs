@@ -446,7 +446,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
             {
                 _terrainHoleGenerator.GenerateHoleInShape(paveLine.gameObject, placePosition + (_lineArrow.EndPosition - _lineArrow.StartPosition).normalized * _mapData.CellSize / 2, shape, 0.1f, 0.01f, 0.05f, 0.001f);
             }
-            paveLine.SetPoints(new Vector2[] { _lineArrow.StartPosition.CovnertToFlat2(), _lineArrow.StartPosition.CovnertToFlat2() + (_lineArrow.EndPosition.CovnertToFlat2() - _lineArrow.StartPosition.CovnertToFlat2()).normalized * shapeLen * _mapData.CellSize });
+            paveLine.SetPoints(new Vector2[] { _lineArrow.StartPosition.ConvertToFlat2(), _lineArrow.StartPosition.ConvertToFlat2() + (_lineArrow.EndPosition.ConvertToFlat2() - _lineArrow.StartPosition.ConvertToFlat2()).normalized * shapeLen * _mapData.CellSize });
             paveLine.ConstructionFinishTime = paveLine.BuildTime + CurrentTime;
             EnqueueTimerOperation(paveLine.BuildTime, UpdateMapData, new Tuple<ElementData, float>(paveLine.Data, paveLine.Size));
             EnqueueTimerOperation(paveLine.BuildTime, paveLine.FinishConstruction, null);
@@ -652,8 +652,8 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
         private void GetAreasUnder(Vector3[] bounds, out AreaElement[] areas)
         {
 
-            RaycastHit[] left = Physics.BoxCastAll((bounds[0] + bounds[1]) / 2 - Vector3.up, new Vector3(0.1f, 0.01f, Vector3.Distance(bounds[0], bounds[1]) / 2f), Vector2.up, Quaternion.LookRotation((bounds[0].CovnertToFlat2().ToVector3Pos() - bounds[1].CovnertToFlat2().ToVector3Pos()).normalized), 100, (int)LayerMaskBase.AreaElementLayerMask);
-            RaycastHit[] right = Physics.BoxCastAll((bounds[2] + bounds[3]) / 2 - Vector3.up, new Vector3(0.1f, 0.01f, Vector3.Distance(bounds[2], bounds[3]) / 2f), Vector2.up, Quaternion.LookRotation((bounds[2].CovnertToFlat2().ToVector3Pos() - bounds[3].CovnertToFlat2().ToVector3Pos()).normalized), 100, (int)LayerMaskBase.AreaElementLayerMask);
+            RaycastHit[] left = Physics.BoxCastAll((bounds[0] + bounds[1]) / 2 - Vector3.up, new Vector3(0.1f, 0.01f, Vector3.Distance(bounds[0], bounds[1]) / 2f), Vector2.up, Quaternion.LookRotation((bounds[0].ConvertToFlat2().ToVector3Pos() - bounds[1].ConvertToFlat2().ToVector3Pos()).normalized), 100, (int)LayerMaskBase.AreaElementLayerMask);
+            RaycastHit[] right = Physics.BoxCastAll((bounds[2] + bounds[3]) / 2 - Vector3.up, new Vector3(0.1f, 0.01f, Vector3.Distance(bounds[2], bounds[3]) / 2f), Vector2.up, Quaternion.LookRotation((bounds[2].ConvertToFlat2().ToVector3Pos() - bounds[3].ConvertToFlat2().ToVector3Pos()).normalized), 100, (int)LayerMaskBase.AreaElementLayerMask);
             List<AreaElement> areaList = new List<AreaElement>();
             AddElementsToList(areaList, left);
             AddElementsToList(areaList, right);
@@ -929,7 +929,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
             {
                 for (int j = 0; j < meshVertices.Length; j++)
                 {
-                    if (Vector2.Distance(vertices[i].CovnertToFlat2(), meshVertices[j].CovnertToFlat2()) < 0.01f)
+                    if (Vector2.Distance(vertices[i].ConvertToFlat2(), meshVertices[j].ConvertToFlat2()) < 0.01f)
                     {
                         return true;
                     }

@@ -251,7 +251,7 @@ namespace Taldatec.CoAdapt.MapEditor.Tools.Building
             EnqueueTimerOperation(element.BuildTime, UpdateMapData, new Tuple<ElementData, float>(element.Data, element.Size));
             InvokeEventForGeralDataUpdate(element.Data, element.Size);
 
-            ((PointElement)element).SetPositionAndRotation(element.transform.position.CovnertToFlat2(), _currentYRotation);
+            ((PointElement)element).SetPositionAndRotation(element.transform.position.ConvertToFlat2(), _currentYRotation);
             EnqueueTimerOperation(element.BuildTime, AddToExistanceGrid, new Tuple<Vector2Int[], ElementData>(element.GetModifiedCells(), element.Data));
             EnqueueTimerOperation(element.BuildTime, UpdateLogGrid, new Tuple<Vector2Int[], ElementData>(element.GetModifiedCellsDiscrete(), element.Data));
             EnqueueTimerOperation(element.BuildTime, element.FinishConstruction, null);

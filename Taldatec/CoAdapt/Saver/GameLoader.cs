@@ -410,7 +410,7 @@ namespace Taldatec.CoAdapt.Saver
 
         private void SetupStoryModeController(SaveData.StoryModeData storyMode)
         {
-            if(storyMode.ScenarioId == (int)Scenario.ID.None)
+            if(storyMode.ScenarioId == (int)Scenario.ID.none)
             {
                 _generalDataCalculator.OverrideMonthlyIncreae(0);
                 return;

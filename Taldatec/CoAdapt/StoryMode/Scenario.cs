@@ -13,7 +13,6 @@ namespace Taldatec.CoAdapt.StoryMode
         public enum ID
         {
             none = -1,
-            None = none,
             rain,
             wind,
             taxRaise

@@ -117,7 +117,7 @@ namespace Taldatec.CoAdapt.UI.MainMenu
 
                     ConfigurationCollector.Instance.ActiveMapSourcePath = value.Path;
                     ConfigurationCollector.Instance.ActiveMapSource     = ConfigurationCollector.MapSource.Save;
-                    ConfigurationCollector.Instance.ActiveGameMode      = value.ScenarioID == Scenario.ID.None ? ConfigurationCollector.GameMode.Sandbox : ConfigurationCollector.GameMode.StoryMode;
+                    ConfigurationCollector.Instance.ActiveGameMode      = value.ScenarioID == Scenario.ID.none ? ConfigurationCollector.GameMode.Sandbox : ConfigurationCollector.GameMode.StoryMode;
                 }
             }
         }
